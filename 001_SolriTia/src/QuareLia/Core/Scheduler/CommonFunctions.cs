@@ -34,8 +34,8 @@ namespace QuareLia.Core.Scheduler
         /// </summary>
         public static string GetExceptionMessage(Exception exException, string strClassName, string strMethodName)
         {
-            MessageLogger.CallMessage(MessageType.Error, strClassName + "_" + strMethodName,
-                "Error on executing the method: " + exException.Message);
+            IOLog.TraceLog(strClassName + "_" + strMethodName,
+                "Error on executing the method: " + exException.Message, MessageType.Error);
             return exException.Message;
         }
     }

@@ -97,7 +97,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch(System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Initialize(out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Initialize(out string strError)");
 			}
 		}
 
@@ -134,7 +134,7 @@ namespace QuareLia.Core.Scheduler
 					}
 					catch(System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
 					}
 					#endregion
 				
@@ -151,7 +151,7 @@ namespace QuareLia.Core.Scheduler
 					}
 					catch(System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
 					}
 					#endregion
 
@@ -165,7 +165,7 @@ namespace QuareLia.Core.Scheduler
 						}
 						catch (System.Exception e)
 						{
-							strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
+							strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
 						}
 					}
 					finally
@@ -184,7 +184,7 @@ namespace QuareLia.Core.Scheduler
 						}
 						catch (System.Exception e)
 						{
-							strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
+							strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
 						}
 					}
 					finally
@@ -197,7 +197,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch(System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Release(out string strError)");
 			}
 		}
 
@@ -226,7 +226,7 @@ namespace QuareLia.Core.Scheduler
 						}
 						catch (System.Exception e)
 						{
-							strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Reset(out string strError)");
+							strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Reset(out string strError)");
 						}
 					}
 					finally
@@ -245,7 +245,7 @@ namespace QuareLia.Core.Scheduler
 						}
 						catch (System.Exception e)
 						{
-							strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Reset(out string strError)");
+							strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Reset(out string strError)");
 						}
 					}
 					finally
@@ -258,7 +258,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Reset(out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Reset(out string strError)");
 			}
 		}
 
@@ -283,11 +283,11 @@ namespace QuareLia.Core.Scheduler
 						objRWLS.EnterReadLock();
 						// Answers for period timers only. Until-timers are kept in a separate map
 						// with their own lock.
-						bReturn = objArrayTimerElements.ContainsKey(objTimerElement.TimerElementKey);
+						bReturn = objArrayTimerElements.ContainsKey(objTimerElement.Name);
 					}
 					catch (System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "ContainsTimerElement(ITimerElement objTimerElement, out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ContainsTimerElement(ITimerElement objTimerElement, out string strError)");
 					}
 					finally
 					{
@@ -302,7 +302,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "ContainsTimerElement(ITimerElement objTimerElement, out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ContainsTimerElement(ITimerElement objTimerElement, out string strError)");
 				return false;
 			}
 		}
@@ -327,16 +327,16 @@ namespace QuareLia.Core.Scheduler
 
 						// An existing key is left as it is unless bReplaceIfExist is set.
 						// Replacing builds a new TimerElement rather than changing the old one.
-						if (!objArrayTimerElements.ContainsKey(objTimerElement.TimerElementKey))
-							objArrayTimerElements.Add(objTimerElement.TimerElementKey, new TimerElement(objTimerElement, dTimerPeriod, enumTimerType, objValueInfo));
+						if (!objArrayTimerElements.ContainsKey(objTimerElement.Name))
+							objArrayTimerElements.Add(objTimerElement.Name, new TimerElement(objTimerElement, dTimerPeriod, enumTimerType, objValueInfo));
 						else if (bReplaceIfExist) // 기존 timer가 있을 경우 
-							objArrayTimerElements[objTimerElement.TimerElementKey] = new TimerElement(objTimerElement, dTimerPeriod, enumTimerType, objValueInfo);
+							objArrayTimerElements[objTimerElement.Name] = new TimerElement(objTimerElement, dTimerPeriod, enumTimerType, objValueInfo);
 					}
 					catch (System.Exception e)
 					{
 						// A null element or a null key ends up here, so the caller sees it in
 						// strError and not as an exception.
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "ScheduleTimerElement(ITimerElement objTimerElement, double dTimerPeriod, TimerType enumTimerType, bool bReplaceIfExist, ValueInfo objValueInfo, out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ScheduleTimerElement(ITimerElement objTimerElement, double dTimerPeriod, TimerType enumTimerType, bool bReplaceIfExist, ValueInfo objValueInfo, out string strError)");
 					}
 					finally
 					{
@@ -347,7 +347,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "ScheduleTimerElement(ITimerElement objTimerElement, double dTimerPeriod, TimerType enumTimerType, bool bReplaceIfExist, ValueInfo objValueInfo, out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ScheduleTimerElement(ITimerElement objTimerElement, double dTimerPeriod, TimerType enumTimerType, bool bReplaceIfExist, ValueInfo objValueInfo, out string strError)");
 			}
 		}
 
@@ -371,14 +371,14 @@ namespace QuareLia.Core.Scheduler
 						// Same rule as for period timers: a key that is already present is kept
 						// unless bReplaceIfExist is set, and a replacement is a new
 						// WaitUntilTimerElement.
-						if (!objArrayUntilTimerElements.ContainsKey(objTimerElement.WaitUntilTimerElementKey))
-							objArrayUntilTimerElements.Add(objTimerElement.WaitUntilTimerElementKey, new WaitUntilTimerElement(objTimerElement, objUntil, objValueInfo));
+						if (!objArrayUntilTimerElements.ContainsKey(objTimerElement.Name))
+							objArrayUntilTimerElements.Add(objTimerElement.Name, new WaitUntilTimerElement(objTimerElement, objUntil, objValueInfo));
 						else if (bReplaceIfExist) // 기존 timer가 있을 경우 
-							objArrayUntilTimerElements[objTimerElement.WaitUntilTimerElementKey] = new WaitUntilTimerElement(objTimerElement, objUntil, objValueInfo);
+							objArrayUntilTimerElements[objTimerElement.Name] = new WaitUntilTimerElement(objTimerElement, objUntil, objValueInfo);
 					}
 					catch (System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "ScheduleTimerElement(IWaitUntilTimerElement objTimerElement, DateTime objUntil, bool bReplaceIfExist, ValueInfo objValueInfo, out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ScheduleTimerElement(IWaitUntilTimerElement objTimerElement, DateTime objUntil, bool bReplaceIfExist, ValueInfo objValueInfo, out string strError)");
 					}
 					finally
 					{
@@ -389,7 +389,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "ScheduleTimerElement(IWaitUntilTimerElement objTimerElement, DateTime objUntil, bool bReplaceIfExist, ValueInfo objValueInfo, out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ScheduleTimerElement(IWaitUntilTimerElement objTimerElement, DateTime objUntil, bool bReplaceIfExist, ValueInfo objValueInfo, out string strError)");
 			}
 		}
 
@@ -413,19 +413,19 @@ namespace QuareLia.Core.Scheduler
 					{
 						objRWLS.EnterWriteLock();
 
-						if (objArrayTimerElements.ContainsKey(objTimerElement.TimerElementKey))
+						if (objArrayTimerElements.ContainsKey(objTimerElement.Name))
 						{
 							// The period is set on the stored element, so the next pass compares
 							// the time elapsed since its StartTime with the new value.
-							objArrayTimerElements[objTimerElement.TimerElementKey].TimerPeriod = dTimerPeriod;
+							objArrayTimerElements[objTimerElement.Name].TimerPeriod = dTimerPeriod;
 
 							if (bResetActionRequired)
-								objArrayTimerElements[objTimerElement.TimerElementKey].Reset(out strError);
+								objArrayTimerElements[objTimerElement.Name].Reset(out strError);
 						}
 					}
 					catch (System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, double dTimerPeriod, bool bResetActionRequired, out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, double dTimerPeriod, bool bResetActionRequired, out string strError)");
 					}
 					finally
 					{
@@ -436,7 +436,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, double dTimerPeriod, bool bResetActionRequired, out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, double dTimerPeriod, bool bResetActionRequired, out string strError)");
 			}
 		}
 
@@ -457,17 +457,17 @@ namespace QuareLia.Core.Scheduler
 					{
 						objRWLS.EnterWriteLock();
 
-						if (objArrayTimerElements.ContainsKey(objTimerElement.TimerElementKey))
+						if (objArrayTimerElements.ContainsKey(objTimerElement.Name))
 						{
-							objArrayTimerElements[objTimerElement.TimerElementKey].TimerType = enumTimerType;
+							objArrayTimerElements[objTimerElement.Name].TimerType = enumTimerType;
 
 							if (bResetActionRequired)
-								objArrayTimerElements[objTimerElement.TimerElementKey].Reset(out strError);
+								objArrayTimerElements[objTimerElement.Name].Reset(out strError);
 						}
 					}
 					catch (System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, TimerType enumTimerType, bool bResetActionRequired, out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, TimerType enumTimerType, bool bResetActionRequired, out string strError)");
 					}
 					finally
 					{
@@ -478,7 +478,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, TimerType enumTimerType, bool bResetActionRequired, out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, TimerType enumTimerType, bool bResetActionRequired, out string strError)");
 			}
 		}
 
@@ -499,18 +499,18 @@ namespace QuareLia.Core.Scheduler
 					{
 						objRWLS.EnterWriteLock();
 
-						if (objArrayTimerElements.ContainsKey(objTimerElement.TimerElementKey))
+						if (objArrayTimerElements.ContainsKey(objTimerElement.Name))
 						{
-							objArrayTimerElements[objTimerElement.TimerElementKey].TimerPeriod = dTimerPeriod;
-							objArrayTimerElements[objTimerElement.TimerElementKey].TimerType = enumTimerType;
+							objArrayTimerElements[objTimerElement.Name].TimerPeriod = dTimerPeriod;
+							objArrayTimerElements[objTimerElement.Name].TimerType = enumTimerType;
 
 							if (bResetActionRequired)
-								objArrayTimerElements[objTimerElement.TimerElementKey].Reset(out strError);
+								objArrayTimerElements[objTimerElement.Name].Reset(out strError);
 						}
 					}
 					catch (System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, double dTimerPeriod, TimerType enumTimerType, bool bResetActionRequired, out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, double dTimerPeriod, TimerType enumTimerType, bool bResetActionRequired, out string strError)");
 					}
 					finally
 					{
@@ -521,7 +521,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, double dTimerPeriod, TimerType enumTimerType, bool bResetActionRequired, out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "UpdateTimerElement(ITimerElement objTimerElement, double dTimerPeriod, TimerType enumTimerType, bool bResetActionRequired, out string strError)");
 			}
 		}
 
@@ -544,12 +544,12 @@ namespace QuareLia.Core.Scheduler
 
 						// Only a timer that is already scheduled is reset. An unknown key leaves
 						// strError empty.
-						if (objArrayTimerElements.ContainsKey(objTimerElement.TimerElementKey))
-							objArrayTimerElements[objTimerElement.TimerElementKey].Reset(out strError);
+						if (objArrayTimerElements.ContainsKey(objTimerElement.Name))
+							objArrayTimerElements[objTimerElement.Name].Reset(out strError);
 					}
 					catch (System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Reset(ITimerElement objTimerElement, out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Reset(ITimerElement objTimerElement, out string strError)");
 					}
 					finally
 					{
@@ -560,7 +560,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "Reset(ITimerElement objTimerElement, out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "Reset(ITimerElement objTimerElement, out string strError)");
 			}
 		}
 
@@ -583,12 +583,12 @@ namespace QuareLia.Core.Scheduler
 						objRWLS.EnterWriteLock();
 
 						// A key that is not present is skipped without an error.
-						if (objArrayTimerElements.ContainsKey(objTimerElement.TimerElementKey))
-							objArrayTimerElements.Remove(objTimerElement.TimerElementKey);
+						if (objArrayTimerElements.ContainsKey(objTimerElement.Name))
+							objArrayTimerElements.Remove(objTimerElement.Name);
 					}
 					catch (System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "RemoveTimerElement(ITimerElement objTimerElement, out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "RemoveTimerElement(ITimerElement objTimerElement, out string strError)");
 					}
 					finally
 					{
@@ -599,7 +599,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "RemoveTimerElement(ITimerElement objTimerElement, out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "RemoveTimerElement(ITimerElement objTimerElement, out string strError)");
 			}
 		}
 
@@ -621,12 +621,12 @@ namespace QuareLia.Core.Scheduler
 						objUntilTimerRWLS.EnterWriteLock();
 
 						// A key that is not present is skipped without an error.
-						if (objArrayUntilTimerElements.ContainsKey(objTimerElement.WaitUntilTimerElementKey))
-							objArrayUntilTimerElements.Remove(objTimerElement.WaitUntilTimerElementKey);
+						if (objArrayUntilTimerElements.ContainsKey(objTimerElement.Name))
+							objArrayUntilTimerElements.Remove(objTimerElement.Name);
 					}
 					catch (System.Exception e)
 					{
-						strError = LogException.GetExceptionMessage(e, "TimersScheduler", "RemoveTimerElement(IWaitUntilTimerElement objTimerElement, out string strError)");
+						strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "RemoveTimerElement(IWaitUntilTimerElement objTimerElement, out string strError)");
 					}
 					finally
 					{
@@ -637,7 +637,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "RemoveTimerElement(IWaitUntilTimerElement objTimerElement, out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "RemoveTimerElement(IWaitUntilTimerElement objTimerElement, out string strError)");
 			}
 		}
 
@@ -664,7 +664,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				string strLog = LogException.GetExceptionMessage(e, "TimersScheduler", "DoWork()");
+				string strLog = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "DoWork()");
 			}
 		}
 
@@ -686,7 +686,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				string strLog = LogException.GetExceptionMessage(e, "TimersScheduler", "LauncherClockDoWork()");
+				string strLog = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "LauncherClockDoWork()");
 			}
 		}
 
@@ -731,7 +731,7 @@ namespace QuareLia.Core.Scheduler
 								}
 								catch (System.Exception exClear)
 								{
-									strError = LogException.GetExceptionMessage(exClear, "TimersScheduler", "ExecuteTimerElements(out string strError)");
+									strError = CommonFunctions.GetExceptionMessage(exClear, "TimersScheduler", "ExecuteTimerElements(out string strError)");
 								}
 								finally
 								{
@@ -740,7 +740,7 @@ namespace QuareLia.Core.Scheduler
 							}
 							catch (System.Exception exCopy)
 							{
-								strError = LogException.GetExceptionMessage(exCopy, "TimersScheduler", "ExecuteTimerElements(out string strError)");
+								strError = CommonFunctions.GetExceptionMessage(exCopy, "TimersScheduler", "ExecuteTimerElements(out string strError)");
 							}
 							finally
 							{
@@ -771,7 +771,7 @@ namespace QuareLia.Core.Scheduler
 										// any other type is in neither list, and since the map was
 										// cleared it is dropped.
 										if (objTimerElement.TimerType.Equals(GeneralEnums.TimerType.Once))
-											objKeyListToRemove.Add(objTimerElement.TimerElement.TimerElementKey);
+											objKeyListToRemove.Add(objTimerElement.TimerObject.Name);
 										else if (objTimerElement.TimerType.Equals(GeneralEnums.TimerType.Repetitive))
 											objTimerElementsToReapeat.Add(objTimerElement);
 									}
@@ -806,13 +806,13 @@ namespace QuareLia.Core.Scheduler
 										// A key that is already present was scheduled during this
 										// pass, and that newer entry is kept instead of the
 										// snapshot copy.
-										if (!objArrayTimerElements.ContainsKey(temp.TimerElement.TimerElementKey))
-											objArrayTimerElements.Add(temp.TimerElement.TimerElementKey, temp);
+										if (!objArrayTimerElements.ContainsKey(temp.TimerObject.Name))
+											objArrayTimerElements.Add(temp.TimerObject.Name, temp);
 									}
 								}
 								catch (System.Exception e)
 								{
-									strError = LogException.GetExceptionMessage(e, "TimersScheduler", "ExecuteTimerElements(out string strError)");
+									strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ExecuteTimerElements(out string strError)");
 								}
 								finally
 								{
@@ -825,14 +825,14 @@ namespace QuareLia.Core.Scheduler
 						}
 						catch (System.Exception exInner)
 						{
-							strError = LogException.GetExceptionMessage(exInner, "TimersScheduler", "ExecuteTimerElements(out string strError)");
+							strError = CommonFunctions.GetExceptionMessage(exInner, "TimersScheduler", "ExecuteTimerElements(out string strError)");
 						}
 					}
 				}
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "ExecuteTimerElements(out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ExecuteTimerElements(out string strError)");
 			}
 		}		
 
@@ -868,7 +868,7 @@ namespace QuareLia.Core.Scheduler
 								}
 								catch (System.Exception exClear)
 								{
-									strError = LogException.GetExceptionMessage(exClear, "TimersScheduler", "ExecuteLauncherClockElements(out string strError)");
+									strError = CommonFunctions.GetExceptionMessage(exClear, "TimersScheduler", "ExecuteLauncherClockElements(out string strError)");
 								}
 								finally
 								{
@@ -877,7 +877,7 @@ namespace QuareLia.Core.Scheduler
 							}
 							catch (System.Exception exCopy)
 							{
-								strError = LogException.GetExceptionMessage(exCopy, "TimersScheduler", "ExecuteLauncherClockElements(out string strError)");
+								strError = CommonFunctions.GetExceptionMessage(exCopy, "TimersScheduler", "ExecuteLauncherClockElements(out string strError)");
 							}
 							finally
 							{
@@ -912,8 +912,8 @@ namespace QuareLia.Core.Scheduler
 											// Entries whose TimerElement is null are dropped here.
 											// If the key is already present, it was scheduled
 											// during this pass and that entry is kept.
-											if ((objTimerElement.TimerElement != null) && (!objArrayUntilTimerElements.ContainsKey(objTimerElement.TimerElement.WaitUntilTimerElementKey)))
-												objArrayUntilTimerElements.Add(objTimerElement.TimerElement.WaitUntilTimerElementKey, objTimerElement);
+											if ((objTimerElement.TimerObject != null) && (!objArrayUntilTimerElements.ContainsKey(objTimerElement.TimerObject.Name)))
+												objArrayUntilTimerElements.Add(objTimerElement.TimerObject.Name, objTimerElement);
 										}
 										finally
 										{
@@ -934,14 +934,14 @@ namespace QuareLia.Core.Scheduler
 						}
 						catch (System.Exception exInner)
 						{
-							strError = LogException.GetExceptionMessage(exInner, "TimersScheduler", "ExecuteLauncherClockElements(out string strError)");
+							strError = CommonFunctions.GetExceptionMessage(exInner, "TimersScheduler", "ExecuteLauncherClockElements(out string strError)");
 						}
 					}
 				}
 			}
 			catch (System.Exception e)
 			{
-				strError = LogException.GetExceptionMessage(e, "TimersScheduler", "ExecuteLauncherClockElements(out string strError)");
+				strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ExecuteLauncherClockElements(out string strError)");
 			}
 		}
 		#endregion

@@ -22,5 +22,18 @@ namespace QuareLia.Core.Scheduler
         public IWaitUntilTimerElement TimerObject { get => objTimerObject; }
         public DateTime Until { get => objUntil; set => objUntil = value; }
 
+        public void Notify(out string strError)
+        {
+            strError = "";
+            try
+            {
+                objTimerObject.Notify(objValue);
+            }
+            catch (System.Exception e)
+            {
+                strError = CommonFunctions.GetExceptionMessage(e, "WaitUntilTimerElement", "Notify(out string strError)");
+            }
+        }
+
     }
 }

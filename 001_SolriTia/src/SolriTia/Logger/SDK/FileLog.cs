@@ -133,13 +133,25 @@ namespace SolriTia.Logger.SDK
         #region Public Methods
 
         /// <summary>
+        /// Opens the file that the configuration describes. A configuration of another kind
+        /// leaves the log uninitialized.
+        /// </summary>
+        public void Initialize(LogConfiguration objConfiguration)
+        {
+            objFileConfig = objConfiguration as FileLogConfiguration;
+            if (objFileConfig == null) return;
+            InitializeFile();
+            bIsInitialized = objStreamWriter != null;
+        }
+
+        /// <summary>
         /// Log all SystemInformation
         /// </summary>
         public void TraceSystemInformation()
         {
-            // System information is traced with MessageType.None, ID -1 and the local time in
+            // System information is traced with MessageType.Control, ID -1 and the local time in
             // "yyyy-MM-dd HH:mm:ss" form.
-            Trace(strSource: "TraceSystemInformations", strMessage: GetSystemInformation(), enumMessageType: MessageType.None, iID: -1, strTimeStamp: DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+            Trace(strSource: "TraceSystemInformations", strMessage: GetSystemInformation(), enumMessageType: MessageType.Control, iID: -1, strTimeStamp: DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
         }
 
         /// <summary>
@@ -179,6 +191,100 @@ namespace SolriTia.Logger.SDK
         #endregion
 
         #region Private Methods
+
+        /// <summary>
+        /// Adds one formatted line to the buffer, unless its type is more detailed than the
+        /// configured level. The buffer is saved at once when bSaveNow is set or when the file
+        /// would reach its size limit; otherwise the auto-save thread saves it after its wait.
+        /// </summary>
+        private void Trace(string strSource, string strMessage, MessageType enumMessageType, int iID, string strTimeStamp, bool bSaveNow = true)
+        {
+            if (!bIsInitialized || enumMessageType > objFileConfig.enumLogLevel) return;
+            try
+            {
+                lock (objStringBuilder)
+                {
+                    UpdateMessageFormat();
+                    objStringBuilder.AppendLine(string.Format(strMessageFormat, strTimeStamp, enumMessageType, strSource, strMessage));
+                    if (bSaveNow || (objFileConfig.dMxMbSizeFile > 0 && objFileStream.Length + objStringBuilder.Length >= objFileConfig.dMxMbSizeFile))
+                    {
+                        Flush();
+                    }
+                    else if (objThreadWait == null)
+                    {
+                        objThreadWait = new Thread(new ThreadStart(AutoSaveThreadMethod));
+                        objThreadWait.IsBackground = true;
+                        objThreadWait.Start();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                objLog.LogInternal(string.Concat("Trace Failed! Error: ", ex.ToString()));
+            }
+        }
+
+        /// <summary>
+        /// Saves the buffered lines to the file, then rolls the file once it has reached its size
+        /// limit.
+        /// </summary>
+        private void Flush()
+        {
+            lock (objStringBuilder)
+            {
+                if (objStreamWriter == null) return;
+                objStreamWriter.Write(objStringBuilder.ToString());
+                objStringBuilder.Clear();
+                objStreamWriter.Flush();
+                if (objFileConfig.dMxMbSizeFile > 0 && objFileStream.Length >= objFileConfig.dMxMbSizeFile)
+                {
+                    RenameFileLog();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Saves what is buffered and closes the file; later traces are dropped.
+        /// </summary>
+        private void Finish()
+        {
+            try
+            {
+                lock (objStringBuilder)
+                {
+                    bIsInitialized = false;
+                    Flush();
+                    objStreamWriter.Close();
+                    objStreamWriter = null;
+                }
+            }
+            catch (Exception ex)
+            {
+                objLog.LogInternal(string.Concat("Finish File Failed! Error: ", ex.ToString()));
+            }
+        }
+
+        /// <summary>
+        /// The application, machine, processor, memory, disks, network adapters and BIOS, one per
+        /// line; gathered once per process. Parts that cannot be read stay empty.
+        /// </summary>
+        internal static string GetSystemInformation()
+        {
+            if (objSysInformation == null)
+            {
+                string strError;
+                StringBuilder objInformation = new StringBuilder();
+                objInformation.AppendLine("Application: " + System.Diagnostics.Process.GetCurrentProcess().ProcessName);
+                objInformation.AppendLine("Machine: " + MachineMethods.GetMachineName() + (MachineMethods.IsSystem64() ? " (64-bit)" : "") + " " + Environment.OSVersion);
+                objInformation.AppendLine("CPU: " + MachineMethods.GetMachineCPU(out strError));
+                objInformation.AppendLine("RAM: " + MachineMethods.GetMachineRAM(out strError));
+                objInformation.AppendLine("HDD: " + MachineMethods.GetMachineHDD(out strError));
+                objInformation.AppendLine("Network adapters: " + MachineMethods.GetMachineNetWorkAdaptaters(out strError));
+                objInformation.Append("BIOS: " + MachineMethods.GetBiosID(out strError));
+                objSysInformation = objInformation;
+            }
+            return objSysInformation.ToString();
+        }
 
         /// <summary>
         /// Initialize.

@@ -110,6 +110,11 @@ namespace SolriTia.Logger.SDK
         public IOLog(string strLicense, ILogUser objILogUser, FileLogConfiguration objFileConfig, WindowsLogConfiguration objWindowsConfig, bool bUserRequireInternalLog) : this(strLicense, objILogUser, objFileConfig, objWindowsConfig, nbrDefaultPortNumber, bUserRequireInternalLog) { }
         public IOLog(string strLicense, ILogUser objILogUser, FileLogConfiguration objFileConfig, WindowsLogConfiguration objWindowsConfig, int nbrTCPPort) : this(strLicense, objILogUser, objFileConfig, objWindowsConfig, nbrTCPPort, false) { }
 
+        /// <summary>
+        /// A log built without a name is named after the process.
+        /// </summary>
+        public IOLog(string strLicense, ILogUser objILogUser, FileLogConfiguration objFileConfig, WindowsLogConfiguration objWindowsConfig, int nbrTCPPort, bool bUserRequireInternalLog) : this(strLicense, objILogUser, objFileConfig, objWindowsConfig, nbrTCPPort, bUserRequireInternalLog, System.Diagnostics.Process.GetCurrentProcess().ProcessName) { }
+
         public IOLog(string strLicense, ILogUser objILogUser, FileLogConfiguration objFileConfig, string strName) : this(strLicense, objILogUser, objFileConfig, null, nbrDefaultPortNumber, strName) { }
 
         public IOLog(string strLicense, ILogUser objILogUser, FileLogConfiguration objFileConfig, bool bUserRequireInternalLog, string strName) : this(strLicense, objILogUser, objFileConfig, null, nbrDefaultPortNumber, bUserRequireInternalLog, strName) { }
@@ -181,7 +186,8 @@ namespace SolriTia.Logger.SDK
                     // The constructor parameter with the same name hides this field, which is why
                     // the assignment uses this.
                     this.bUserRequireInternalLog = true;
-                    InitializeTheFileLog(this);
+                    InitializeTheFileLog(this, objFileConfig);
+                    InitializeTheWindowsLog(this, objWindowsConfig);
                 }
                 else
                 {
@@ -225,6 +231,43 @@ namespace SolriTia.Logger.SDK
             {
                 TraceSystemInformations(dicAllLogs[strName]);
             }
+        }
+
+        /// <summary>
+        /// While connected the service traces the system information itself; otherwise the core
+        /// loggers of the log do. A null or released log is ignored.
+        /// </summary>
+        private static void TraceSystemInformations(IOLog objLog)
+        {
+            if (objLog == null || objLog.bIsReleased) return;
+            while (objLog.enumConnectionStatus == ConnectionStatus.IsConnecting) System.Threading.Thread.Sleep(30);
+            if (objLog.enumConnectionStatus == ConnectionStatus.Conneted)
+            {
+                SendData(objLog, GetTraceSystemInformation());
+            }
+            else
+            {
+                if (objLog.objCoreFileLogger != null) objLog.objCoreFileLogger.TraceSystemInformation();
+                if (objLog.objCoreWindowsLogger != null) objLog.objCoreWindowsLogger.TraceSystemInformation();
+            }
+        }
+
+        /// <summary>
+        /// Ends this log: the service is told and the connection closed, the core loggers save and
+        /// close their output, and later traces to this log are dropped. The name stays taken.
+        /// </summary>
+        public void Release()
+        {
+            if (bIsReleased) return;
+            bIsReleased = true;
+            if (enumConnectionStatus == ConnectionStatus.Conneted)
+            {
+                SendData(this, GetRelease());
+                // The service then closes its side, and the pending receive closes the socket.
+                objSocket.Shutdown(SocketShutdown.Send);
+            }
+            if (objCoreFileLogger != null) objCoreFileLogger.Release();
+            if (objCoreWindowsLogger != null) objCoreWindowsLogger.Release();
         }
 
         #region Log
@@ -417,6 +460,24 @@ namespace SolriTia.Logger.SDK
             string strTimeStamp = date.ToString("yyyy-MM-dd HH:mm:ss");
             TraceLog(strName, strSource, strMessage, enumMessageType, idMessage, strTimeStamp);
         }
+
+        /// <summary>
+        /// While connected the trace goes to the service; otherwise the core file logger writes it.
+        /// A null or released log drops the trace.
+        /// </summary>
+        private static void TraceLog(IOLog objLog, string strSource, string strMessage, MessageType enumMessageType, int iID, string strTimeStamp)
+        {
+            if (objLog == null || objLog.bIsReleased) return;
+            while (objLog.enumConnectionStatus == ConnectionStatus.IsConnecting) System.Threading.Thread.Sleep(30);
+            if (objLog.enumConnectionStatus == ConnectionStatus.Conneted)
+            {
+                SendData(objLog, GetTraceLog(strSource, strMessage, enumMessageType, iID, strTimeStamp));
+            }
+            else if (objLog.objCoreFileLogger != null)
+            {
+                objLog.objCoreFileLogger.TraceLog(strSource, strMessage, enumMessageType, iID, strTimeStamp);
+            }
+        }
         #endregion
         #region Event
         /// <summary>
@@ -600,6 +661,24 @@ namespace SolriTia.Logger.SDK
             string strTimeStamp = date.ToString("yyyy-MM-dd HH:mm:ss");
             TraceEvent(strName, strSource, strMessage, enumMessageType, idMessage, strTimeStamp);
         }
+
+        /// <summary>
+        /// While connected the trace goes to the service; otherwise the core event logger writes
+        /// it. A null or released log drops the trace.
+        /// </summary>
+        private static void TraceEvent(IOLog objLog, string strSource, string strMessage, MessageType enumMessageType, int iID, string strTimeStamp)
+        {
+            if (objLog == null || objLog.bIsReleased) return;
+            while (objLog.enumConnectionStatus == ConnectionStatus.IsConnecting) System.Threading.Thread.Sleep(30);
+            if (objLog.enumConnectionStatus == ConnectionStatus.Conneted)
+            {
+                SendData(objLog, GetTraceEvent(strSource, strMessage, enumMessageType, iID, strTimeStamp));
+            }
+            else if (objLog.objCoreWindowsLogger != null)
+            {
+                objLog.objCoreWindowsLogger.TraceLog(strSource, strMessage, enumMessageType, iID, strTimeStamp);
+            }
+        }
         #endregion
 
         #region Configuration
@@ -623,8 +702,8 @@ namespace SolriTia.Logger.SDK
                 ChangeLogConfiguration(objLog, WindowsConfigurationProperty.Level, objNewConfiguration.Level.ToString());
                 ChangeLogConfiguration(objLog, WindowsConfigurationProperty.LogName, objNewConfiguration.LogName);
                 ChangeLogConfiguration(objLog, WindowsConfigurationProperty.MachineName, objNewConfiguration.MachineName);
-                ChangeLogConfiguration(objLog, WindowsConfigurationProperty.RetentionDays, objNewConfiguration.RetentionDays.ToString());
-                ChangeLogConfiguration(objLog, WindowsConfigurationProperty.MaxSizeKB, objNewConfiguration.MaxSizeKB.ToString());
+                ChangeLogConfiguration(objLog, WindowsConfigurationProperty.RetentionDay, objNewConfiguration.RetentionDay.ToString());
+                ChangeLogConfiguration(objLog, WindowsConfigurationProperty.MaximumSize, objNewConfiguration.MaximumSize.ToString());
                 return true;
             }
             return false;
@@ -645,16 +724,16 @@ namespace SolriTia.Logger.SDK
                 // Eleven separate changes, each of which may wait for the connection and send one
                 // packet. The result is true whenever the name exists, even if some changes were
                 // refused.
-                ChangeLogConfiguration(objLog, FileConfigurationProperty.AddFileToSameFolder, objNewConfiguration.AddFileToSameFolder.ToString());
-                ChangeLogConfiguration(objLog, FileConfigurationProperty.AddThread, objNewConfiguration.AddThread.ToString());
-                ChangeLogConfiguration(objLog, FileConfigurationProperty.AddTime, objNewConfiguration.AddTime.ToString());
+                ChangeLogConfiguration(objLog, FileConfigurationProperty.AutoAppend, objNewConfiguration.AutoAppend.ToString());
+                ChangeLogConfiguration(objLog, FileConfigurationProperty.BufferSize, objNewConfiguration.BufferSize.ToString());
+                ChangeLogConfiguration(objLog, FileConfigurationProperty.AutoSaveTimeOut, objNewConfiguration.AutoSaveTimeOut.ToString());
                 ChangeLogConfiguration(objLog, FileConfigurationProperty.FileExtension, objNewConfiguration.FileExtension.ToString());
-                ChangeLogConfiguration(objLog, FileConfigurationProperty.FileMaxSizeKB, objNewConfiguration.FileMaxSizeKB.ToString());
+                ChangeLogConfiguration(objLog, FileConfigurationProperty.FileMaxSize, objNewConfiguration.FileMaxSize.ToString());
                 ChangeLogConfiguration(objLog, FileConfigurationProperty.FileName, objNewConfiguration.FileName.ToString());
                 ChangeLogConfiguration(objLog, FileConfigurationProperty.FolderPath, objNewConfiguration.FolderPath.ToString());
                 ChangeLogConfiguration(objLog, FileConfigurationProperty.HeaderFile, objNewConfiguration.HeaderFile.ToString());
                 ChangeLogConfiguration(objLog, FileConfigurationProperty.Level, objNewConfiguration.Level.ToString());
-                ChangeLogConfiguration(objLog, FileConfigurationProperty.MaxNumberLogFiles, objNewConfiguration.MaxNumberLogFiles.ToString());
+                ChangeLogConfiguration(objLog, FileConfigurationProperty.MaximumFiles, objNewConfiguration.MaximumFiles.ToString());
                 ChangeLogConfiguration(objLog, FileConfigurationProperty.MessageFormat, objNewConfiguration.MessageFormat.ToString());
                 return true;
             }
@@ -741,6 +820,42 @@ namespace SolriTia.Logger.SDK
             return false;
         }
 
+        /// <summary>
+        /// The event log counterpart of the file log change above.
+        /// </summary>
+        internal static bool ChangeLogConfiguration(IOLog objLog, WindowsConfigurationProperty enumProperty, string strNewValue)
+        {
+            try
+            {
+                string strError = string.Empty;
+                if (objLog.objWindowsConfiguration.ChangeProperty(enumProperty, strNewValue, out strError))
+                {
+                    if (enumProperty == WindowsConfigurationProperty.Level)
+                    {
+                        ChangeEventLevel(objLog, (MessageType)Enum.Parse(typeof(MessageType), strNewValue));
+                    }
+                    else if (bIsInitialized)
+                    {
+                        while (objLog.enumConnectionStatus == ConnectionStatus.IsConnecting) System.Threading.Thread.Sleep(30);
+                        if (objLog.enumConnectionStatus == ConnectionStatus.Conneted)
+                        {
+                            SendData(objLog, GetChangeEventConfiguration(enumProperty, strNewValue));
+                        }
+                    }
+                    return true;
+                }
+                else
+                {
+                    ExternalLog(objLog, "Unable to change the event log configuration. Error: " + strError);
+                }
+            }
+            catch (Exception ex)
+            {
+                ExternalLog(objLog, "Unable to change the event log configuration. Error: " + ex.Message);
+            }
+            return false;
+        }
+
         private static byte[] GetChangeFileConfiguration(FileConfigurationProperty enumProperty, string strNewValue)
         {
             // Example: FileName with the value "app" gives
@@ -812,6 +927,31 @@ namespace SolriTia.Logger.SDK
                         " because the log don't have any configuration. You must send a log configuration first.");
                     return false;
                 }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The event log counterpart of ChangeLogLevel.
+        /// </summary>
+        internal static bool ChangeEventLevel(IOLog objLog, MessageType enumNewLevel)
+        {
+            if (!bIsInitialized) return false;
+            while (objLog.enumConnectionStatus == ConnectionStatus.IsConnecting) System.Threading.Thread.Sleep(30);
+            if (objLog.enumConnectionStatus == ConnectionStatus.Conneted)
+            {
+                SendData(objLog, GetChangeEventLevel(enumNewLevel));
+                objLog.objWindowsConfiguration.Level = enumNewLevel;
+            }
+            else if (objLog.bIsAutoInitialized && objLog.objWindowsConfiguration != null)
+            {
+                objLog.objWindowsConfiguration.Level = enumNewLevel;
+            }
+            else
+            {
+                ExternalLog(objLog, "Unable to change the event level " +
+                    " because the log don't have any configuration. You must send a log configuration first.");
+                return false;
             }
             return true;
         }
@@ -890,6 +1030,63 @@ namespace SolriTia.Logger.SDK
             {
                 ExternalLog(objLog, "Connect Failed! Error: " + ex.Message);
             }
+        }
+
+        /// <summary>
+        /// On success the service receives the program identification and the configurations,
+        /// then replies are read. On failure the log falls back to its core loggers.
+        /// </summary>
+        private static void OnConnect(IAsyncResult objAsyncResult)
+        {
+            Socket objSocket = (Socket)objAsyncResult.AsyncState;
+            IOLog objLog = dicAllLogs[dicPortLogNameMapping[objSocket.Handle.ToString()]];
+            try
+            {
+                objSocket.EndConnect(objAsyncResult);
+                SendData(objLog, GetBytes(GetProgramParamters(objLog.strLogName)));
+                SendData(objLog, GetBytes(GetConfiguration(objLog.objFileConfiguration)));
+                if (objLog.objWindowsConfiguration != null)
+                {
+                    SendData(objLog, GetBytes(GetConfiguration(objLog.objWindowsConfiguration)));
+                }
+                objLog.enumConnectionStatus = ConnectionStatus.Conneted;
+                SetupRecieveCallback(objSocket);
+            }
+            catch (Exception ex)
+            {
+                ExternalLog(objLog, "Connect Failed! Error: " + ex.Message);
+                InitializeTheFileLog(objLog, objLog.objFileConfiguration);
+                InitializeTheWindowsLog(objLog, objLog.objWindowsConfiguration);
+                objLog.enumConnectionStatus = ConnectionStatus.NotConnected;
+            }
+        }
+
+        private static void SendData(IOLog objLog, byte[] arrData)
+        {
+            try
+            {
+                objLog.objSocket.Send(arrData);
+            }
+            catch (Exception ex)
+            {
+                ExternalLog(objLog, "Send Data Failed! Error: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Hands a reply of the service, or a problem of the log, to the user application.
+        /// </summary>
+        private static void ExternalLog(IOLog objLog, string strMessage)
+        {
+            if (objLog != null && objLog.objUserApplication != null)
+            {
+                objLog.objUserApplication.OnReciveLogNotification(strMessage);
+            }
+        }
+
+        internal void LogInternal(string strMessage)
+        {
+            ExternalLog(this, strMessage);
         }
 
         /// <summary>
@@ -1035,7 +1232,7 @@ namespace SolriTia.Logger.SDK
             if (objLog.objCoreWindowsLogger == null)
             {
                 objLog.objCoreWindowsLogger = new CoreWindowsEventLog(objLog);
-                objLog.objCoreWindowsLogger.InitializeLog(objConfiguration);
+                objLog.objCoreWindowsLogger.Initialize(objConfiguration);
                 // Combined with OR so that a log stays auto-initialized once either core logger
                 // has initialized. This flag lets ChangeLogLevel accept a new level while the log
                 // is not connected.
@@ -1047,8 +1244,8 @@ namespace SolriTia.Logger.SDK
         {
             if (objLog.objCoreFileLogger == null)
             {
-                objLog.objCoreFileLogger = new CoreFileLog(objLog);
-                objLog.objCoreFileLogger.InitializeLog(objConfiguration);
+                objLog.objCoreFileLogger = new FileLog(objLog);
+                objLog.objCoreFileLogger.Initialize(objConfiguration);
                 objLog.bIsAutoInitialized = objLog.bIsAutoInitialized || objLog.objCoreFileLogger.IsInitialized;
             }
         }

@@ -12,12 +12,12 @@ namespace SolriTia.Logger.Service
         {
             // Types above the configured level are more detailed and get dropped; with no
             // configuration every message is written.
-            if (config != null && type > config.MessageType)
+            if (config != null && type > config.Level)
             {
                 return;
             }
 
-            internalLog.Log(strSource, strMsg, type, 0, (DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
+            internalLog.TraceLog(strSource, strMsg, type, 0, (DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")));
         }
 
         public static void Release()
