@@ -275,7 +275,7 @@ namespace SolriTia.Logger.SDK
                 string strError;
                 StringBuilder objInformation = new StringBuilder();
                 objInformation.AppendLine("Application: " + System.Diagnostics.Process.GetCurrentProcess().ProcessName);
-                objInformation.AppendLine("Machine: " + MachineMethods.GetMachineName() + (MachineMethods.IsSystem64() ? " (64-bit)" : "") + " " + Environment.OSVersion);
+                objInformation.AppendLine("Machine: " + MachineMethods.GetMachineName() + (Environment.Is64BitOperatingSystem ? " (64-bit)" : "") + " " + Environment.OSVersion);
                 objInformation.AppendLine("CPU: " + MachineMethods.GetMachineCPU(out strError));
                 objInformation.AppendLine("RAM: " + MachineMethods.GetMachineRAM(out strError));
                 objInformation.AppendLine("HDD: " + MachineMethods.GetMachineHDD(out strError));

@@ -68,36 +68,27 @@ namespace SolriTia.Logger.SDK
         public int MaximumFiles { get { return nbrMaxFileLog; } set { nbrMaxFileLog = value; } }
 
         /// <summary>
-        /// Sets one property from its text form; a value that does not parse leaves the property
-        /// unchanged and returns false with the reason.
+        /// Sets one property from its text form; a value that does not parse throws.
         /// </summary>
         internal bool ChangeProperty(FileConfigurationProperty enumProperty, string strNewValue, out string strError)
         {
             strError = string.Empty;
-            try
+            switch (enumProperty)
             {
-                switch (enumProperty)
-                {
-                    case FileConfigurationProperty.Level: Level = (MessageType)Enum.Parse(typeof(MessageType), strNewValue); break;
-                    case FileConfigurationProperty.FileName: FileName = strNewValue; break;
-                    case FileConfigurationProperty.HeaderFile: HeaderFile = strNewValue; break;
-                    case FileConfigurationProperty.MessageFormat: MessageFormat = strNewValue; break;
-                    case FileConfigurationProperty.FileExtension: FileExtension = strNewValue; break;
-                    case FileConfigurationProperty.FolderPath: FolderPath = strNewValue; break;
-                    case FileConfigurationProperty.FileMaxSize: FileMaxSize = long.Parse(strNewValue); break;
-                    case FileConfigurationProperty.BufferSize: BufferSize = int.Parse(strNewValue); break;
-                    case FileConfigurationProperty.AutoSaveTimeOut: AutoSaveTimeOut = int.Parse(strNewValue); break;
-                    case FileConfigurationProperty.AutoAppend: AutoAppend = bool.Parse(strNewValue); break;
-                    case FileConfigurationProperty.MaximumFiles: MaximumFiles = int.Parse(strNewValue); break;
-                    default: strError = "Unknown property " + enumProperty; return false;
-                }
-                return true;
+                case FileConfigurationProperty.Level: Level = (MessageType)Enum.Parse(typeof(MessageType), strNewValue); break;
+                case FileConfigurationProperty.FileName: FileName = strNewValue; break;
+                case FileConfigurationProperty.HeaderFile: HeaderFile = strNewValue; break;
+                case FileConfigurationProperty.MessageFormat: MessageFormat = strNewValue; break;
+                case FileConfigurationProperty.FileExtension: FileExtension = strNewValue; break;
+                case FileConfigurationProperty.FolderPath: FolderPath = strNewValue; break;
+                case FileConfigurationProperty.FileMaxSize: FileMaxSize = long.Parse(strNewValue); break;
+                case FileConfigurationProperty.BufferSize: BufferSize = int.Parse(strNewValue); break;
+                case FileConfigurationProperty.AutoSaveTimeOut: AutoSaveTimeOut = int.Parse(strNewValue); break;
+                case FileConfigurationProperty.AutoAppend: AutoAppend = bool.Parse(strNewValue); break;
+                case FileConfigurationProperty.MaximumFiles: MaximumFiles = int.Parse(strNewValue); break;
+                default: strError = "Unknown property " + enumProperty; return false;
             }
-            catch (Exception ex)
-            {
-                strError = ex.Message;
-                return false;
-            }
+            return true;
         }
 
         internal override string GetLConfigurationMessage()
@@ -125,30 +116,21 @@ namespace SolriTia.Logger.SDK
         public long MaximumSize { get; set; }
 
         /// <summary>
-        /// Sets one property from its text form; a value that does not parse leaves the property
-        /// unchanged and returns false with the reason.
+        /// Sets one property from its text form; a value that does not parse throws.
         /// </summary>
         internal bool ChangeProperty(WindowsConfigurationProperty enumProperty, string strNewValue, out string strError)
         {
             strError = string.Empty;
-            try
+            switch (enumProperty)
             {
-                switch (enumProperty)
-                {
-                    case WindowsConfigurationProperty.Level: Level = (MessageType)Enum.Parse(typeof(MessageType), strNewValue); break;
-                    case WindowsConfigurationProperty.LogName: LogName = strNewValue; break;
-                    case WindowsConfigurationProperty.MachineName: MachineName = strNewValue; break;
-                    case WindowsConfigurationProperty.RetentionDay: RetentionDay = int.Parse(strNewValue); break;
-                    case WindowsConfigurationProperty.MaximumSize: MaximumSize = long.Parse(strNewValue); break;
-                    default: strError = "Unknown property " + enumProperty; return false;
-                }
-                return true;
+                case WindowsConfigurationProperty.Level: Level = (MessageType)Enum.Parse(typeof(MessageType), strNewValue); break;
+                case WindowsConfigurationProperty.LogName: LogName = strNewValue; break;
+                case WindowsConfigurationProperty.MachineName: MachineName = strNewValue; break;
+                case WindowsConfigurationProperty.RetentionDay: RetentionDay = int.Parse(strNewValue); break;
+                case WindowsConfigurationProperty.MaximumSize: MaximumSize = long.Parse(strNewValue); break;
+                default: strError = "Unknown property " + enumProperty; return false;
             }
-            catch (Exception ex)
-            {
-                strError = ex.Message;
-                return false;
-            }
+            return true;
         }
 
         internal override string GetLConfigurationMessage()
