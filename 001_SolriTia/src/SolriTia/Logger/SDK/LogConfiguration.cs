@@ -58,7 +58,7 @@ namespace SolriTia.Logger.SDK
         public long FileMaxSize { get { return (long)(dMxMbSizeFile / 1024); } set { dMxMbSizeFile = value * 1024.0; } }
         public int BufferSize { get { return nbrBufferSize; } set { nbrBufferSize = value; } }
         /// <summary>
-        /// The wait before buffered messages are saved to the file.
+        /// The wait in milliseconds before buffered messages are saved to the file.
         /// </summary>
         public int AutoSaveTimeOut { get { return nbrSecondValue; } set { nbrSecondValue = value; } }
         public bool AutoAppend { get { return bAutoAppend; } set { bAutoAppend = value; } }
