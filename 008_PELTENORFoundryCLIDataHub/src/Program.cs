@@ -34,9 +34,9 @@ public class Program
 
         app.Configure(config =>
         {
-            // ProcessPath can be null, in which case help text falls back to the fixed executable
-            // name.
-            var appName = System.IO.Path.GetFileName(Environment.ProcessPath ?? "QWDataHub.CLI.exe");
+            // The help names the program's own file: under Mono the process is the runtime, so
+            // ProcessPath would name mono.
+            var appName = System.IO.Path.GetFileName(typeof(Program).Assembly.Location);
             config.SetApplicationName(appName);
             config.AddCommand<ListDataHubsCommand>("list")
                 .WithDescription("List all configured DataHub instances");

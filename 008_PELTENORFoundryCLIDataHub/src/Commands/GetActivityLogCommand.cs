@@ -67,9 +67,7 @@ public class GetActivityLogCommand : AsyncCommand<GetActivityLogCommand.Settings
 
             if (!result.IsSuccess)
             {
-                // result.Error is not escaped, so brackets in the error text are treated as
-                // markup.
-                AnsiConsole.MarkupLine($"[red]Error: {result.Error}[/]");
+                AnsiConsole.MarkupLine($"[red]Error: {Markup.Escape(result.Error ?? string.Empty)}[/]");
                 return 1;
             }
 

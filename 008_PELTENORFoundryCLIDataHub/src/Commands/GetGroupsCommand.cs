@@ -68,7 +68,7 @@ public class GetGroupsCommand : AsyncCommand<GetGroupsCommand.Settings>
             // read.
             if (!result.IsSuccess)
             {
-                AnsiConsole.MarkupLine($"[red]Error: {result.Error}[/]");
+                AnsiConsole.MarkupLine($"[red]Error: {Markup.Escape(result.Error ?? string.Empty)}[/]");
                 return 1;
             }
 

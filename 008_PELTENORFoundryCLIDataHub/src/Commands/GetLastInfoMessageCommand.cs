@@ -59,7 +59,7 @@ public class GetLastInfoMessageCommand : AsyncCommand<GetLastInfoMessageCommand.
 
             if (!result.IsSuccess)
             {
-                AnsiConsole.MarkupLine($"[red]Error: {result.Error}[/]");
+                AnsiConsole.MarkupLine($"[red]Error: {Markup.Escape(result.Error ?? string.Empty)}[/]");
                 return 1;
             }
 

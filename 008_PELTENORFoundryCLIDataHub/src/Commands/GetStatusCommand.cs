@@ -59,7 +59,7 @@ public class GetStatusCommand : AsyncCommand<GetStatusCommand.Settings>
 
             if (!result.IsSuccess)
             {
-                AnsiConsole.MarkupLine($"[red]Error: {result.Error}[/]");
+                AnsiConsole.MarkupLine($"[red]Error: {Markup.Escape(result.Error ?? string.Empty)}[/]");
                 return 1;
             }
 

@@ -77,7 +77,7 @@ public class GetTagsCommand : AsyncCommand<GetTagsCommand.Settings>
             // catch block below does not see it.
             if (!result.IsSuccess)
             {
-                AnsiConsole.MarkupLine($"[red]Error: {result.Error}[/]");
+                AnsiConsole.MarkupLine($"[red]Error: {Markup.Escape(result.Error ?? string.Empty)}[/]");
                 return 1;
             }
 
@@ -128,9 +128,7 @@ public class GetTagsCommand : AsyncCommand<GetTagsCommand.Settings>
         }
         catch (Exception ex)
         {
-            // The exception text is not escaped, so square brackets in a message can break markup
-            // rendering.
-            AnsiConsole.MarkupLine($"[red]Error retrieving tags: {ex.Message}[/]");
+            AnsiConsole.MarkupLine($"[red]Error retrieving tags: {Markup.Escape(ex.Message)}[/]");
             return 1;
         }
     }

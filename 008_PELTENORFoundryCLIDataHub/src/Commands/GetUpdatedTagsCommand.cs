@@ -69,7 +69,7 @@ public class GetUpdatedTagsCommand : AsyncCommand<GetUpdatedTagsCommand.Settings
 
             if (!result.IsSuccess)
             {
-                AnsiConsole.MarkupLine($"[red]Error: {result.Error}[/]");
+                AnsiConsole.MarkupLine($"[red]Error: {Markup.Escape(result.Error ?? string.Empty)}[/]");
                 return 1;
             }
 
@@ -119,7 +119,7 @@ public class GetUpdatedTagsCommand : AsyncCommand<GetUpdatedTagsCommand.Settings
         }
         catch (Exception ex)
         {
-            AnsiConsole.MarkupLine($"[red]Error retrieving updated tags: {ex.Message}[/]");
+            AnsiConsole.MarkupLine($"[red]Error retrieving updated tags: {Markup.Escape(ex.Message)}[/]");
             return 1;
         }
     }

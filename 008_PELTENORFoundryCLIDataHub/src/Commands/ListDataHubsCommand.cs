@@ -59,12 +59,11 @@ public class ListDataHubsCommand : Command<ListDataHubsCommand.Settings>
 
                 foreach (var endpoint in endpoints)
                 {
-                    // Values are passed as markup strings, so brackets in a name or address would
-                    // be read as markup.
+                    // Values are escaped, so brackets in a name or address show as text.
                     table.AddRow(
-                        endpoint.Name,
-                        endpoint.Address,
-                        endpoint.EncodingName ?? "UTF8 (default)");
+                        Markup.Escape(endpoint.Name),
+                        Markup.Escape(endpoint.Address),
+                        Markup.Escape(endpoint.EncodingName ?? "UTF8 (default)"));
                 }
 
                 AnsiConsole.Write(table);
@@ -74,7 +73,7 @@ public class ListDataHubsCommand : Command<ListDataHubsCommand.Settings>
         }
         catch (Exception ex)
         {
-            AnsiConsole.MarkupLine($"[red]Error listing DataHub instances: {ex.Message}[/]");
+            AnsiConsole.MarkupLine($"[red]Error listing DataHub instances: {Markup.Escape(ex.Message)}[/]");
             return 1;
         }
     }

@@ -11,7 +11,7 @@ internal static class OutputWriterFactory
     public static TextWriter Create(string? filePath)
     {
         if (string.IsNullOrWhiteSpace(filePath))
-            return new StreamWriter(Console.OpenStandardOutput(), Console.OutputEncoding, bufferSize: -1, leaveOpen: true);
+            return new StreamWriter(Console.OpenStandardOutput(), Console.OutputEncoding, bufferSize: 4096, leaveOpen: true);
 
         try
         {

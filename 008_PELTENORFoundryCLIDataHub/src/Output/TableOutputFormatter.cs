@@ -39,17 +39,16 @@ public class TableOutputFormatter
                 _ => "white"
             };
 
-            // Tag fields go into the table unescaped, so a value containing square brackets is
-            // read as Spectre markup.
+            // Tag fields are escaped, so square brackets in them show as text.
             table.AddRow(
-                tag.Alias,
-                tag.GroupName,
-                tag.Address,
-                tag.Description,
-                tag.Value,
+                Markup.Escape(tag.Alias),
+                Markup.Escape(tag.GroupName),
+                Markup.Escape(tag.Address),
+                Markup.Escape(tag.Description),
+                Markup.Escape(tag.Value),
                 $"[{qualityColor}]{tag.Quality}[/]",
                 tag.LastUpdatedAt.ToString("yyyy-MM-dd HH:mm:ss"),
-                tag.DataHubTagAddress
+                Markup.Escape(tag.DataHubTagAddress)
             );
         }
 
@@ -78,11 +77,11 @@ public class TableOutputFormatter
         {
             table.AddRow(
                 log.TimeStamp.ToString("yyyy-MM-dd HH:mm:ss"),
-                log.IPAddress,
-                log.Source,
-                log.Command,
-                log.Parameter,
-                log.Result
+                Markup.Escape(log.IPAddress),
+                Markup.Escape(log.Source),
+                Markup.Escape(log.Command),
+                Markup.Escape(log.Parameter),
+                Markup.Escape(log.Result)
             );
         }
 
@@ -92,9 +91,8 @@ public class TableOutputFormatter
 
     public void WriteInfoMessage(string message)
     {
-        // The message is passed to Panel as markup text, so brackets in it are interpreted by
-        // Spectre.
-        AnsiConsole.Write(new Panel(message)
+        // The message is escaped, so brackets in it show as text.
+        AnsiConsole.Write(new Panel(Markup.Escape(message))
             .Header("[bold]Last Info Message[/]")
             .BorderColor(Color.Green)
             .Border(BoxBorder.Rounded)
@@ -146,10 +144,10 @@ public class TableOutputFormatter
             // Count and UpdateRate are converted with ToString because AddRow takes strings;
             // UpdateRate is shown in milliseconds per the column header.
             table.AddRow(
-                group.GroupName,
-                group.GroupType,
-                group.TopicName,
-                group.Server,
+                Markup.Escape(group.GroupName),
+                Markup.Escape(group.GroupType),
+                Markup.Escape(group.TopicName),
+                Markup.Escape(group.Server),
                 group.Count.ToString(),
                 group.UpdateRate.ToString(),
                 $"[{enabledColor}]{(group.Enabled ? "Yes" : "No")}[/]"

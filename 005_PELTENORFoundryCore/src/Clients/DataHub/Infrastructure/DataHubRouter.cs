@@ -126,7 +126,7 @@ public sealed class DataHubRouter : IDataHubRouter
 
             // Determine encoding name (use UTF-8 if not specified)
             var encodingName = string.IsNullOrWhiteSpace(ep.EncodingName)
-                ? Encoding.UTF8.EncodingName
+                ? Encoding.UTF8.WebName
                 : ep.EncodingName;
 
             if(!dict.TryAdd(ep.Name, new DataHubEndpoint(ep.Name, uri, encodingName)))

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using PELTENOR.Foundry.Core.Clients.DataHub.Infrastructure;
 using PELTENOR.Foundry.Core.Clients.DataHub.Tags.Models;
 using PELTENOR.Foundry.Core.Shared.Diagnostics.Logging;
-using PELTENOR.Foundry.Core.Shared.Exceptions;
 using PELTENOR.Foundry.Core.Shared.Primitives;
 
 namespace PELTENOR.Foundry.Core.Clients.DataHub.Tags.Queries;
@@ -65,7 +64,7 @@ public class GetTagsQuery
     /// </exception>
     public async Task<OperationResult<IReadOnlyList<DataHubTagDTO>>> GetTagsAsync(Options options, CancellationToken ct)
     {
-        _logger.LogTraceWithCaller("DataHub: {DataHubName}", options.DataHubName);
+        _logger.LogTraceWithCaller("DataHub: {DataHubName}", [options.DataHubName]);
 
         Validate(options);
 
@@ -79,7 +78,7 @@ public class GetTagsQuery
             // failed result's message from being null.
             var errorMessage = dataHubResult.Error ?? "Unable to connect";
 
-            _logger.LogErrorWithCaller("(DataHub: {DataHubName}) {Error}", options.DataHubName, errorMessage);
+            _logger.LogErrorWithCaller("(DataHub: {DataHubName}) {Error}", [options.DataHubName, errorMessage]);
 
             return OperationResult<IReadOnlyList<DataHubTagDTO>>.Failure(errorMessage);
         }
@@ -97,7 +96,7 @@ public class GetTagsQuery
             if (string.IsNullOrEmpty(options.GroupName))
             {
                 _logger.LogTraceWithCaller("Retrieving all tags from DataHub: {DataHubName}", 
-                    options.DataHubName);
+                    [options.DataHubName]);
 
                 // ConfigureAwait(false) keeps the continuation off any captured synchronization
                 // context, so callers that block on the task do not deadlock.
@@ -106,7 +105,7 @@ public class GetTagsQuery
             else
             {
                 _logger.LogTraceWithCaller("Retrieving tags from group '{GroupName}' in DataHub: {DataHubName}",
-                    options.GroupName, options.DataHubName);
+                    [options.GroupName, options.DataHubName]);
 
                 tags = await dataHub.GetTagGroupItemsAsync(options.GroupName, ct).ConfigureAwait(false);
             }
@@ -117,8 +116,8 @@ public class GetTagsQuery
         {
             // The full exception, stack trace included, goes only to the log, and the caller gets
             // just its message.
-            _logger.LogErrorWithCaller(ex, "(DataHub: {DataHubName}) Failed to retrieve tags: {ErrorMessage}",
-                options.DataHubName, ex.Message);
+            _logger.LogErrorWithCaller("(DataHub: {DataHubName}) Failed to retrieve tags: {ErrorMessage}",
+                ex, [options.DataHubName, ex.Message]);
 
             return OperationResult<IReadOnlyList<DataHubTagDTO>>.Failure(ex.Message);
         }

@@ -118,7 +118,7 @@ public static class SerilogLoggerFactory
             .Enrich.WithProcessId()
             .Enrich.WithProcessName()
             .Enrich.WithUserName()
-            .WriteTo.Logger(lc => lc.Filter.ByExcluding("@Level <> 'Error' and @Level <> 'Fatal'")
+            .WriteTo.Logger(lc => lc.Filter.ByExcluding("@l in ['Error', 'Fatal']")
                 .WriteTo.File(logDir + "/" + options.Application + "-.log",
                     global::Serilog.Events.LogEventLevel.Verbose,
                     TRACING_OUTPUT_TEMPLATE,

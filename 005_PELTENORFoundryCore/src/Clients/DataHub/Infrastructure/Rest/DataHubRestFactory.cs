@@ -1,0 +1,10 @@
+namespace PELTENOR.Foundry.Core.Clients.DataHub.Infrastructure.Rest;
+
+/// <summary>
+/// Creates the REST DataHub client of an <c>http(s)://</c> endpoint.
+/// </summary>
+public sealed class DataHubRestFactory : IDataHubRestFactory
+{
+    public IDataHub Create(DataHubEndpoint endpoint) =>
+        throw new NotSupportedException($"The REST DataHub client is not available for '{endpoint.Name}'.");
+}
