@@ -1,0 +1,52 @@
+using System.Text.Json;
+using Xunit;
+
+namespace Tests.Cli;
+
+public class ListCommandTests
+{
+    [Fact]
+    public void Help_names_the_cli_and_all_commands()
+    {
+        using var cli = new CliRunner(null);
+
+        var (exitCode, output) = cli.Run("--help");
+
+        Assert.Equal(0, exitCode);
+        Assert.Contains("QWDataHub.CLI.exe [OPTIONS] <COMMAND>", output);
+        foreach (var command in new[] { "list", "get-tags", "get-updated-tags", "get-groups", "get-activity-log",
+                     "get-last-info-message", "get-status", "service" })
+        {
+            Assert.Contains(command, output);
+        }
+    }
+
+    [Fact]
+    public void List_without_settings_file_prints_notice()
+    {
+        using var cli = new CliRunner(null);
+
+        var (exitCode, output) = cli.Run("list");
+
+        Assert.Equal(0, exitCode);
+        Assert.Contains("No DataHub instances configured.", output);
+    }
+
+    [Fact]
+    public void List_shows_the_configured_endpoints_as_table_and_json()
+    {
+        using var cli = new CliRunner(CliRunner.MockSettings);
+
+        var (exitCode, table) = cli.Run("list");
+        Assert.Equal(0, exitCode);
+        Assert.Contains("Mock1", table);
+        Assert.Contains("mock://other", table);
+        Assert.Contains("UTF8 (default)", table);
+
+        (exitCode, var json) = cli.Run("list", "-f", "json");
+        Assert.Equal(0, exitCode);
+        var endpoints = JsonDocument.Parse(json).RootElement;
+        Assert.Equal(["Mock1", "Other"], endpoints.EnumerateArray().Select(e => e.GetProperty("name").GetString()));
+        Assert.Equal("windows-1252", endpoints[1].GetProperty("encodingName").GetString());
+    }
+}
