@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Opc.Ua;
+using Opc.Ua.Client;
 
 namespace SolriTia.Opc.Ua.Client
 {
@@ -61,8 +63,8 @@ namespace SolriTia.Opc.Ua.Client
                 out results,
                 out diagnosticInfos);
 
-            ToolkitUtilities.ValidateResult(results, browsePaths);
-            ToolkitUtilities.ValidateDiagnosticInfos(diagnosticInfos, browsePaths);
+            ClientBase.ValidateResponse(results, browsePaths);
+            ClientBase.ValidateDiagnosticInfos(diagnosticInfos, browsePaths);
 
             // These standard NodeIds are used as a fallback if the server doesn't provide the HistoryServerCapabilities object.
             NodeId aggregateFunctionsObjectId = ObjectIds.Server_ServerCapabilities_AggregateFunctions;

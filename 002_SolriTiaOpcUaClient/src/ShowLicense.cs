@@ -1,4 +1,4 @@
-namespace SolriTia.Opc.Ua.Client
+namespace Opc.Ua.Client
 {
     internal class ShowLicense
     {
@@ -39,15 +39,15 @@ namespace SolriTia.Opc.Ua.Client
 
 namespace StreamCodec {
     internal sealed class ObjectTypeNodeCast {
-        internal static SolriTia.Opc.Ua.ObjectTypeNode TryCast(object value) {
+        internal static Opc.Ua.ObjectTypeNode TryCast(object value) {
             // "as" returns null both for a null input and for an object of another type, so a null
             // result cannot tell the two apart.
-            return value as SolriTia.Opc.Ua.ObjectTypeNode;
+            return value as Opc.Ua.ObjectTypeNode;
         }
     }
     internal sealed class VariableTypeNodeCast {
-        internal static SolriTia.Opc.Ua.VariableTypeNode TryCast(object value) {
-            return value as SolriTia.Opc.Ua.VariableTypeNode;
+        internal static Opc.Ua.VariableTypeNode TryCast(object value) {
+            return value as Opc.Ua.VariableTypeNode;
         }
     }
     internal sealed class ByteJaggedArrayFactory {
@@ -66,7 +66,7 @@ namespace StreamCodec {
     }
     internal sealed class EventFilterTypeHandle {
         internal static System.RuntimeTypeHandle GetTypeHandle() {
-            return typeof(SolriTia.Opc.Ua.EventFilter).TypeHandle;
+            return typeof(Opc.Ua.EventFilter).TypeHandle;
         }
     }
     internal sealed class OpCodeArrayFactory {
@@ -82,12 +82,12 @@ namespace StreamCodec {
         }
     }
     internal sealed class MonitoredItemNotificationCast {
-        internal static SolriTia.Opc.Ua.MonitoredItemNotification TryCast(object value) {
-            return value as SolriTia.Opc.Ua.MonitoredItemNotification;
+        internal static Opc.Ua.MonitoredItemNotification TryCast(object value) {
+            return value as Opc.Ua.MonitoredItemNotification;
         }
     }
     internal sealed class DataValueArrayLength {
-        internal static nuint GetLength(SolriTia.Opc.Ua.DataValue[] array) {
+        internal static nuint GetLength(Opc.Ua.DataValue[] array) {
             return (nuint)array.Length;
         }
     }
@@ -104,18 +104,18 @@ namespace StreamCodec {
         }
     }
     internal sealed class SubscriptionAcknowledgementCollectionCast {
-        internal static SolriTia.Opc.Ua.SubscriptionAcknowledgementCollection Cast(object value) {
-            return (SolriTia.Opc.Ua.SubscriptionAcknowledgementCollection)value;
+        internal static Opc.Ua.SubscriptionAcknowledgementCollection Cast(object value) {
+            return (Opc.Ua.SubscriptionAcknowledgementCollection)value;
         }
     }
     internal sealed class ArgumentCollectionTypeHandle {
         internal static System.RuntimeTypeHandle GetTypeHandle() {
-            return typeof(SolriTia.Opc.Ua.ArgumentCollection).TypeHandle;
+            return typeof(Opc.Ua.ArgumentCollection).TypeHandle;
         }
     }
     internal sealed class EncodeableCast {
-        internal static SolriTia.Opc.Ua.IEncodeable TryCast(object value) {
-            return value as SolriTia.Opc.Ua.IEncodeable;
+        internal static Opc.Ua.IEncodeable TryCast(object value) {
+            return value as Opc.Ua.IEncodeable;
         }
     }
     internal sealed class ObjectArrayFactory {
@@ -125,8 +125,8 @@ namespace StreamCodec {
         }
     }
     internal sealed class SessionTaskAwaiterReset {
-        internal static void Reset(ref System.Runtime.CompilerServices.TaskAwaiter<SolriTia.Opc.Ua.Client.Session> awaiter) {
-            awaiter = default(System.Runtime.CompilerServices.TaskAwaiter<SolriTia.Opc.Ua.Client.Session>);
+        internal static void Reset(ref System.Runtime.CompilerServices.TaskAwaiter<Opc.Ua.Client.Session> awaiter) {
+            awaiter = default(System.Runtime.CompilerServices.TaskAwaiter<Opc.Ua.Client.Session>);
         }
     }
     internal sealed class ByteArrayCast {
@@ -135,9 +135,9 @@ namespace StreamCodec {
         }
     }
     internal sealed class DataValueArrayFactory {
-        internal static SolriTia.Opc.Ua.DataValue[] CreateArray(int length) {
+        internal static Opc.Ua.DataValue[] CreateArray(int length) {
             // Elements start null, so callers must fill each DataValue before use.
-            return new SolriTia.Opc.Ua.DataValue[length];
+            return new Opc.Ua.DataValue[length];
         }
     }
     internal sealed class UIntArrayTypeHandle {
@@ -147,11 +147,11 @@ namespace StreamCodec {
     }
     internal sealed class NodeIdTypeHandle {
         internal static System.RuntimeTypeHandle GetTypeHandle() {
-            return typeof(SolriTia.Opc.Ua.NodeId).TypeHandle;
+            return typeof(Opc.Ua.NodeId).TypeHandle;
         }
     }
     internal sealed class ExtensionObjectArrayLength {
-        internal static nuint GetLength(SolriTia.Opc.Ua.ExtensionObject[] array) {
+        internal static nuint GetLength(Opc.Ua.ExtensionObject[] array) {
             return (nuint)array.Length;
         }
     }
@@ -161,18 +161,18 @@ namespace StreamCodec {
         }
     }
     internal sealed class SubscriptionStateChangedHandlerCast {
-        internal static SolriTia.Opc.Ua.Client.SubscriptionStateChangedEventHandler Cast(object value) {
-            return (SolriTia.Opc.Ua.Client.SubscriptionStateChangedEventHandler)value;
+        internal static Opc.Ua.Client.SubscriptionStateChangedEventHandler Cast(object value) {
+            return (Opc.Ua.Client.SubscriptionStateChangedEventHandler)value;
         }
     }
     internal sealed class ExtensionObjectArrayCast {
-        internal static SolriTia.Opc.Ua.ExtensionObject[] TryCast(object value) {
-            return value as SolriTia.Opc.Ua.ExtensionObject[];
+        internal static Opc.Ua.ExtensionObject[] TryCast(object value) {
+            return value as Opc.Ua.ExtensionObject[];
         }
     }
     internal sealed class EventNotificationListCast {
-        internal static SolriTia.Opc.Ua.EventNotificationList TryCast(object value) {
-            return value as SolriTia.Opc.Ua.EventNotificationList;
+        internal static Opc.Ua.EventNotificationList TryCast(object value) {
+            return value as Opc.Ua.EventNotificationList;
         }
     }
     internal sealed class StringConcatenator {
@@ -193,8 +193,8 @@ namespace StreamCodec {
         }
     }
     internal sealed class EventFieldListCast {
-        internal static SolriTia.Opc.Ua.EventFieldList TryCast(object value) {
-            return value as SolriTia.Opc.Ua.EventFieldList;
+        internal static Opc.Ua.EventFieldList TryCast(object value) {
+            return value as Opc.Ua.EventFieldList;
         }
     }
     internal sealed class ByteArrayFactory {
@@ -210,8 +210,8 @@ namespace StreamCodec {
         }
     }
     internal sealed class ServiceResultExceptionCast {
-        internal static SolriTia.Opc.Ua.ServiceResultException Cast(object value) {
-            return (SolriTia.Opc.Ua.ServiceResultException)value;
+        internal static Opc.Ua.ServiceResultException Cast(object value) {
+            return (Opc.Ua.ServiceResultException)value;
         }
     }
 }

@@ -68,7 +68,7 @@ namespace SolriTia.Opc.Ua.Client
                strError = String.Format("An error occurred when trying to read modified. Exception : {0}", ex);
             }
             // The error is logged here and then rethrown, so callers still receive the exception.
-            IOL.Log.WriteLogBegin(IOL.MessageType.ERROR, strError);
+            WriteLog(IOL.MessageType.Error, strError);
 
             throw ex;
          }
@@ -123,7 +123,7 @@ namespace SolriTia.Opc.Ua.Client
             {
                strError = String.Format("An error occurred when trying to read modified. Exception : {0}", ex);
             }
-            IOL.Log.WriteLogBegin(IOL.MessageType.ERROR, strError);
+            WriteLog(IOL.MessageType.Error, strError);
 
             throw ex;
          }
@@ -167,7 +167,7 @@ namespace SolriTia.Opc.Ua.Client
          catch (Exception ex)
          {
             string strError = String.Format("An error occurred when trying to read at time. Exception : {0}", ex);
-            IOL.Log.WriteLogBegin(IOL.MessageType.ERROR, strError);
+            WriteLog(IOL.MessageType.Error, strError);
 
             throw ex;
          }

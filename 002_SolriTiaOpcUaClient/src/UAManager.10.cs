@@ -265,7 +265,7 @@ namespace SolriTia.Opc.Ua.Client
             catch (Exception exAssignCert)
             {
                 string strException = Utils.Format("Failed to assign a certificate. Exception : {0}", ExceptionMessage(exAssignCert));
-                Log(strException, MessageType.Info);
+                WriteLog(MessageType.Inform, strException);
                 //Return specific status codes here based on existing condition.
                 if ((exAssignCert as ServiceResultException) != null)
                 {
@@ -294,7 +294,7 @@ namespace SolriTia.Opc.Ua.Client
             catch (Exception exTrustCert)
             {
                 string strException = Utils.Format("An error occurred when trying to trust a certificate. Exception : {0}", ExceptionMessage(exTrustCert));
-                Log(strException, MessageType.Info);
+                WriteLog(MessageType.Inform, strException);
                 //Return specific status codes here based on existing condition.
                 if ((exTrustCert as ServiceResultException) != null)
                 {
@@ -319,7 +319,7 @@ namespace SolriTia.Opc.Ua.Client
             catch (Exception exRejectCert)
             {
                 string strException = Utils.Format("An error occurred when trying to trust a certificate. Exception : {0}", ExceptionMessage(exRejectCert));
-                Log(strException, MessageType.Info);
+                WriteLog(MessageType.Inform, strException);
                 //Return specific status codes here based on existing condition.
                 if ((exRejectCert as ServiceResultException) != null)
                 {
@@ -328,6 +328,52 @@ namespace SolriTia.Opc.Ua.Client
                 return (uint)0x80000000;
             }
 
+        }
+
+        /// <summary>
+        /// Saves the certificate in the store; false when that fails.
+        /// </summary>
+        private bool SaveCertificate(ICertificateStore store, X509Certificate2 certificate)
+        {
+            try
+            {
+                store.Add(certificate, String.Empty).Wait();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                WriteLog(MessageType.Error, "Failed to save the certificate. Exception : " + ExceptionMessage(ex));
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Moves the certificate to the trusted peer certificates.
+        /// </summary>
+        private Task MoveCertificate(ApplicationConfiguration configuration, X509Certificate2 certificate)
+        {
+            return configuration.SecurityConfiguration.TrustedPeerCertificates.OpenStore().Add(certificate, null);
+        }
+
+        /// <summary>
+        /// The exception's message followed by those of its inner exceptions.
+        /// </summary>
+        private static string ExceptionMessage(Exception exception)
+        {
+            string strMessage = exception.Message;
+            for (Exception inner = exception.InnerException; inner != null; inner = inner.InnerException)
+            {
+                strMessage += " " + inner.Message;
+            }
+            return strMessage;
+        }
+
+        /// <summary>
+        /// Sets the period of the configuration saves; the toolkit schedules none, so there is
+        /// nothing to change.
+        /// </summary>
+        private void SaveConfigTimer(int iPeriod)
+        {
         }
 
         /// <summary>

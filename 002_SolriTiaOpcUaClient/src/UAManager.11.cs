@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using Opc.Ua;
+using Opc.Ua.Client;
 
 namespace SolriTia.Opc.Ua.Client
 {

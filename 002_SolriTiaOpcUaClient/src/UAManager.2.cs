@@ -2,7 +2,8 @@ using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections.Generic;
 using SolriTia.Logger.SDK;
-using SolriTia.Opc.Ua;
+using Opc.Ua;
+using Opc.Ua.Client;
 
 namespace SolriTia.Opc.Ua.Client
 {
@@ -31,7 +32,7 @@ namespace SolriTia.Opc.Ua.Client
         {
             // A preferred length of -1 lets the API allocate a buffer large enough for all
             // entries. A null server name means the local computer.
-            if (NativeMethods.NetServerEnum(null, 100, ref pBuf, -1, out read, out total, SV_TYPE_WORKSTATION | SV_TYPE_SERVER, null, out resume) == 0)
+            if (NetServerEnum(null, 100, ref pBuf, -1, out read, out total, SV_TYPE_WORKSTATION | SV_TYPE_SERVER, null, out resume) == 0)
             {
                 // The address must be computed at the process pointer width. Entry i starts at
                 // pBuf + i * sizeof_SERVER_INFO_100, so entry 2 sits two strides past pBuf.
@@ -65,7 +66,7 @@ namespace SolriTia.Opc.Ua.Client
         catch (Exception exc)
         {
             string msg = string.Format("Failed to browse the local network. Exception: {0}", exc.Message);
-            UAUtils.OntraceMsgHost(MessageType.Error, msg);
+            WriteLog(MessageType.Error, msg);
             lstHosts = DiscoveredUrls;
 
             if (exc is ServiceResultException)
@@ -78,7 +79,7 @@ namespace SolriTia.Opc.Ua.Client
         finally
         {
             // Runs on both paths, after every name has been copied into managed strings.
-            NativeMethods.NetApiBufferFree(pBuf);
+            NetApiBufferFree(pBuf);
         }
 
       lstHosts = DiscoveredUrls;
@@ -136,7 +137,7 @@ namespace SolriTia.Opc.Ua.Client
       catch (Exception exc)
       {
         string msg = string.Format("Failed to get the endpoints. Exception: {0}", exc.Message);
-        UAUtils.OntraceMsgHost(MessageType.Error, msg);
+        WriteLog(MessageType.Error, msg);
         lstDiscoveredUrls = DiscoveredUrls;
 
         if (exc is ServiceResultException)
@@ -195,7 +196,7 @@ namespace SolriTia.Opc.Ua.Client
         catch (Exception exc)
         {
           string msg = string.Format("Failed to get the endpoints scheme. Exception: {0}", exc.Message);
-          UAUtils.OntraceMsgHost(MessageType.Error, msg);
+          WriteLog(MessageType.Error, msg);
           lstEndpointsScheme = discoveredEndpoints;
 
           if (exc is ServiceResultException)
@@ -221,7 +222,7 @@ namespace SolriTia.Opc.Ua.Client
 
       catch (Exception exc)
       {
-       UAUtils.OntraceMsgHost(MessageType.Error, "Get session failed. Exception : " + exc.Message);
+       WriteLog(MessageType.Error, "Get session failed. Exception : " + exc.Message);
        return null;
       }
     }
@@ -238,7 +239,7 @@ namespace SolriTia.Opc.Ua.Client
 		X509Certificate2 UntrustedCertificate = null;
 		objServerCertificateToTrust = UntrustedCertificate;
 		objSession = null;
-		bool useSecurity = GUIINIFilesManager._attGUIGonfigFile.config.useSecurity;
+		bool useSecurity = GUIINIFilesManager._attGUIGonfigFile.config.SecurityEnabled;
 
 			try
 			{                
@@ -247,7 +248,7 @@ namespace SolriTia.Opc.Ua.Client
 				EndpointConfiguration endpointConfiguration = EndpointConfiguration.Create(config);
                 // Any value other than "binary", compared case-insensitively, turns binary
                 // encoding off. A null value throws here and ends in the fixed error code.
-                if (objUAServer.BinaryEncode.ToLower().Equals("binary"))
+                if (objUAServer.MessageEncoding.ToLower().Equals("binary"))
                 {
                    endpointConfiguration.UseBinaryEncoding = true;
                 }
@@ -257,11 +258,11 @@ namespace SolriTia.Opc.Ua.Client
                 }
 				// Blocks on the asynchronous certificate lookup.
 				X509Certificate2 clientCertificate = config.SecurityConfiguration.ApplicationCertificate.Find(true).Result;
-				UserIdentityType UserType = objUAServer.ConnectionType;
+				UserIdentityType UserType = objUAServer.UserIdentity;
 				IUserIdentity identity;
 				if (UserType.Equals(UserIdentityType.UserName))
 				{
-					identity = new UserIdentity(objUAServer.UserName, objUAServer.Password);
+					identity = new UserIdentity(objUAServer.UserName, objUAServer.UserPassword);
 
 					UserTokenPolicy userIdentity = new UserTokenPolicy(UserTokenType.UserName);
 					UserTokenType enumValue;
@@ -289,13 +290,13 @@ namespace SolriTia.Opc.Ua.Client
 				}
 				else
 				{
-					UserType = objUAServer.ConnectionType;
+					UserType = objUAServer.UserIdentity;
 					if (UserType.Equals(UserIdentityType.Certificate))
 					{
                      CertificateIdentifier certificateIdentifier = new CertificateIdentifier();
                      certificateIdentifier.StoreType="Directory";
                      X509Certificate2 X509Cert = null;
-                     X509Cert = CertificateStoreIdentifier.LoadCertificate(objUAServer.CertificateStorePath, objUAServer.CertificateSubject, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.MachineKeySet);
+                     X509Cert = CertificateStoreIdentifier.LoadCertificate(objUAServer.CertificationPath, objUAServer.CertificationPassword, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.MachineKeySet);
 
                      if(X509Cert == null)
                      {
@@ -389,11 +390,11 @@ namespace SolriTia.Opc.Ua.Client
 				// The inner message is appended only when it adds text the outer message lacks.
 				if (exc.InnerException == null || exc.Message.Equals(exc.InnerException.Message))
     {
-     UAUtils.OntraceMsgHost(MessageType.Error, "Session creation failed. Exception : " + exc.Message);
+     WriteLog(MessageType.Error, "Session creation failed. Exception : " + exc.Message);
     }                
     else
     {
-     UAUtils.OntraceMsgHost(MessageType.Error, "Session creation failed. Exception : " + exc.Message + "\r\n Inner Exception : " + exc.InnerException.Message);
+     WriteLog(MessageType.Error, "Session creation failed. Exception : " + exc.Message + "\r\n Inner Exception : " + exc.InnerException.Message);
     }
 
 					objSession = null;

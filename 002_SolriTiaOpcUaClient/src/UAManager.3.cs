@@ -35,12 +35,12 @@ namespace SolriTia.Opc.Ua.Client
             try
             {
                 ApplicationConfiguration configuration = m_configuration;
-                EndpointDescription serverEndpointObject = objUAServer.GetServerEndPoint(bSecurity);
+                EndpointDescription serverEndpointObject = UAUtils.SelectClosestEndpoint(objUAServer, bSecurity);
                 EndpointConfiguration endpointConfigurationObject = EndpointConfiguration.Create(configuration);
 
                 // Only "binary", in any letter case, turns binary encoding on; any other value
                 // turns it off, and a null value throws and ends as the generic failure code.
-                if (objUAServer.IdentityTokenPolicy.ToLower().Equals("binary"))
+                if (objUAServer.MessageEncoding.ToLower().Equals("binary"))
                 {
                     endpointConfigurationObject.UseBinaryEncoding = true;
                 }
@@ -57,9 +57,9 @@ namespace SolriTia.Opc.Ua.Client
                 IUserIdentity userIdentity;
 
                 // check the user identity type
-                if (objUAServer.IdentityToken.Equals(UserIdentityType.UserName))
+                if (objUAServer.UserIdentity.Equals(UserIdentityType.UserName))
                 {
-                    userIdentity = new UserIdentity(objUAServer.UserName, objUAServer.PassWord);
+                    userIdentity = new UserIdentity(objUAServer.UserName, objUAServer.UserPassword);
                     UserTokenPolicy policy = new UserTokenPolicy(UserTokenType.UserName);
                     bool bavailable = false;
                     // If the endpoint does not list a UserName token policy, one is appended so
@@ -76,15 +76,14 @@ namespace SolriTia.Opc.Ua.Client
                     if (!bavailable)
                         serverEndpointObject.UserIdentityTokens.Add(policy);
                 }
-                else if (objUAServer.IdentityToken.Equals(UserIdentityType.Certificate))
+                else if (objUAServer.UserIdentity.Equals(UserIdentityType.Certificate))
                 {
                     CertificateIdentifier certificateIdentifier = new CertificateIdentifier();
                     certificateIdentifier.StoreType = "Directory";
 
-                    // Thumbprint is passed where this constructor expects a certificate file path
-                    // and opened with CertificatePassword; the private key goes to the machine key
+                    // The certificate file is opened with its password; the private key goes to the machine key
                     // set and stays exportable.
-                    X509Certificate2 userCertificate = new X509Certificate2(objUAServer.Thumbprint, objUAServer.CertificatePassword, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.MachineKeySet);
+                    X509Certificate2 userCertificate = new X509Certificate2(objUAServer.CertificationPath, objUAServer.CertificationPassword, X509KeyStorageFlags.Exportable | X509KeyStorageFlags.MachineKeySet);
 
                     if (userCertificate == null)
                     {
@@ -148,7 +147,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
 
                 // set the default diagnostic masks.
-                session.DiagnosticsMasks = DiagnosticsMasks.All;
+                session.ReturnDiagnostics = DiagnosticsMasks.All;
 
                 // attach notification handler.
                 session.KeepAlive += new KeepAliveEventHandler(Session_KeepAlive);
@@ -175,11 +174,11 @@ namespace SolriTia.Opc.Ua.Client
                 // The inner message is logged only when it differs from the outer one.
                 if (ex.InnerException == null || ex.Message.Equals(ex.InnerException.Message))
                 {
-                    LoggerAPI.LogManager.Instance.LogMessage(MessageType.Information, "Session creation failed. Exception : " + ex.Message);
+                    WriteLog(MessageType.Inform, "Session creation failed. Exception : " + ex.Message);
                 }
                 else
                 {
-                    LoggerAPI.LogManager.Instance.LogMessage(MessageType.Information, "Session creation failed. Exception : " + ex.Message + "\r\n Inner Exception : " + ex.InnerException.Message);
+                    WriteLog(MessageType.Inform, "Session creation failed. Exception : " + ex.Message + "\r\n Inner Exception : " + ex.InnerException.Message);
                 }
 
                 objSession = null;            
@@ -311,7 +310,7 @@ namespace SolriTia.Opc.Ua.Client
             catch(Exception e)
             {
                 string message = Utils.Format("Failed to close the session. Exception: {0}",e.Message);
-                LoggerAPI.LogManager.Instance.LogMessage(MessageType.Information, message);
+                WriteLog(MessageType.Inform, message);
                 if (e is ServiceResultException)
                 {
                     return (uint)(((ServiceResultException)(e)).StatusCode);
@@ -435,7 +434,7 @@ namespace SolriTia.Opc.Ua.Client
             catch (Exception e)
             {
                 string message = Utils.Format("Failed to set the root view. Exception : {0}", e.Message);
-                LoggerAPI.LogManager.Instance.LogMessage(MessageType.Information, message);
+                WriteLog(MessageType.Inform, message);
                 objReferenceDescription = null;
                 if (e is ServiceResultException)
                 {
@@ -509,7 +508,7 @@ namespace SolriTia.Opc.Ua.Client
             {
                 // Errors are logged and reported as a null reference, so the public SetRoot still
                 // returns 0.
-                LoggerAPI.LogManager.Instance.LogMessage(MessageType.Information, e.Message);
+                WriteLog(MessageType.Inform, e.Message);
                 return (ReferenceDescription)null;
             }
         }

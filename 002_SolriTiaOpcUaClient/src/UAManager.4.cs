@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SolriTia.Logger.SDK;
+using Opc.Ua;
+using Opc.Ua.Client;
 
 namespace SolriTia.Opc.Ua.Client
 {
@@ -125,7 +127,7 @@ namespace SolriTia.Opc.Ua.Client
             {
                 string strErrorMessage = string.Format("Failed to browse the children. Exception : {0}", ex);
 
-                WindowsServiceLogger.WriteToLogFile(MessageType.error, strErrorMessage);
+                WriteLog(MessageType.Error, strErrorMessage);
 
                 objReferenceDescriptionCollection = null;
 
@@ -226,7 +228,7 @@ namespace SolriTia.Opc.Ua.Client
             {
                 string strErrorMessage = string.Format("Failed to browse the children. Exception : {0}", ex);
 
-                WindowsServiceLogger.WriteToLogFile(MessageType.error, strErrorMessage);
+                WriteLog(MessageType.Error, strErrorMessage);
 
                 objReferenceDescriptionCollection = null;
                 yArrContinuationPoint = null;
@@ -262,7 +264,7 @@ namespace SolriTia.Opc.Ua.Client
                     out yArrContinuationPoint, 
                 out objReferenceDescriptionCollectionChild);
 
-                WindowsServiceLogger.WriteToLogFile(MessageType.information, "Browse next succeeded");
+                WriteLog(MessageType.Inform, "Browse next succeeded");
                 
                 objReferenceDescriptionCollection = objReferenceDescriptionCollectionChild;
 
@@ -273,7 +275,7 @@ namespace SolriTia.Opc.Ua.Client
             {
                 string strErrorMessage = string.Format("Failed to browse the children. Exception : {0}", ex);
 
-                WindowsServiceLogger.WriteToLogFile(MessageType.error, strErrorMessage);
+                WriteLog(MessageType.Error, strErrorMessage);
 
                 objReferenceDescriptionCollection = null;
 
@@ -311,11 +313,11 @@ namespace SolriTia.Opc.Ua.Client
             {
                 string strErrorMessage = string.Format("An error occurred when trying to read the item value. Exception : {0}", ex);
 
-                WindowsServiceLogger.WriteToLogFile(MessageType.error, strErrorMessage);
+                WriteLog(MessageType.Error, strErrorMessage);
 
                 objDataValue = null;
 
-                if (ex.InnerException != null)
+                if (ex is ServiceResultException)
                 {
                     return ((ServiceResultException)ex).StatusCode;
                 }
@@ -364,7 +366,7 @@ namespace SolriTia.Opc.Ua.Client
             }
             catch (Exception exception)
             {
-                WindowsServiceLogger.WriteToLogFile(MessageType.error, "An error occurred when trying to read the item values. Exception: " + exception);
+                WriteLog(MessageType.Error, "An error occurred when trying to read the item values. Exception: " + exception);
                 throw exception;
             }
         }
@@ -413,10 +415,10 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     if (StatusCode.IsBad(objStatusCode))
                     {
-                        WindowsServiceLogger.WriteToLogFile(MessageType.error, "NodeId:" + strNodeId + " ,StatusCode:" + objStatusCode);
+                        WriteLog(MessageType.Error, "NodeId:" + strNodeId + " ,StatusCode:" + objStatusCode);
                     }                                      
 
-                    return ((ServiceResultException)ex).StatusCode;
+                    return ex is ServiceResultException ? ((ServiceResultException)ex).StatusCode : 0x80000000;
                 }
 
                 // The caller's DataValue is changed in place and is the object sent to the server.
@@ -445,12 +447,12 @@ namespace SolriTia.Opc.Ua.Client
 
                 if (StatusCode.IsGood(objStatusCodeCollection[0]))
                 {
-                    WindowsServiceLogger.WriteToLogFile(MessageType.information, "Write operation of the variable [" + strNodeId + "] succeeded.");
+                    WriteLog(MessageType.Inform, "Write operation of the variable [" + strNodeId + "] succeeded.");
                 }
                 else
                 {
                     var strErrorMessage = string.Format("An error occurred when trying to write a value. Exception : {0}", objStatusCodeCollection[0]);
-                    WindowsServiceLogger.WriteToLogFile(MessageType.error, strErrorMessage);
+                    WriteLog(MessageType.Error, strErrorMessage);
                 }
 
                 // This is the per-item write status from the server. 0 is Good.
@@ -460,9 +462,9 @@ namespace SolriTia.Opc.Ua.Client
             {
                 string strErrorMessage = string.Format("An error occurred when trying to write a value. Exception : {0}", ex);
 
-                WindowsServiceLogger.WriteToLogFile(MessageType.error, strErrorMessage);
+                WriteLog(MessageType.Error, strErrorMessage);
 
-                if (ex.InnerException != null)
+                if (ex is ServiceResultException)
                 {
                     return ((ServiceResultException)ex).StatusCode;
                 }

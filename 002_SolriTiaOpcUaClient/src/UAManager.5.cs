@@ -24,7 +24,7 @@ namespace SolriTia.Opc.Ua.Client
             {
                 if (!bExpired)
                 {
-                    UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Error, "The runtime demo expired. Feel free to run the application again for a new runtime demo period.");
+                    WriteLog(MessageType.Error, "The runtime demo expired. Feel free to run the application again for a new runtime demo period.");
                 }
                 /* Write the values to the server, returning the result for each operation.*/
                 Session session = (Session)SessionList[strSessionName];
@@ -78,14 +78,14 @@ namespace SolriTia.Opc.Ua.Client
                 // Only success is logged here; a failing code is returned without a log entry.
                 if (StatusCode.IsGood(results[0]))
                 {
-                    UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Information, "Write operation of the variable [" + strNodeId + "] succeeded.");
+                    WriteLog(MessageType.Inform, "Write operation of the variable [" + strNodeId + "] succeeded.");
                 }
                 return ConvertReturnStatusCode(results[0]);
             }
             catch (Exception e)
             {
                 string strLogMessage = "An error occurred when trying to write a value. Exception : " + e.Message;
-                UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Error, strLogMessage);
+                WriteLog(MessageType.Error, strLogMessage);
                 // A ServiceResultException carries the server's own status code, which is returned
                 // unchanged.
                 if (e as ServiceResultException != null)
@@ -149,14 +149,14 @@ namespace SolriTia.Opc.Ua.Client
                     }
                     catch (Exception ex)
                     {
-                        UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Error, "An error occurred when trying to write a value. The item has bad quality and cannot accept write operations.");
+                        WriteLog(MessageType.Error, "An error occurred when trying to write a value. The item has bad quality and cannot accept write operations.");
                         // The call returns here before any write is sent.
-                        return ((ServiceResultException)ex).StatusCode;
+                        return ex is ServiceResultException ? ((ServiceResultException)ex).StatusCode : 0x80000000;
                     }
                 }
                 catch (Exception ex)
                 {
-                    UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Error, "An error occurred when trying to write a value. Exception :" + ex);
+                    WriteLog(MessageType.Error, "An error occurred when trying to write a value. Exception :" + ex);
                 }
                 #endregion
                 #region Prepare value to write
@@ -184,19 +184,19 @@ namespace SolriTia.Opc.Ua.Client
                 // Both outcomes are logged, unlike in WriteValueT.
                 if (StatusCode.IsGood(results[0]))
                 {
-                    UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Information, "Write operation of the variable [" + strNodeId + "] succeeded.");
+                    WriteLog(MessageType.Inform, "Write operation of the variable [" + strNodeId + "] succeeded.");
                 }
                 else
                 {
                     string strLogMessage = string.Format("An error occurred when trying to write a value. Exception : {0}", results[0]);
-                    UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Error, strLogMessage);
+                    WriteLog(MessageType.Error, strLogMessage);
                 }
                 return ConvertReturnStatusCode(results[0]);
             }
             catch (Exception e)
             {
                 String strLogMessage = string.Format("An error occurred when trying to write a value. Exception : {0}", e.Message);
-                UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Error, strLogMessage);
+                WriteLog(MessageType.Error, strLogMessage);
                 if (e as ServiceResultException != null)
                 {
                     return ((ServiceResultException)e).StatusCode;
@@ -264,7 +264,7 @@ namespace SolriTia.Opc.Ua.Client
                     catch (Exception ex)
                     {
                         // A failed conversion is logged, and the node is still added to the batch.
-                        UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Error, "WriteValues :: The following error occurred while trying to read the value : " + ex.Message);
+                        WriteLog(MessageType.Error, "WriteValues :: The following error occurred while trying to read the value : " + ex.Message);
                     }
 
                     //prepare value to write
@@ -313,7 +313,7 @@ namespace SolriTia.Opc.Ua.Client
             }
             catch (Exception e)
             {
-                UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Error, "The following error occurred while trying to writes values : " + e.Message);
+                WriteLog(MessageType.Error, "The following error occurred while trying to writes values : " + e.Message);
                 // When the batch request fails, the caller gets the exception instead of a list of
                 // codes.
                 throw e;
@@ -344,9 +344,17 @@ namespace SolriTia.Opc.Ua.Client
             }
             catch (Exception e)
             {
-                UASubscription.UAAlarms.ReportApplicationEvent(MessageType.Error, "An error occurred when trying to get the subscription. Exception: " + e.Message);
+                WriteLog(MessageType.Error, "An error occurred when trying to get the subscription. Exception: " + e.Message);
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The status code as the uint the write methods return.
+        /// </summary>
+        private uint ConvertReturnStatusCode(StatusCode statusCode)
+        {
+            return statusCode.Code;
         }
 
     } // End UAManager class

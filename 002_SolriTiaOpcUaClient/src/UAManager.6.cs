@@ -51,7 +51,7 @@ namespace SolriTia.Opc.Ua.Client
 
                     string strMessage = string.Format("A new subscription with the following properties: [ Display Name: {0}, Publishing Interval: {1}, Keep Alive Count: {2}, Lifetime Count: {3}, Max Notifications Per Publish: {4}, Priority: {5}, PublishingEnabled: {6} ] was successfully created.", subscription.DisplayName, subscription.PublishingInterval, subscription.KeepAliveCount, subscription.LifetimeCount, subscription.MaxNotificationsPerPublish, subscription.Priority, subscription.PublishingEnabled);
 
-                    IMessageLogger.WriteMessage(MessageType.Info, strMessage);
+                    WriteLog(MessageType.Inform, strMessage);
                 }
 
                 return (uint) StatusCodes.Good;
@@ -59,7 +59,7 @@ namespace SolriTia.Opc.Ua.Client
             }
             catch (Exception ex)
             {
-                IMessageLogger.WriteMessage(MessageType.Error, "An error occurred when trying to create the subscription. Exception: " + ex);
+                WriteLog(MessageType.Error, "An error occurred when trying to create the subscription. Exception: " + ex);
 
                 // A ServiceResultException carries the server's own status code, which is passed
                 // back unchanged; every other exception, including a failed cast or an unknown
@@ -157,14 +157,14 @@ namespace SolriTia.Opc.Ua.Client
 
                 // ResolvedNodeId is read after ApplyChanges, so the log shows the node as resolved
                 // at that point.
-                IMessageLogger.WriteMessage(MessageType.Info, "Subscribe to monitoreditem " + monitoredItem.ResolvedNodeId);
+                WriteLog(MessageType.Inform, "Subscribe to monitoreditem " + monitoredItem.ResolvedNodeId);
 
 
                 return results[0];
             }
             catch (Exception ex)
             {
-                IMessageLogger.WriteMessage(MessageType.Error, "An error occurred when trying to create the monitored item. Exception: " + ex);
+                WriteLog(MessageType.Error, "An error occurred when trying to create the monitored item. Exception: " + ex);
 
                 ServiceResultException serviceResultException = ex as ServiceResultException;
 
@@ -206,13 +206,13 @@ namespace SolriTia.Opc.Ua.Client
 
                 ((Subscription)objSubscription).ApplyChanges(out results);
 
-                IMessageLogger.WriteMessage(MessageType.Info, "Subscribe to monitoreditem " + monitoredItem.ResolvedNodeId);
+                WriteLog(MessageType.Inform, "Subscribe to monitoreditem " + monitoredItem.ResolvedNodeId);
 
                 return results[0];
             }
             catch (Exception ex)
             {
-                IMessageLogger.WriteMessage(MessageType.Error, "An error occurred when trying to create the monitored item. Exception: " + ex);
+                WriteLog(MessageType.Error, "An error occurred when trying to create the monitored item. Exception: " + ex);
 
                 ServiceResultException serviceResultException = ex as ServiceResultException;
 
@@ -254,13 +254,13 @@ namespace SolriTia.Opc.Ua.Client
 
                 ((Subscription)objSubscription).ApplyChanges(out results);
 
-                IMessageLogger.WriteMessage(MessageType.Info, "Subscribe to monitoreditem " + monitoredItem.ResolvedNodeId);
+                WriteLog(MessageType.Inform, "Subscribe to monitoreditem " + monitoredItem.ResolvedNodeId);
 
                 return results[0];
             }
             catch (Exception ex)
             {
-                IMessageLogger.WriteMessage(MessageType.Error, "An error occurred when trying to create the monitored item. Exception: " + ex);
+                WriteLog(MessageType.Error, "An error occurred when trying to create the monitored item. Exception: " + ex);
 
                 ServiceResultException serviceResultException = ex as ServiceResultException;
 

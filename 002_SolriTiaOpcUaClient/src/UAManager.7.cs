@@ -1,6 +1,7 @@
 using SolriTia.Logger.SDK;
 using SolriTia.Opc.Ua.Client;
-using SolriTia.Opc.Ua.Core;
+using Opc.Ua;
+using Opc.Ua.Client;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace SolriTia.Opc.Ua.Client
         /// <param name="lstReferenceDescription"></param>
         /// <param name="objSubscription"></param>
         /// <returns> List containing the response from each createMonitoredItem</returns>        
-        public List<uint> CreateMonitoredItems(List<ReferenceDescription> lstReferenceDescription, ref SolriTia.Opc.Ua.Client.Subscription objSubscription, List<bool> bUseDataChangeFilter = null, List<DataChangeFilter> _filters = null)
+        public List<uint> CreateMonitoredItems(List<ReferenceDescription> lstReferenceDescription, ref Subscription objSubscription, List<bool> bUseDataChangeFilter = null, List<DataChangeFilter> _filters = null)
         {
             List<uint> lstStatusCode = new List<uint>();
 
@@ -65,13 +66,13 @@ namespace SolriTia.Opc.Ua.Client
                 objSubscription.AddItems(lstMonitoredItems);
                 objSubscription.ApplyChanges(out lstStatusCode);
                 // check if the item has been created.
-                if (lstStatusCode[0] != SolriTia.Opc.Ua.Core.StatusCodes.Good)
+                if (lstStatusCode[0] != StatusCodes.Good)
                 {
                     // Items the server refused are logged with their error and taken out of the
                     // subscription, so they are not tracked below.
                     List<MonitoredItem> lstFailedIitems = lstMonitoredItems.Where(item => item.Created == false).ToList();
                     foreach (MonitoredItem item in lstFailedIitems)
-                        Logger.SDK.Logger.AddMessage(SolriTia.Logger.SDK.MessageType.Error, string.Format("An error occurred when trying to create the monitored item {0}. Exception:{1}", item.DisplayName, item.Status.Error.StatusCode.ToString()));
+                        WriteLog(SolriTia.Logger.SDK.MessageType.Error, string.Format("An error occurred when trying to create the monitored item {0}. Exception:{1}", item.DisplayName, item.Status.Error.StatusCode.ToString()));
                     objSubscription.RemoveItems(lstFailedIitems);
                 }
                 objSubscription.PublishingEnabled = true;
@@ -105,18 +106,18 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 // The count is the number of references passed in, including any removed above as
                 // failed.
-                Logger.SDK.Logger.AddMessage(SolriTia.Logger.SDK.MessageType.Info,
+                WriteLog(SolriTia.Logger.SDK.MessageType.Inform,
                     "Create Monitored Items succeeded. Count = " + lstReferenceDescription.Count());
             }
             catch (Exception ex)
             {
                 // On failure the returned list gets one more code: the server's code when the
                 // exception carries one, otherwise Bad.
-                Logger.SDK.Logger.AddMessage(SolriTia.Logger.SDK.MessageType.Error, "An error occurred when trying to create the monitored items. Exception: " + ex.Message);
+                WriteLog(SolriTia.Logger.SDK.MessageType.Error, "An error occurred when trying to create the monitored items. Exception: " + ex.Message);
                 if (ex is ServiceResultException)
                     lstStatusCode.Add(((ServiceResultException)ex).StatusCode);
                 else
-                    lstStatusCode.Add(SolriTia.Opc.Ua.Core.StatusCodes.Bad);
+                    lstStatusCode.Add(StatusCodes.Bad);
             }
 
             return lstStatusCode;
@@ -133,7 +134,7 @@ namespace SolriTia.Opc.Ua.Client
             {
                 // The subscription is removed by display name from every dictionary stored under
                 // its session's name. An unknown session name throws and ends in Bad.
-                foreach (Dictionary<string, SolriTia.Opc.Ua.Client.Subscription> objSubDictionary in SubscriptionList[objSubscription.Session.SessionName])
+                foreach (Dictionary<string, Subscription> objSubDictionary in SubscriptionList[objSubscription.Session.SessionName])
                 {
                     if (objSubDictionary.ContainsKey(objSubscription.DisplayName))
                     {
@@ -141,7 +142,7 @@ namespace SolriTia.Opc.Ua.Client
                     }
                 }
                 bool isRemoved = objSubscription.Session.RemoveSubscription(objSubscription);
-                return SolriTia.Opc.Ua.Core.StatusCodes.Good;
+                return StatusCodes.Good;
             }
             catch (Exception ex)
             {
@@ -150,8 +151,8 @@ namespace SolriTia.Opc.Ua.Client
                 if (ex is ServiceResultException)
                     return ((ServiceResultException)ex).StatusCode;
                 else
-                    Logger.SDK.Logger.AddMessage(SolriTia.Logger.SDK.MessageType.Error, "An error occurred when trying to remove the subscription. Exception: " + ex.Message);
-                return SolriTia.Opc.Ua.Core.StatusCodes.Bad;
+                    WriteLog(SolriTia.Logger.SDK.MessageType.Error, "An error occurred when trying to remove the subscription. Exception: " + ex.Message);
+                return StatusCodes.Bad;
             }
         }
 
@@ -171,10 +172,10 @@ namespace SolriTia.Opc.Ua.Client
             }
             catch (Exception ex)
             {
-                Logger.SDK.Logger.AddMessage(SolriTia.Logger.SDK.MessageType.Error, "An error occurred when trying to Set Publishing Mode of the subscription. Exception: " + ex.Message);
+                WriteLog(SolriTia.Logger.SDK.MessageType.Error, "An error occurred when trying to Set Publishing Mode of the subscription. Exception: " + ex.Message);
                 if (ex is ServiceResultException)
                     return ((ServiceResultException)ex).StatusCode;
-                return SolriTia.Opc.Ua.Core.StatusCodes.Bad;
+                return StatusCodes.Bad;
             }
         }
 
@@ -214,12 +215,12 @@ namespace SolriTia.Opc.Ua.Client
                     statusCodesOfItempToRemove.Add(item.Status.Id);
                 }
 
-                var res = m_session.DeleteMonitoredItems(null, subscription.Id, statusCodesOfItempToRemove, out var results, out var diagnosticInfos);
+                var res = subscription.Session.DeleteMonitoredItems(null, subscription.Id, statusCodesOfItempToRemove, out var results, out var diagnosticInfos);
                 var statusCode = results[0];
 
                 if (StatusCode.IsGood(statusCode))
                 {
-                    Logger.SDK.Logger.AddMessage(SolriTia.Logger.SDK.MessageType.Info,
+                    WriteLog(SolriTia.Logger.SDK.MessageType.Inform,
                     "Delete Monitored Items succeeded. Count = " + lstReferenceDescriptionref.Count());
 
                     // Deleted items are removed from every tracked subscription, and a
@@ -245,7 +246,7 @@ namespace SolriTia.Opc.Ua.Client
                 if (ex is ServiceResultException)
                     return ((ServiceResultException)ex).StatusCode;
 
-                return SolriTia.Opc.Ua.Core.StatusCodes.Bad;
+                return StatusCodes.Bad;
             }
         }
 
@@ -262,9 +263,9 @@ namespace SolriTia.Opc.Ua.Client
                 // An unknown session name throws here, so the caller gets Bad and a null list.
                 Session objSession = (Session)SessionList[strSessionName];
                 List<string> lstAggregatefunct = new List<string>();
-                lstAggregatefunct = new AggregatesReader().GetSupportedAggregates(objSession);
+                lstAggregatefunct = new HDA_Aggregate().GetSupportedAggregates(objSession);
                 lstSupportedAggregates = lstAggregatefunct;
-                return SolriTia.Opc.Ua.Core.StatusCodes.Good;
+                return StatusCodes.Good;
             }
             catch (Exception ex)
             {
@@ -272,8 +273,8 @@ namespace SolriTia.Opc.Ua.Client
                 lstSupportedAggregates = null;
                 if (ex is ServiceResultException)
                     return ((ServiceResultException)ex).StatusCode;
-                Logger.SDK.Logger.AddMessage(SolriTia.Logger.SDK.MessageType.Error, "An error occurred when trying to get the supported aggregates. Exception: " + ex.Message);
-                return SolriTia.Opc.Ua.Core.StatusCodes.Bad;
+                WriteLog(SolriTia.Logger.SDK.MessageType.Error, "An error occurred when trying to get the supported aggregates. Exception: " + ex.Message);
+                return StatusCodes.Bad;
             }
         }
     }

@@ -4,7 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using SolriTia.Logger.SDK;
-using SolriTia.Opc.Ua.Client.Controls;
+using global::Opc.Ua;
+using global::Opc.Ua.Client;
 
 public partial class UAManager
 {
@@ -202,7 +203,7 @@ public partial class UAManager
             // The failure is logged and then passed on, so the out value is never returned on this
             // path.
             string strMessage = string.Format("An error occurred when trying to read processed. Exception : {0}", ex.ToString());
-            SolriTia.Opc.Ua.Client.Controls.Utilities.Trace(MessageType.Transient, strMessage);
+            WriteLog(MessageType.Debug, strMessage);
             throw ex;
         }
     }
@@ -308,7 +309,7 @@ public partial class UAManager
                 return ((ServiceResultException)(ex)).StatusCode;
             }
 
-            Utilities.Trace(MessageType.Transient, "An error occurred when trying to acknowledge the alarm. Exception: " + ex.ToString());
+            WriteLog(MessageType.Debug, "An error occurred when trying to acknowledge the alarm. Exception: " + ex.ToString());
             // 0x80000000 is the generic Bad status for failures that carry no status code of their
             // own.
             return 0x80000000;
@@ -343,7 +344,7 @@ public partial class UAManager
             {
                 return ((ServiceResultException)(ex)).StatusCode;
             }
-            Utilities.Trace(MessageType.Transient, "An error occurred when trying to acknowledge the alarm. Exception: " + ex.ToString());
+            WriteLog(MessageType.Debug, "An error occurred when trying to acknowledge the alarm. Exception: " + ex.ToString());
             return 0x80000000;
         }
     }

@@ -1,5 +1,6 @@
 using SolriTia.Logger.SDK;
-using SolriTia.Opc.Ua.Core;
+using Opc.Ua;
+using Opc.Ua.Client;
 using Newtonsoft.Json;
 using System;
 using System.Net.NetworkInformation;
@@ -12,12 +13,12 @@ namespace SolriTia.Opc.Ua.Client
         #region Private Functions
         void Session_KeepAlive(Session session, KeepAliveEventArgs e)
         {
-            // Resolve the stored instance for this session id; it may differ from the event's
+            // Resolve the stored instance for this session name; it may differ from the event's
             // session after a reconnect.
             m_session = null;
             if (session != null)
             {
-                m_session = SessionList[session.SessionId.ToString()] as Session;
+                m_session = SessionList[session.SessionName] as Session;
             }
             try
             {
@@ -46,7 +47,7 @@ namespace SolriTia.Opc.Ua.Client
                     {
                         if (m_session != session)
                         {
-                            SessionList[session.SessionId.ToString()] = m_session;
+                            SessionList[session.SessionName] = m_session;
                             m_session = session;
                         }
                         session.LastStatus = e.CurrentState;
@@ -86,10 +87,8 @@ namespace SolriTia.Opc.Ua.Client
                             m_ReconnectStarting(this, e);
                         }
                         m_reconnectHandler = new SessionReconnectHandler();
-                        // The reconnect period is scaled by 100 before being handed to the
-                        // handler, which takes milliseconds, so a stored period of 50 retries
-                        // every 5000 ms.
-                        m_reconnectHandler.BeginReconnect(m_session, m_reconnectPeriod * 100, new EventHandler(Server_ReconnectComplete));
+                        // The reconnect period is in milliseconds, as the handler takes it.
+                        m_reconnectHandler.BeginReconnect(m_session, m_reconnectPeriod, new EventHandler(Server_ReconnectComplete));
                     }
                     return;
                 }
@@ -115,11 +114,11 @@ namespace SolriTia.Opc.Ua.Client
         {
             add
             {
-                methodCalledHandler += value;
+                m_MethodCalled += value;
             }
             remove
             {
-                methodCalledHandler -= value;
+                m_MethodCalled -= value;
             }
         }
 
@@ -149,13 +148,13 @@ namespace SolriTia.Opc.Ua.Client
 
                 NodeId methodId = (NodeId)methodReference.NodeId;
                 NodeId objectId = (NodeId)methodParentReference.NodeId;
-                if (methodCalledHandler != null)
+                if (m_MethodCalled != null)
                 {
                     MethodCalledEventArgs arg = new MethodCalledEventArgs(session, objectId, methodId);
-                    methodCalledHandler(this, arg);
-                    // A subscriber can cancel the call by setting iReturn, giving the same status
+                    m_MethodCalled(this, arg);
+                    // A subscriber can cancel the call by setting Handled, giving the same status
                     // as a missing reference.
-                    if (arg.iReturn)
+                    if (arg.Handled)
                     {
                         outputArguments = null;
                         return 0x805C0000u;
@@ -164,7 +163,7 @@ namespace SolriTia.Opc.Ua.Client
 
                 // Input values are built from the caller's objects using the method node and the
                 // session.
-                VariantCollection ioInputArguments = FormArguments(session, methodId, objValues);
+                VariantCollection ioInputArguments = Update(session, methodId, objValues);
 
                 CallMethodRequest request = new CallMethodRequest();
                 request.ObjectId = objectId;
@@ -197,11 +196,11 @@ namespace SolriTia.Opc.Ua.Client
             }
             catch (Exception ex)
             {
-                // Any exception is logged as FATAL and reported as Bad with null outputs, so
+                // Any exception is logged as an error and reported as Bad with null outputs, so
                 // callers never see it thrown.
                 outputArguments = null;
                 string strError = "Call Method failed. Exception:" + ex.ToString();
-                MessageLog.LogMessage(MessageType.FATAL, strError);
+                WriteLog(MessageType.Error, strError);
                 return StatusCodes.Bad;
             }
 
@@ -328,7 +327,7 @@ namespace SolriTia.Opc.Ua.Client
             catch (Exception ex)
             {
                 string strError = "FetchInputArgumentForMethod failed. Exception:" + ex.ToString();
-                MessageLog.LogMessage(MessageType.FATAL, strError);
+                WriteLog(MessageType.Error, strError);
                 names = null;
                 desc = null;
                 dataypes = null;

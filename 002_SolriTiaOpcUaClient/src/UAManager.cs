@@ -12,6 +12,15 @@ using Opc.Ua.Configuration;
 using SolriTia.Logger.SDK;
 namespace SolriTia.Opc.Ua.Client
 {
+    /// <summary>
+    /// Called with the session whose server state changed, as the keep-alives report it.
+    /// </summary>
+    public delegate void ICloseSession(Session session);
+
+    /// <summary>
+    /// The views SetRoot starts browsing from.
+    /// </summary>
+    public enum BrowseViewType { All, Objects, Types, ObjectTypes, EventTypes, DataTypes, ReferenceTypes, Views }
 
     public partial class UAManager
     {
@@ -65,6 +74,66 @@ namespace SolriTia.Opc.Ua.Client
         [DllImport("Netapi32", SetLastError = true), System.Security.SuppressUnmanagedCodeSecurity]
         static extern int NetApiBufferFree(IntPtr pBuf);
 
+        [DllImport("License.dll", EntryPoint = "IUA", CallingConvention = CallingConvention.StdCall)]
+        static extern Int32 IUA();
+
+        [DllImport("License.dll", EntryPoint = "CheckIfRightUACustomerServer", CallingConvention = CallingConvention.StdCall)]
+        static extern Int32 CheckIfRightUACustomerServer();
+
+        [DllImport("License.dll", EntryPoint = "RefreshLicenseStatus", CallingConvention = CallingConvention.StdCall)]
+        static extern Int32 RefreshLicenseStatus();
+
+        /// <summary>
+        /// Frees the string LicenseInformations2 returned.
+        /// </summary>
+        [DllImport("kernel32.dll", EntryPoint = "LocalFree")]
+        static extern IntPtr Kern32APIHID(IntPtr hMem);
+
+        [DllImport("kernel32.dll")]
+        static extern Int32 GetCurrentProcessId();
+
+        [DllImport("user32.dll")]
+        static extern int GetSystemMetrics(int nIndex);
+
+        /// <summary>
+        /// Starts true: only the licence checks in the constructors set it false.
+        /// </summary>
+        private bool isValid = true;
+
+        /// <summary>
+        /// Whether License.dll validates the licence of this process.
+        /// </summary>
+        private bool CheckLicenseUA()
+        {
+            return LicenseValidation();
+        }
+
+        /// <summary>
+        /// Takes the licence key of the samples; it checks nothing.
+        /// </summary>
+        private void test(string strLicenseKey)
+        {
+        }
+
+        /// <summary>
+        /// Writes a line to the logger SDK's log under the toolkit's name.
+        /// </summary>
+        private static void WriteLog(MessageType enumMessageType, string strMessage)
+        {
+            IOLog.TraceLog("SolriTia.OpcUaNetClientToolkit", strMessage, enumMessageType);
+        }
+
+        /// <summary>
+        /// The toolkit's log configuration file is LogConfiguration.json beside the application;
+        /// the message says when it is missing.
+        /// </summary>
+        private bool GetLogConfigFileFullPath(out string sErrorMessage)
+        {
+            string strPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LogConfiguration.json");
+            sErrorMessage = File.Exists(strPath) ? string.Empty : "The log configuration file " + strPath + " is missing.";
+            return sErrorMessage.Length == 0;
+        }
+
         public UAManager()
         {                    
             try
@@ -92,18 +161,18 @@ namespace SolriTia.Opc.Ua.Client
                             {
                             if (isRegistered == true)
                             {
-                                WriteLog(MessageType.Information, "The License is valid.");
+                                WriteLog(MessageType.Inform, "The License is valid.");
                             }
                             else
                             {
-                                WriteLog(MessageType.Information, "The License is not registered.");
+                                WriteLog(MessageType.Inform, "The License is not registered.");
                                 if (myresult == 0)
                                 {
-                                    WriteLog(MessageType.Information, "The UA client toolkit is installed Demo.");
+                                    WriteLog(MessageType.Inform, "The UA client toolkit is installed Demo.");
                                     
                                         if (!myVal)
                                         {
-                                            WriteLog(MessageType.Information, "The License is not valid, please contact our customerservice@solritia.com");
+                                            WriteLog(MessageType.Inform, "The License is not valid, please contact our customerservice@solritia.com");
                                             isValid = false;
                                         }
                                         else
@@ -113,7 +182,7 @@ namespace SolriTia.Opc.Ua.Client
                                             // holds and myVal is true.
                                             if (!((licensevalueinUA != 1)))
                                             {
-                                                WriteLog(MessageType.Information, "The demo version is only valid for two hours time frames.");
+                                                WriteLog(MessageType.Inform, "The demo version is only valid for two hours time frames.");
                                                 // A thread made this way is a foreground thread by
                                                 // default. The process therefore stays alive until
                                                 // its 7,200,000 ms sleep finishes, even after other
@@ -125,8 +194,8 @@ namespace SolriTia.Opc.Ua.Client
                                 }
                                 else
                                 {
-                                    WriteLog(MessageType.Information, "The UA client toolkit is not installed.");
-                                    WriteLog(MessageType.Information, "The License is not valid, please contact our customerservice@solritia.com");
+                                    WriteLog(MessageType.Inform, "The UA client toolkit is not installed.");
+                                    WriteLog(MessageType.Inform, "The License is not valid, please contact our customerservice@solritia.com");
                                     isValid = false;
                                 }
                             }
@@ -135,16 +204,16 @@ namespace SolriTia.Opc.Ua.Client
                         {
                             if (isRegistered == true)
                             {
-                                WriteLog(MessageType.Information, "The UA client toolkit is registered.");
+                                WriteLog(MessageType.Inform, "The UA client toolkit is registered.");
                             }
                             else
                             {
-                                WriteLog(MessageType.Information, "This is a runtime machine.");
+                                WriteLog(MessageType.Inform, "This is a runtime machine.");
                                 // A nonzero result ends the process after the log line and a
                                 // 12-second pause.
                                 if (GetSystemMetrics(88) != 0)
                                 {
-                                    WriteLog(MessageType.Information, "This is not a development machine. The License is not valid, please contact our customerservice@solritia.com");
+                                    WriteLog(MessageType.Inform, "This is not a development machine. The License is not valid, please contact our customerservice@solritia.com");
                                     isValid = false;
                                     // 12000 ms is 12 seconds of waiting before
                                     // Environment.Exit(0). Every failure exit in this constructor
@@ -154,7 +223,7 @@ namespace SolriTia.Opc.Ua.Client
                                 }
                                 else
                                 {
-                                    WriteLog(MessageType.Information, "The License is valid");
+                                    WriteLog(MessageType.Inform, "The License is valid");
                                     isValid = true;
                                 }
                             }
@@ -182,7 +251,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     try
                     {
-                        WriteLog(MessageType.Information, "OPC UA Manager Initialized.");
+                        WriteLog(MessageType.Inform, "OPC UA Manager Initialized.");
                         test("YOUR_LICENSE_KEY");
                         test("YOUR_LICENSE_KEY");
                         test("YOUR_LICENSE_KEY");
@@ -201,7 +270,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    WriteLog(MessageType.Information, "OPC UA Initialization failed:The License is not valid.");
+                    WriteLog(MessageType.Inform, "OPC UA Initialization failed:The License is not valid.");
                     Thread.Sleep(12000);
                     Environment.Exit(0);
                 }
@@ -216,7 +285,7 @@ namespace SolriTia.Opc.Ua.Client
                 var appconfig = m_instanceConfiguration.Build(false);
                 m_configuration = appconfig.Result;
                 m_instanceConfiguration.CheckApplicationInstanceCertificate(false, 0).Wait();
-                WriteLogMesg(m_instanceConfiguration.CreateApplicationInstanceCertificateAsync().ToString());
+                WriteLog(MessageType.Inform, m_instanceConfiguration.CreateApplicationInstanceCertificateAsync().ToString());
                 try
                 {
                     // The reconnect period copies the session timeout unchanged. A timeout of
@@ -263,51 +332,51 @@ namespace SolriTia.Opc.Ua.Client
                     {
                         if (isRegistered)
                         {
-                            WriteLog(MessageType.Information, "The License is valid.");
+                            WriteLog(MessageType.Inform, "The License is valid.");
                         }
                         else
                         {
-                            WriteLog(MessageType.Information, "The License is not registered.");
+                            WriteLog(MessageType.Inform, "The License is not registered.");
                             if (myresult == 0)
                             {
-                                WriteLog(MessageType.Information, "The UA client toolkit is installed Demo.");
+                                WriteLog(MessageType.Inform, "The UA client toolkit is installed Demo.");
                                 if (!myVal)
                                 {
-                                    WriteLog(MessageType.Information, "The License is not valid, please contact our customerservice@solritia.com");
+                                    WriteLog(MessageType.Inform, "The License is not valid, please contact our customerservice@solritia.com");
                                     isValid = false;
                                 }
                                 else if (licensevalueinUA == 1)
                                 {
-                                    WriteLog(MessageType.Information, "The demo version is only valid for two hours time frames.");
+                                    WriteLog(MessageType.Inform, "The demo version is only valid for two hours time frames.");
                                     MyThread = new Thread(MyCallbackFunction);
                                     MyThread.Start();
                                 }
                             }
                             else
                             {
-                                WriteLog(MessageType.Information, "The UA client toolkit is not installed.");
-                                WriteLog(MessageType.Information, "The License is not valid, please contact our customerservice@solritia.com");
+                                WriteLog(MessageType.Inform, "The UA client toolkit is not installed.");
+                                WriteLog(MessageType.Inform, "The License is not valid, please contact our customerservice@solritia.com");
                                 isValid = false;
                             }
                         }
                     }
                     else if (isRegistered)
                     {
-                        WriteLog(MessageType.Information, "The UA client toolkit is registered.");
+                        WriteLog(MessageType.Inform, "The UA client toolkit is registered.");
                     }
                     else
                     {
-                        WriteLog(MessageType.Information, "This is a runtime machine.");
+                        WriteLog(MessageType.Inform, "This is a runtime machine.");
                         if (GetSystemMetrics(88) != 0)
                         {
-                            WriteLog(MessageType.Information, "This is not a development machine. The License is not valid, please contact our customerservice@solritia.com");
+                            WriteLog(MessageType.Inform, "This is not a development machine. The License is not valid, please contact our customerservice@solritia.com");
                             isValid = false;
                             Thread.Sleep(12000);
                             Environment.Exit(0);
                         }
                         else
                         {
-                            WriteLog(MessageType.Information, "The License is valid");
+                            WriteLog(MessageType.Inform, "The License is valid");
                             isValid = true;
                         }
                     }
@@ -326,7 +395,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     try
                     {
-                        WriteLog(MessageType.Information, "OPC UA Manager Initialized.");
+                        WriteLog(MessageType.Inform, "OPC UA Manager Initialized.");
                         test("YOUR_LICENSE_KEY");
                         test("YOUR_LICENSE_KEY");
                         test("YOUR_LICENSE_KEY");
@@ -342,7 +411,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    WriteLog(MessageType.Information, "OPC UA Initialization failed:The License is not valid.");
+                    WriteLog(MessageType.Inform, "OPC UA Initialization failed:The License is not valid.");
                     Thread.Sleep(12000);
                     Environment.Exit(0);
                 }
@@ -362,7 +431,7 @@ namespace SolriTia.Opc.Ua.Client
                 var appconfig = m_instanceConfiguration.Build(false);
                 m_configuration = appconfig.Result;
                 m_instanceConfiguration.CheckApplicationInstanceCertificate(false, 0).Wait();
-                WriteLogMesg(m_instanceConfiguration.CreateApplicationInstanceCertificateAsync().ToString());
+                WriteLog(MessageType.Inform, m_instanceConfiguration.CreateApplicationInstanceCertificateAsync().ToString());
                 try
                 {
                     m_reconnectPeriod = Convert.ToInt32(m_configuration.ClientConfiguration.DefaultSessionTimeout);
@@ -474,7 +543,7 @@ namespace SolriTia.Opc.Ua.Client
                     string expiry = strarry[1];
                     string date = strarry[2];
                     string myType = strarry[3];
-                    WriteLog(MessageType.Information, "License initialization succeeded.");
+                    WriteLog(MessageType.Inform, "License initialization succeeded.");
                     // Ordinal, case-sensitive match, trailing period included. Any other text
                     // leaves isRegistered unchanged.
                     if (strarry[2] == "Registered.")

@@ -2,6 +2,11 @@ using System.Runtime.Serialization;
 namespace SolriTia.Opc.Ua.Client
 {
     /// <summary>
+    /// How a session identifies its user to the server.
+    /// </summary>
+    public enum UserIdentityType { Anonymous, UserName, Certificate }
+
+    /// <summary>
     /// Only members marked DataMember take part in DataContract serialization.
     /// </summary>
     [DataContract]

@@ -86,7 +86,17 @@ namespace Opc.Ua
         }
     }
 
-    public class CertificateTrustList : CertificateStoreIdentifier { }
+    public class CertificateTrustList : CertificateStoreIdentifier
+    {
+        /// <summary>Removes the certificate from the list; false when it was not in it.</summary>
+        public bool Delete(X509Certificate2 certificate)
+        {
+            string file = Path.Combine(StorePath, certificate.Thumbprint + ".der");
+            if (!File.Exists(file)) return false;
+            File.Delete(file);
+            return true;
+        }
+    }
 
     public interface ICertificateStore
     {
