@@ -273,7 +273,6 @@ namespace SolriTia.Opc.Ua.Client
                     value.StatusCode = lstValueToWrite[i].StatusCode;
                     value.SourceTimestamp = lstValueToWrite[i].SourceTimestamp;
                     value.ServerTimestamp = lstValueToWrite[i].ServerTimestamp;
-                    value.WrappedValue = lstValueToWrite[i].WrappedValue;
                     value.SourcePicoseconds = lstValueToWrite[i].SourcePicoseconds;
                     nodeToWrite.Value = value;
 

@@ -61,6 +61,7 @@ namespace Opc.Ua.Client
         Timer m_keepAliveTimer;
         int m_keepAliveInterval = 5000;
         bool m_closed;
+        bool m_broken;
 
         public Session(ITransportChannel channel, ApplicationConfiguration configuration, ConfiguredEndpoint endpoint, X509Certificate2 clientCertificate)
         {
@@ -75,7 +76,8 @@ namespace Opc.Ua.Client
         public ServerState LastStatus { get; set; }
         public NodeId SessionId { get; private set; }
         public string SessionName { get; private set; }
-        public bool Connected => m_server != null && !m_closed && m_server.IsReachable;
+        /// <summary>False once a keep-alive failed, until the session is reconnected.</summary>
+        public bool Connected => m_server != null && !m_closed && !m_broken && m_server.IsReachable;
         public bool KeepAliveStopped { get; private set; }
         public NamespaceTable NamespaceUris => m_server?.NamespaceUris ?? new NamespaceTable();
         public INodeCache NodeCache { get; }
@@ -101,6 +103,7 @@ namespace Opc.Ua.Client
             get
             {
                 if (m_closed || m_server == null) throw new ServiceResultException(StatusCodes.BadSessionClosed, "The session is not open.");
+                if (m_broken) throw new ServiceResultException(StatusCodes.BadServerNotConnected, "The session lost its server and is not reconnected.");
                 m_server.CheckReachable();
                 return m_server;
             }
@@ -122,6 +125,7 @@ namespace Opc.Ua.Client
             try
             {
                 bool reachable = Connected;
+                m_broken |= !reachable;
                 KeepAliveStopped = !reachable;
                 var status = reachable ? null : new ServiceResult(StatusCodes.BadServerNotConnected);
                 KeepAlive?.Invoke(this, new KeepAliveEventArgs(status, reachable ? ServerState.Running : ServerState.CommunicationFault, DateTime.UtcNow));
@@ -141,6 +145,7 @@ namespace Opc.Ua.Client
         internal bool Reconnect()
         {
             if (m_closed || m_server == null || !m_server.IsReachable) return false;
+            m_broken = false;
             KeepAliveStopped = false;
             return true;
         }
@@ -268,6 +273,7 @@ namespace Opc.Ua.Client
         {
             Subscription subscription = Server.FindSubscription(subscriptionId);
             if (subscription == null || subscription.Session != this) throw new ServiceResultException(StatusCodes.BadSubscriptionIdInvalid);
+            if (monitoredItemIds.Count == 0) throw new ServiceResultException(StatusCodes.BadNothingToDo);
             results = new StatusCodeCollection();
             foreach (uint id in monitoredItemIds)
             {
