@@ -5,6 +5,5 @@ namespace PELTENOR.Foundry.Core.Clients.DataHub.Infrastructure.Legacy;
 /// </summary>
 public sealed class DataHubLegacyFactory : IDataHubLegacyFactory
 {
-    public IDataHub Create(DataHubEndpoint endpoint) =>
-        throw new NotSupportedException($"The legacy TCP DataHub client is not available for '{endpoint.Name}'.");
+    public IDataHub Create(DataHubEndpoint endpoint) => new DataHubLegacyClient(endpoint);
 }

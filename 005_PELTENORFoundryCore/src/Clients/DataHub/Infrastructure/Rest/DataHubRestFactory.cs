@@ -5,6 +5,5 @@ namespace PELTENOR.Foundry.Core.Clients.DataHub.Infrastructure.Rest;
 /// </summary>
 public sealed class DataHubRestFactory : IDataHubRestFactory
 {
-    public IDataHub Create(DataHubEndpoint endpoint) =>
-        throw new NotSupportedException($"The REST DataHub client is not available for '{endpoint.Name}'.");
+    public IDataHub Create(DataHubEndpoint endpoint) => new DataHubRestClient(endpoint);
 }
