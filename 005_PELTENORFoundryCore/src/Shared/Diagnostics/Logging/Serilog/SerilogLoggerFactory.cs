@@ -92,7 +92,8 @@ public static class SerilogLoggerFactory
         var logDir = LogPathResolver.ResolveLogPath(options.Company, options.Application).Replace("\\", "/");
 
         // The general minimum is Error, so the Verbose restriction on the console sink lets
-        // through only what the minimum levels admit.
+        // through only what the minimum levels admit. It writes to stderr, so stdout holds only the
+        // command's output.
         return new LoggerConfiguration()
             .MinimumLevel.Is(global::Serilog.Events.LogEventLevel.Error)
             .MinimumLevel.Override("Microsoft", global::Serilog.Events.LogEventLevel.Warning)
@@ -101,7 +102,8 @@ public static class SerilogLoggerFactory
             .MinimumLevel.Override("Microsoft.EntityFrameworkCore.Infrastructure", global::Serilog.Events.LogEventLevel.Error)
             .WriteTo.Console(
                 restrictedToMinimumLevel: global::Serilog.Events.LogEventLevel.Verbose,
-                outputTemplate: "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}")
+                outputTemplate: "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}",
+                standardErrorFromLevel: global::Serilog.Events.LogEventLevel.Verbose)
             .EnsureLoggerHasDefaultConfiguration(options,
                 logDir)
             .CreateLogger();
