@@ -35,6 +35,11 @@ internal sealed class CliRunner : IDisposable
         File.WriteAllText(SettingsPath, settings);
     }
 
+    /// <summary>
+    /// The standard output alone of the last run.
+    /// </summary>
+    public string StandardOutput { get; private set; } = "";
+
     public (int ExitCode, string Output) Run(params string[] args)
     {
         var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QWDataHub.CLI.exe");
@@ -50,7 +55,7 @@ internal sealed class CliRunner : IDisposable
         start.EnvironmentVariables["TERM"] = "dumb";
         using var process = Process.Start(start)!;
         var error = process.StandardError.ReadToEndAsync();
-        var output = process.StandardOutput.ReadToEnd();
+        var output = StandardOutput = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
         return (process.ExitCode, output + error.Result);
     }
