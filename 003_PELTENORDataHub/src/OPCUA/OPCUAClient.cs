@@ -201,7 +201,7 @@ namespace PELTENOR.DataHub.OPCUA
                         OPCUASessionCache.Instance.SessionManager.BrowseLocalNetwork(out var discoveryUrls);
                     // A bad status from the network browse returns an empty list without logging
                     // anything.
-                    if (SolriTia.Opc.Ua.StatusCode.IsBad(error))
+                    if (Opc.Ua.StatusCode.IsBad(error))
                     {
                         return discoveredServerUrls;
                     }
@@ -215,9 +215,9 @@ namespace PELTENOR.DataHub.OPCUA
                         // A bad status for one discovery URL aborts the loop through the catch
                         // below. Endpoints gathered from earlier URLs are still returned, and
                         // later URLs are skipped.
-                        if (SolriTia.Opc.Ua.StatusCode.IsBad(status))
+                        if (Opc.Ua.StatusCode.IsBad(status))
                         {
-                            throw new SolriTia.Opc.Ua.ServiceResultException(status);
+                            throw new Opc.Ua.ServiceResultException(status);
                         }
 
                         foreach (var endpointUrl in endpointUrls)
@@ -280,7 +280,7 @@ namespace PELTENOR.DataHub.OPCUA
                     var session = OPCUASessionCache.Instance.CreateSession(serverAddress);
                     return session;
                 }
-                catch (SolriTia.Opc.Ua.ServiceResultException ex)
+                catch (Opc.Ua.ServiceResultException ex)
                 {
                     _logger.LogError(ex, "[{name}] Connection to {endpointAddress} failed. Status code:{statusCode} Message:{message}", nameof(Connect), serverAddress, ex.StatusCode, ex.Message);
                     throw new InvalidOperationException($"Connection to {serverAddress} failed. Status code:{ex.StatusCode} Message:{ex.Message}");

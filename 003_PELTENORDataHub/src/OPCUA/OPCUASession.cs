@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SolriTia.Opc.Ua;
+using Opc.Ua;
+using Opc.Ua.Client;
 using SolriTia.Opc.Ua.Client;
 using PELTENOR.Logging;
 
@@ -70,7 +71,7 @@ namespace PELTENOR.DataHub.OPCUA
             // A keep-alive with a null status counts as a success. A bad status marks the session
             // as not live. The session is closed only once the toolkit also reports keep-alives as
             // stopped, so a single failed keep-alive does not close it.
-            if (e.Status != null && SolriTia.Opc.Ua.ServiceResult.IsBad(e.Status))
+            if (e.Status != null && Opc.Ua.ServiceResult.IsBad(e.Status))
             {
                 _logger.LogWarning($"[{{name}}] Keep alive failed. Status: {{status}}", nameof(Session_KeepAlive), e.Status);
                 _isLive = false;

@@ -6,9 +6,10 @@ using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
-using SolriTia.Opc.Ua;
+using Opc.Ua;
+using Opc.Ua.Client;
 using SolriTia.Opc.Ua.Client;
-using QW.Logging;
+using PELTENOR.Logging;
 
 namespace PELTENOR.DataHub.OPCUA
 {
