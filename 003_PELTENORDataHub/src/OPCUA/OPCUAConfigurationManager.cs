@@ -18,7 +18,7 @@ namespace PELTENOR.DataHub.OPCUA
 
         /// <summary>
         /// Lives under CommonApplicationData, shared by every user on the machine, which matches
-        /// the LocalMachine encryption scope. The folder is not created here.
+        /// the LocalMachine encryption scope. SaveConfigurations creates the folder.
         /// </summary>
         public static string ConfigurationFilePath
         {
@@ -48,6 +48,7 @@ namespace PELTENOR.DataHub.OPCUA
             // session opened under the old settings stays open. The result of closing is ignored.
             var text = JsonConvert.SerializeObject(configurations, JsonSettings);
             var encrypted = SecureStorage.EncryptToBase64(text);
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigurationFilePath));
             File.WriteAllText(ConfigurationFilePath, encrypted);
 
             OPCUASessionCache.Instance.TryCloseAllSessions();

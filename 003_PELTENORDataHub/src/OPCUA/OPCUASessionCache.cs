@@ -392,7 +392,9 @@ namespace PELTENOR.DataHub.OPCUA
             // ProcessExit handler.
             if (!_disposed)
             {
-                if (disposing)
+                // Without a manager there is nothing to close. Building one here would run its
+                // licence check again at exit.
+                if (disposing && _uaManager != null)
                 {
                     TryCloseAllSessions();
                     // Released only after all sessions are closed, because closing them goes
