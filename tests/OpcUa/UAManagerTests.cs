@@ -35,7 +35,7 @@ public class UAManagerTests : IDisposable
         server.Dispose();
     }
 
-    static UAManager BehindTheGate()
+    internal static UAManager BehindTheGate()
     {
         var manager = (UAManager)FormatterServices.GetUninitializedObject(typeof(UAManager));
         void Set(string field, object value) => typeof(UAManager).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic)!.SetValue(manager, value);
