@@ -18,7 +18,12 @@ namespace PELTENOR.Logging
 
         private static readonly ILogger _root = new LoggerConfiguration()
             .WriteTo.File(
-                Path.Combine(LogFolder, "PELTENOR.DataHub-.log"),
+                Path.Combine(
+                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                    "Lorvilor",
+                    "QW6DataHub",
+                    "logs",
+                    "PELTENOR.DataHub-.log"),
                 outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff} [{Level:u3}] {SourceContext}: {Message:lj}{NewLine}{Exception}",
                 rollingInterval: RollingInterval.Day,
                 shared: true)
@@ -41,22 +46,6 @@ namespace PELTENOR.Logging
         public QWLogger(string name)
         {
             _logger = _root.ForContext(Constants.SourceContextPropertyName, name);
-        }
-
-        #endregion
-
-        #region Public Properties
-
-        public static string LogFolder
-        {
-            get
-            {
-                return Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                    "Lorvilor",
-                    "QW6DataHub",
-                    "logs");
-            }
         }
 
         #endregion
