@@ -285,22 +285,22 @@ namespace Opc.Ua.Client
             return new ResponseHeader();
         }
 
-        /// <summary>The stand-in servers keep no history yet: each node answers BadHistoryOperationUnsupported.</summary>
+        /// <summary>Reads each node's recorded values as the details ask: raw or modified, at times, or processed.</summary>
         public ResponseHeader HistoryRead(RequestHeader requestHeader, ExtensionObject historyReadDetails, TimestampsToReturn timestampsToReturn, bool releaseContinuationPoints, HistoryReadValueIdCollection nodesToRead, out HistoryReadResultCollection results, out DiagnosticInfoCollection diagnosticInfos)
         {
-            Server.CheckReachable();
+            StandInServer server = Server;
             results = new HistoryReadResultCollection();
-            results.AddRange(nodesToRead.Select(_ => new HistoryReadResult { StatusCode = StatusCodes.BadHistoryOperationUnsupported }));
+            results.AddRange(nodesToRead.Select((node, ii) => server.HistoryRead(historyReadDetails?.Body, releaseContinuationPoints, node, ii)));
             diagnosticInfos = new DiagnosticInfoCollection();
             return new ResponseHeader();
         }
 
-        /// <summary>The stand-in servers have no methods yet: each call answers BadMethodInvalid.</summary>
+        /// <summary>Calls each method on its object with the input arguments.</summary>
         public ResponseHeader Call(RequestHeader requestHeader, CallMethodRequestCollection methodsToCall, out CallMethodResultCollection results, out DiagnosticInfoCollection diagnosticInfos)
         {
-            Server.CheckReachable();
+            StandInServer server = Server;
             results = new CallMethodResultCollection();
-            results.AddRange(methodsToCall.Select(_ => new CallMethodResult { StatusCode = StatusCodes.BadMethodInvalid }));
+            results.AddRange(methodsToCall.Select(server.Call));
             diagnosticInfos = new DiagnosticInfoCollection();
             return new ResponseHeader();
         }

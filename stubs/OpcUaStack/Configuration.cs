@@ -94,6 +94,7 @@ namespace Opc.Ua
             string file = Path.Combine(StorePath, certificate.Thumbprint + ".der");
             if (!File.Exists(file)) return false;
             File.Delete(file);
+            File.Delete(Path.ChangeExtension(file, ".pfx"));
             return true;
         }
     }
@@ -103,7 +104,7 @@ namespace Opc.Ua
         Task Add(X509Certificate2 certificate, string password = null);
     }
 
-    /// <summary>A folder of certificate files, one per thumbprint.</summary>
+    /// <summary>A folder of certificate files, one per thumbprint; a private key is kept beside its certificate in a .pfx file (no password: no security here).</summary>
     class DirectoryCertificateStore : ICertificateStore
     {
         readonly string m_path;
@@ -113,11 +114,13 @@ namespace Opc.Ua
         {
             Directory.CreateDirectory(m_path);
             File.WriteAllBytes(Path.Combine(m_path, certificate.Thumbprint + ".der"), certificate.RawData);
+            if (certificate.HasPrivateKey) File.WriteAllBytes(Path.Combine(m_path, certificate.Thumbprint + ".pfx"), certificate.Export(X509ContentType.Pkcs12, string.Empty));
             return Task.CompletedTask;
         }
 
         public IEnumerable<X509Certificate2> Enumerate() => Directory.Exists(m_path)
-            ? Directory.GetFiles(m_path, "*.der").Select(file => new X509Certificate2(file)).ToList()
+            ? Directory.GetFiles(m_path, "*.der").Select(file => File.Exists(Path.ChangeExtension(file, ".pfx"))
+                ? new X509Certificate2(Path.ChangeExtension(file, ".pfx"), string.Empty, X509KeyStorageFlags.Exportable) : new X509Certificate2(file)).ToList()
             : new List<X509Certificate2>();
     }
 

@@ -190,6 +190,8 @@ namespace Opc.Ua
     {
         public StatusCode StatusCode { get; set; }
         public byte[] ContinuationPoint { get; set; }
+        /// <summary>A HistoryData, or a HistoryModifiedData for modified values.</summary>
+        public ExtensionObject HistoryData { get; set; }
     }
 
     public class ReadRawModifiedDetails

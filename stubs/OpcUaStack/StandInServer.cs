@@ -24,7 +24,7 @@ namespace Opc.Ua
     /// </code>
     /// A TCP listener on the URL's port lets reachability probes succeed; it speaks no protocol.
     /// </summary>
-    public sealed class StandInServer : IDisposable
+    public sealed partial class StandInServer : IDisposable
     {
         static readonly Dictionary<string, StandInServer> s_servers = new Dictionary<string, StandInServer>();
         readonly object m_lock = new object();
@@ -45,6 +45,7 @@ namespace Opc.Ua
                 DiscoveryUrls = { endpointUrl },
             };
             AddStandardNodes();
+            AddAggregateFunctions();
         }
 
         public string EndpointUrl { get; }
@@ -101,20 +102,22 @@ namespace Opc.Ua
                 ValueRank = typeInfo?.ValueRank ?? -1,
                 Value = new DataValue { Value = value, SourceTimestamp = DateTime.UtcNow, ServerTimestamp = DateTime.UtcNow },
             };
-            return AddNode(node, nodeId, name, parentNodeId, VariableTypeIds.BaseDataVariableType);
+            NodeId id = AddNode(node, nodeId, name, parentNodeId, VariableTypeIds.BaseDataVariableType);
+            Record(node, node.Value);
+            return id;
         }
 
         /// <summary>A new value from the device; monitored items of the variable are notified.</summary>
         public void SetValue(string nodeId, object value) =>
             SetValue((VariableNode)FindNode(NodeId.Parse(nodeId)), new DataValue { Value = value, SourceTimestamp = DateTime.UtcNow });
 
-        /// <summary>Reports an event from a node to the event items on it and on the Server object.</summary>
-        public void ReportEvent(string sourceNodeId, string message, ushort severity)
+        /// <summary>Reports an event from a node to the event items on it and on the Server object; its EventId is new unless given.</summary>
+        public void ReportEvent(string sourceNodeId, string message, ushort severity, byte[] eventId = null)
         {
             NodeId source = NodeId.Parse(sourceNodeId);
             var fields = new VariantCollection
             {
-                new Variant(Guid.NewGuid().ToByteArray()), new Variant(ObjectTypeIds.BaseEventType), new Variant(source),
+                new Variant(eventId ?? Guid.NewGuid().ToByteArray()), new Variant(ObjectTypeIds.BaseEventType), new Variant(source),
                 new Variant(DateTime.UtcNow), new Variant(new LocalizedText(message)), new Variant(severity),
             };
             foreach (MonitoredItem item in MonitoredItems(Attributes.EventNotifier, id => id == source || id == ObjectIds.Server))
@@ -212,11 +215,12 @@ namespace Opc.Ua
             value.ServerTimestamp = DateTime.UtcNow;
             if (value.SourceTimestamp == DateTime.MinValue) value.SourceTimestamp = value.ServerTimestamp;
             lock (m_lock) variable.Value = value;
+            Record(variable, value);
             foreach (MonitoredItem item in MonitoredItems(Attributes.Value, id => id == variable.NodeId))
                 item.Subscription.Publish(item, Copy(value));
         }
 
-        static DataValue Copy(DataValue value) => new DataValue(value.WrappedValue)
+        static DataValue Copy(DataValue value) => new DataValue(new Variant(CopyValue(value.Value), value.WrappedValue.TypeInfo))
         {
             StatusCode = value.StatusCode, SourceTimestamp = value.SourceTimestamp, ServerTimestamp = value.ServerTimestamp, SourcePicoseconds = value.SourcePicoseconds,
         };
@@ -309,7 +313,7 @@ namespace Opc.Ua
             node.DisplayName = new LocalizedText(name);
             NodeId parentId = parentNodeId == null ? ObjectIds.ObjectsFolder : NodeId.Parse(parentNodeId);
             Add(node, parentId, parentId == ObjectIds.ObjectsFolder ? ReferenceTypeIds.Organizes : ReferenceTypeIds.HasComponent);
-            AddReference(node.NodeId, ReferenceTypeIds.HasTypeDefinition, typeDefinitionId);
+            if (typeDefinitionId != null) AddReference(node.NodeId, ReferenceTypeIds.HasTypeDefinition, typeDefinitionId);
             return node.NodeId;
         }
 

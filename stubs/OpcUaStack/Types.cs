@@ -147,6 +147,8 @@ namespace Opc.Ua
         public bool Equals(QualifiedName other) => !(other is null) && Name == other.Name && NamespaceIndex == other.NamespaceIndex;
         public override bool Equals(object obj) => Equals(obj as QualifiedName);
         public override int GetHashCode() => (Name?.GetHashCode() ?? 0) ^ NamespaceIndex;
+        public static bool operator ==(QualifiedName a, QualifiedName b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(QualifiedName a, QualifiedName b) => !(a == b);
         public override string ToString() => NamespaceIndex == 0 ? Name : NamespaceIndex + ":" + Name;
     }
 
@@ -198,6 +200,14 @@ namespace Opc.Ua
         public const uint BadHistoryOperationUnsupported = 0x80720000;
         public const uint BadTypeMismatch = 0x80740000;
         public const uint BadMethodInvalid = 0x80750000;
+        public const uint BadArgumentsMissing = 0x80760000;
+        public const uint BadEventIdUnknown = 0x809A0000;
+        public const uint BadNoData = 0x809B0000;
+        public const uint BadInvalidArgument = 0x80AB0000;
+        public const uint BadConditionBranchAlreadyAcked = 0x80CF0000;
+        public const uint BadConditionBranchAlreadyConfirmed = 0x80D00000;
+        public const uint BadAggregateNotSupported = 0x80D50000;
+        public const uint BadTooManyArguments = 0x80E50000;
 
         static Dictionary<uint, string> s_names;
 
