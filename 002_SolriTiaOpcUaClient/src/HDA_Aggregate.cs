@@ -252,7 +252,7 @@ namespace SolriTia.Opc.Ua.Client
             // until all references arrive, so there is one request for each reference in the
             // folder.
             browser.MaxReferencesReturned = 1;
-            browser.NodeClassMask = (int)(NodeClass.ObjectType | NodeClass.VariableType | NodeClass.ReferenceType);
+            browser.NodeClassMask = (int)(NodeClass.Object | NodeClass.ObjectType | NodeClass.VariableType | NodeClass.ReferenceType);
             browser.ContinueUntilDone = true;
 
             ReferenceDescriptionCollection references = browser.Browse(objectId);

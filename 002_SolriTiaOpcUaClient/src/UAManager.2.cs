@@ -78,8 +78,12 @@ namespace SolriTia.Opc.Ua.Client
 
         finally
         {
-            // Runs on both paths, after every name has been copied into managed strings.
-            NetApiBufferFree(pBuf);
+            // Runs on both paths, after every name has been copied into managed strings; there is a
+            // buffer to free only when the enumeration allocated one.
+            if (pBuf != IntPtr.Zero)
+            {
+                NetApiBufferFree(pBuf);
+            }
         }
 
       lstHosts = DiscoveredUrls;

@@ -46,6 +46,7 @@ namespace SolriTia.Opc.Ua.Client
                 if (objReferenceDescription == null)
                 {
                     objReferenceDescriptionCollection = null;
+                    return 0x80000000;
                 }
 
                 BrowseDescription objBrowseDescription = new BrowseDescription();
@@ -110,11 +111,13 @@ namespace SolriTia.Opc.Ua.Client
                 if (objBrowseResultCollection == null)
                 {
                     objReferenceDescriptionCollection = null;
+                    return 0x80000000;
                 }
 
                 if (objBrowseResultCollection.Count != 1 || StatusCode.IsBad(objBrowseResultCollection[0].StatusCode))
                 {
                     objReferenceDescriptionCollection = null;
+                    return objBrowseResultCollection.Count != 1 ? 0x80000000 : (uint)objBrowseResultCollection[0].StatusCode;
                 }
 
                 // process results.
@@ -131,7 +134,7 @@ namespace SolriTia.Opc.Ua.Client
 
                 objReferenceDescriptionCollection = null;
 
-                if (ex.InnerException != null)
+                if (ex is ServiceResultException)
                 {
                     return ((ServiceResultException)ex).StatusCode;
                 }
@@ -155,6 +158,8 @@ namespace SolriTia.Opc.Ua.Client
                 if (objReferenceDescription == null)
                 {
                     objReferenceDescriptionCollection = null;
+                    yArrContinuationPoint = null;
+                    return 0x80000000;
                 }
 
                 BrowseDescription objBrowseDescription = new BrowseDescription();
@@ -209,11 +214,15 @@ namespace SolriTia.Opc.Ua.Client
                 if (objBrowseResultCollection == null)
                 {
                     objReferenceDescriptionCollection = null;
+                    yArrContinuationPoint = null;
+                    return 0x80000000;
                 }
 
                 if (objBrowseResultCollection.Count != 1 || StatusCode.IsBad(objBrowseResultCollection[0].StatusCode))
                 {
                     objReferenceDescriptionCollection = null;
+                    yArrContinuationPoint = null;
+                    return objBrowseResultCollection.Count != 1 ? 0x80000000 : (uint)objBrowseResultCollection[0].StatusCode;
                 }
 
                 // process results.
@@ -233,7 +242,7 @@ namespace SolriTia.Opc.Ua.Client
                 objReferenceDescriptionCollection = null;
                 yArrContinuationPoint = null;
 
-                if (ex.InnerException != null)
+                if (ex is ServiceResultException)
                 {
                     return ((ServiceResultException)ex).StatusCode;
                 }
@@ -279,7 +288,7 @@ namespace SolriTia.Opc.Ua.Client
 
                 objReferenceDescriptionCollection = null;
 
-                if (ex.InnerException != null)
+                if (ex is ServiceResultException)
                 {
                     return ((ServiceResultException)ex).StatusCode;
                 }

@@ -25,8 +25,8 @@ public partial class UAManager
         {
             ReadProcessedDetails objReadProcess = new ReadProcessedDetails();
 
-            objReadProcess.StartTime = dateStartDateTime;
-            objReadProcess.EndTime = dateEndDateTime;
+            objReadProcess.StartTime = OpcUaHelper.Ua2netDateTime(ref dateStartDateTime);
+            objReadProcess.EndTime = OpcUaHelper.Ua2netDateTime(ref dateEndDateTime);
 
             // ProcessingInterval is in milliseconds, so 60000 gives one processed value per minute
             // between StartTime and EndTime.
