@@ -12,16 +12,15 @@ using Xunit;
 
 namespace Tests.OpcUa;
 
-// UAManager's constructors refuse without License.dll, which is absent here: the first test shows
-// that in a child process. The others begin behind that gate, with a UAManager filled the way the
-// constructors fill it once the licence is accepted, against a stand-in server.
-public class UAManagerTests : IDisposable
+// A UAManager behind the licence gate, filled the way the constructors fill it once the licence is
+// accepted, and a stand-in server with a tank, for each test.
+public abstract class UAManagerTestBase : IDisposable
 {
-    const string Url = "opc.tcp://localhost:48411/UAManagerTests";
-    readonly StandInServer server = StandInServer.Register(Url);
-    readonly UAManager manager = BehindTheGate();
+    protected const string Url = "opc.tcp://localhost:48411/UAManagerTests";
+    protected readonly StandInServer server = StandInServer.Register(Url);
+    protected readonly UAManager manager = BehindTheGate();
 
-    public UAManagerTests()
+    protected UAManagerTestBase()
     {
         server.AddObject("ns=2;s=Tank", "Tank");
         server.AddVariable("ns=2;s=Tank.Level", "Level", 12.5, "ns=2;s=Tank");
@@ -53,21 +52,27 @@ public class UAManagerTests : IDisposable
         return manager;
     }
 
-    Session Connect(string name = "S1")
+    protected Session Connect(string name = "S1")
     {
         Assert.Equal(0u, manager.CreateSession(new UAServer { ServerName = Url }, name, out _, out Session session));
         return session;
     }
 
-    object Read(string nodeId)
+    protected object Read(string nodeId)
     {
         Assert.Equal(0u, manager.ReadValue("S1", nodeId, out DataValue value));
         return value.Value;
     }
 
-    static ReferenceDescription Reference(string id, NodeClass nodeClass = NodeClass.Variable) =>
+    protected static ReferenceDescription Reference(string id, NodeClass nodeClass = NodeClass.Variable) =>
         new() { NodeId = new NodeId(id, 2), DisplayName = new LocalizedText(id), NodeClass = nodeClass };
+}
 
+// UAManager's constructors refuse without License.dll, which is absent here: the first test shows
+// that in a child process. The others begin behind that gate, with a UAManager filled the way the
+// constructors fill it once the licence is accepted, against a stand-in server.
+public class UAManagerTests : UAManagerTestBase
+{
     Subscription Subscribe(Session session)
     {
         var subscription = new Subscription(session.DefaultSubscription) { DisplayName = "Tank" };
