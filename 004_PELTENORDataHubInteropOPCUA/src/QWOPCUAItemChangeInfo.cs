@@ -6,15 +6,6 @@ namespace PELTENOR.DataHub.Interop.OPCUA
     /// One queued value change from a subscription. Value and Timestamp are strings so that VBA can
     /// read them directly.
     /// </summary>
-    public interface IQWOPCUAItemChangeInfo
-    {
-        int ClientHandle { get; set; }
-        string NodeId { get; set; }
-        string Value { get; set; }
-        string Timestamp { get; set; }
-        int Quality { get; set; }
-    }
-
     [Guid("966EA5D0-8278-4B27-9FED-F083DE99A7A3")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]

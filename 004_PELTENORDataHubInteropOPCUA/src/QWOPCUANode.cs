@@ -6,13 +6,6 @@ namespace PELTENOR.DataHub.Interop.OPCUA
     /// <summary>
     /// COM shape of one browse result. Pass NodeId back to Browse to descend a level.
     /// </summary>
-    public interface IQWOPCUANode
-    {
-        string DisplayName { get; set; }
-        string NodeId { get; set; }
-        string Class { get; set; }
-    }
-
     [Guid("00B734DF-D95C-426B-8BB1-ACDC3C287CC8")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]

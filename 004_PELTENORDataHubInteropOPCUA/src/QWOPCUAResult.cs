@@ -7,13 +7,6 @@ namespace PELTENOR.DataHub.Interop.OPCUA
     /// Result envelope shared by all client calls. Check Success first, because Result and
     /// ErrorMessage default to empty strings.
     /// </summary>
-    public interface IQWOPCUAResult
-    {
-        bool Success { get; set; }
-        string ErrorMessage { get; set; }
-        string Result { get; set; }
-    }
-
     [Guid("DA1031E1-8884-4CDB-8FED-197F2B1712F2")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]

@@ -8,13 +8,6 @@ namespace PELTENOR.DataHub.Interop.OPCUA
     /// One tag to subscribe to. Macro code chooses ClientHandle, and it comes back on every change
     /// for that tag.
     /// </summary>
-    public interface IQWOPCUATag
-    {
-        string TagPath { get; set; }
-        string DisplayName { get; set; }
-        int ClientHandle { get; set; }
-    }
-
     [Guid("9FAAD372-5ECB-417C-9BA7-58D9DD0866F2")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]

@@ -7,13 +7,6 @@ namespace PELTENOR.DataHub.Interop.OPCUA
     /// <summary>
     /// Macro code builds a tag list with Add, because a .NET IList cannot be passed through COM.
     /// </summary>
-    public interface IQWOPCUATagCollection
-    {
-        void Add(QWOPCUATag tag);
-        [ComVisible(false)]
-        IList<QWOPCUATag> Tags { get; }
-    }
-
     [Guid("5EF5D7C4-4E2E-47FC-BB5D-8CE088F2A6C9")]
     [ClassInterface(ClassInterfaceType.None)]
     [ComVisible(true)]
