@@ -117,7 +117,15 @@ namespace PELTENOR.DataHub.Interop.OPCUA
         /// </summary>
         public bool IsConnected(string serverName)
         {
-            return new DataHub.OPCUA.OPCUAClient().IsConnected(serverName);
+            try
+            {
+                return new DataHub.OPCUA.OPCUAClient().IsConnected(serverName);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError(ex, "[{name}] Error checking connection to {serverName}", nameof(IsConnected), serverName);
+                return false;
+            }
         }
         /// <summary>
         /// Connect to an OPCUA server 
