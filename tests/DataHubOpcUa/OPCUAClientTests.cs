@@ -25,8 +25,7 @@ public class OPCUAClientTests : IDisposable
 
     public OPCUAClientTests()
     {
-        var cache = typeof(OPCUASessionCache).GetField("_uaManager", BindingFlags.Instance | BindingFlags.NonPublic)!;
-        if (cache.GetValue(OPCUASessionCache.Instance) == null) cache.SetValue(OPCUASessionCache.Instance, UAManagerTests.BehindTheGate());
+        CacheManagerBehindTheGate();
         File.Delete(OPCUAConfigurationManager.ConfigurationFilePath);
         server.AddObject("ns=2;s=Tank", "Tank");
         server.AddVariable(Level, "Level", 12.5, "ns=2;s=Tank");
@@ -41,7 +40,14 @@ public class OPCUAClientTests : IDisposable
         if (savedSettings != null) File.WriteAllBytes(OPCUAConfigurationManager.ConfigurationFilePath, savedSettings);
     }
 
-    static void Save(params OPCUAConnectionConfiguration[] configurations) =>
+    // The session cache's UAManager, once: one filled the way its constructor fills it behind the licence gate.
+    internal static void CacheManagerBehindTheGate()
+    {
+        var cache = typeof(OPCUASessionCache).GetField("_uaManager", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        if (cache.GetValue(OPCUASessionCache.Instance) == null) cache.SetValue(OPCUASessionCache.Instance, UAManagerTests.BehindTheGate());
+    }
+
+    internal static void Save(params OPCUAConnectionConfiguration[] configurations) =>
         OPCUAConfigurationManager.SaveConfigurations(new OPCUAConnectionConfigurations { ConnectionConfigurations = configurations.ToList() });
 
     static OPCUAConnectionConfiguration User(string url, string password) =>

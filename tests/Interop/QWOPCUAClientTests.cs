@@ -1,0 +1,291 @@
+using System.Globalization;
+using System.Reflection;
+using System.Windows.Forms;
+using Opc.Ua;
+using PELTENOR.DataHub.Interop.OPCUA;
+using PELTENOR.DataHub.OPCUA;
+using Tests.DataHubOpcUa;
+using Xunit;
+
+namespace Tests.Interop;
+
+// The COM library (004) as a macro calls it: QWOPCUAClient, beginning behind the licence gate (the
+// session cache holds a UAManager from behind it) against a stand-in server, and its connections
+// dialog (needs an X display: xvfb-run). The saved connection settings are set aside while they run.
+public class QWOPCUAClientTests : IDisposable
+{
+    const string Url = "opc.tcp://localhost:48431/Interop";
+    const string Level = "ns=2;s=Tank.Level", Count = "ns=2;s=Tank.Count";
+    readonly StandInServer server = StandInServer.Register(Url);
+    readonly QWOPCUAClient client = new();
+    readonly byte[]? savedSettings = File.Exists(OPCUAConfigurationManager.ConfigurationFilePath) ? File.ReadAllBytes(OPCUAConfigurationManager.ConfigurationFilePath) : null;
+
+    public QWOPCUAClientTests()
+    {
+        OPCUAClientTests.CacheManagerBehindTheGate();
+        File.Delete(OPCUAConfigurationManager.ConfigurationFilePath);
+        server.AddObject("ns=2;s=Tank", "Tank");
+        server.AddVariable(Level, "Level", 12.5, "ns=2;s=Tank");
+        server.AddVariable(Count, "Count", 7, "ns=2;s=Tank");
+    }
+
+    public void Dispose()
+    {
+        client.Shutdown();
+        server.Dispose();
+        File.Delete(OPCUAConfigurationManager.ConfigurationFilePath);
+        if (savedSettings != null) File.WriteAllBytes(OPCUAConfigurationManager.ConfigurationFilePath, savedSettings);
+    }
+
+    static QWOPCUATagCollection Tags(params (string path, int handle)[] tags)
+    {
+        var collection = new QWOPCUATagCollection();
+        foreach (var (path, handle) in tags) collection.Add(new QWOPCUATag { TagPath = path, ClientHandle = handle });
+        return collection;
+    }
+
+    [Fact]
+    public void Connect_ReportsTheSessionOrTheConnectionFailure_IsConnectedFollows_AndShutdownClosesAll()
+    {
+        IQWOPCUAResult connected = client.Connect(Url);
+        Assert.True(connected.Success);
+        Assert.Equal(Url, connected.Result);
+        Assert.True(client.IsConnected(Url));
+
+        IQWOPCUAResult failed = client.Connect("opc.tcp://localhost:48439/Nowhere");
+        Assert.False(failed.Success);
+        Assert.Contains($"Status code:{StatusCodes.BadCommunicationError} ", failed.ErrorMessage);
+        Assert.False(client.IsConnected("opc.tcp://localhost:48439/Nowhere"));
+
+        Assert.True(client.Shutdown().Success);
+        Assert.False(client.IsConnected(Url));
+    }
+
+    [Fact]
+    public void ReadValue_AndWriteValue_GoToTheServer_OrFailInTheResult()
+    {
+        Assert.Equal("Session not found for " + Url, client.ReadValue(Url, Level).ErrorMessage);
+        client.Connect(Url);
+
+        IQWOPCUAResult written = client.WriteValue(Url, Level, "14.5");
+        Assert.True(written.Success);
+        Assert.Equal("14.5", client.ReadValue(Url, Level).Result);
+        server.SetValue(Level, 15.25);
+        Assert.Equal("15.25", client.ReadValue(Url, Level).Result);
+        IQWOPCUAResult refused = client.WriteValue(Url, "ns=2;s=Tank.Missing", "1");
+        Assert.Equal((false, "Failed to write value."), (refused.Success, refused.ErrorMessage));
+    }
+
+    // Discovery's host names come from Netapi32 (Windows); here it finds none, as the code handles it.
+    [Fact]
+    public void Browse_ConfiguredAndDiscoveredServers_AreListed()
+    {
+        client.Connect(Url);
+        IQWOPCUANode tank = Assert.Single(client.Browse(Url, null), node => node.DisplayName == "Tank");
+        Assert.Equal(("ns=2;s=Tank", "Object"), (tank.NodeId, tank.Class));
+        Assert.Equal(new[] { "Level Variable " + Level, "Count Variable " + Count }, client.Browse(Url, tank.NodeId).Select(node => $"{node.DisplayName} {node.Class} {node.NodeId}"));
+        Assert.Empty(client.Browse("opc.tcp://localhost:48439/Nowhere", null));
+
+        Assert.Empty(client.GetConfiguredServers());
+        OPCUAClientTests.Save(new OPCUAConnectionConfiguration { ServerName = Url }, new OPCUAConnectionConfiguration { ServerName = "opc.tcp://localhost:48432/Other" });
+        Assert.Equal(new[] { Url, "opc.tcp://localhost:48432/Other" }, client.GetConfiguredServers());
+        Assert.Empty(client.DiscoverServers());
+    }
+
+    [Fact]
+    public void GetListOfItemChangeInfo_ReturnsTheLastChangePerNodeAndHandle_InLocalTime_Once()
+    {
+        client.Connect(Url);
+        IQWOPCUAResult subscribed = client.CreateSubscription(Url, "Tank", 0, 100, Tags((Level, 7), (Level, 9), (Count, 8)));
+        Assert.True(subscribed.Success);
+        Assert.NotEmpty(subscribed.Result);
+        client.GetListOfItemChangeInfo();
+
+        client.WriteValue(Url, Level, "15.5");
+        client.WriteValue(Url, Level, "16.5");
+        client.WriteValue(Url, Count, "9");
+        IQWOPCUAItemChangeInfo[] changes = client.GetListOfItemChangeInfo();
+
+        Assert.Equal(new[] { $"{Count}|8|9|192", $"{Level}|7|16.5|192", $"{Level}|9|16.5|192" },
+            changes.Select(c => $"{c.NodeId}|{c.ClientHandle}|{c.Value}|{c.Quality}").OrderBy(c => c));
+        foreach (IQWOPCUAItemChangeInfo change in changes)
+        {
+            DateTime local = DateTime.ParseExact(change.Timestamp, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            Assert.InRange(local, DateTime.Now.AddSeconds(-10), DateTime.Now.AddSeconds(1));
+        }
+        Assert.Empty(client.GetListOfItemChangeInfo());
+    }
+
+    [Fact]
+    public void CreateSubscription_FailsInTheResult_WithoutTags_Session_OrWithANegativeHandle()
+    {
+        Assert.Equal("No tags provided.", client.CreateSubscription(Url, "Tank", 0, 100, Tags()).ErrorMessage);
+        Assert.Equal("Session not found for " + Url, client.CreateSubscription(Url, "Tank", 0, 100, Tags((Level, 1))).ErrorMessage);
+        client.Connect(Url);
+        IQWOPCUAResult negative = client.CreateSubscription(Url, "Tank", 0, 100, Tags((Level, -1)));
+        Assert.False(negative.Success);
+        Assert.Contains(nameof(OverflowException), negative.ErrorMessage);
+    }
+
+    const string First = "opc.tcp://localhost:48432/First", Second = "opc.tcp://localhost:48433/Second", Edited = "opc.tcp://localhost:48434/Edited",
+        New = "https://localhost:48435/New", Found = "opc.tcp://localhost:48436/Found";
+
+    [Fact]
+    public void ConfigureConnections_ListsAddsEditsRemovesAndDiscovers_AndSavesThem()
+    {
+        OPCUAClientTests.Save(new OPCUAConnectionConfiguration { ServerName = First }, new OPCUAConnectionConfiguration { ServerName = Second });
+        ConfigureConnections(dialog =>
+        {
+            Assert.Equal(new[] { First, Second }, Listed(dialog));
+            Fill(dialog, ("ListConnections", 0), ("TextServerName", Edited), ("ComboConnectionType", OPCUAConnnectionTypes.Certificate), ("TextCertificatePath", "user.pfx"),
+                ("TextCertificatePassword", "secret"), ("ComboSecurityMode", OPCUASecurityModes.SignAndEncrypt), ("ComboSecurityPolicy", OPCUASecurityPolicies.Basic256Sha256));
+            Click(dialog, "BtnUpdate");
+            Fill(dialog, ("ListConnections", 1));
+            Click(dialog, "BtnRemove");
+
+            Fill(dialog, ("TextServerName", "opc.tcp://localhost/NoPort"));
+            Click(dialog, "BtnAdd");
+            Assert.StartsWith("Enter the server's endpoint URL with its port", AnswerMessageBox());
+            Fill(dialog, ("TextServerName", Edited.ToUpperInvariant()));
+            Click(dialog, "BtnAdd");
+            Assert.Equal(Edited.ToUpperInvariant() + " is already configured.", AnswerMessageBox());
+            Fill(dialog, ("TextServerName", New), ("ComboConnectionType", OPCUAConnnectionTypes.UsernamePassword), ("TextUserName", "op"), ("TextPassword", "pw"),
+                ("ComboSecurityMode", OPCUASecurityModes.None), ("ComboSecurityPolicy", OPCUASecurityPolicies.None));
+            Click(dialog, "BtnAdd");
+
+            // Discovery's host names come from Netapi32 (Windows), so here it finds none: the
+            // servers are put into its list as if found, one of them already listed above.
+            Click(dialog, "BtnDiscover");
+            Form discovery = WaitForForm("QWOPCUADiscoverServerDialog");
+            Assert.Equal("Found 0 servers.", AnswerMessageBox());
+            Assert.True(OnUi(() =>
+            {
+                var found = Get<CheckedListBox>(discovery, "ListFoundServers");
+                found.Items.AddRange(new object[] { Found, New.ToUpperInvariant() });
+                found.SetItemChecked(0, true);
+                found.SetItemChecked(1, true);
+                return Get<Button>(discovery, "BtnAdd").Enabled;
+            }));
+            Click(discovery, "BtnAdd");
+            WaitUntil(() => OnUi(() => discovery.IsDisposed), "the discovery dialog did not close");
+            Assert.Equal(new[] { Edited, New, Found }, Listed(dialog));
+            Click(dialog, "BtnSave");
+        });
+
+        Assert.Equal(new[] { $"{Edited} Certificate   user.pfx secret SignAndEncrypt Basic256Sha256", $"{New} UsernamePassword op pw   None None", $"{Found} Anonymous     None None" },
+            OPCUAConfigurationManager.LoadConfigurations().ConnectionConfigurations.Select(c =>
+                $"{c.ServerName} {c.ConnectionType} {c.UserName} {c.Password} {c.CertificatePath} {c.CertificatePassword} {c.SecurityMode} {c.SecurityPolicy}"));
+    }
+
+    [Fact]
+    public void ConfigureConnections_Cancel_KeepsTheSavedConnections()
+    {
+        OPCUAClientTests.Save(new OPCUAConnectionConfiguration { ServerName = First });
+        ConfigureConnections(dialog =>
+        {
+            Fill(dialog, ("ListConnections", 0));
+            Click(dialog, "BtnRemove");
+            Fill(dialog, ("TextServerName", New));
+            Click(dialog, "BtnAdd");
+            Assert.Equal(new[] { New }, Listed(dialog));
+            Click(dialog, "BtnCancel");
+        });
+
+        Assert.Equal(new[] { First }, client.GetConfiguredServers());
+    }
+
+    // One UI thread for the dialogs, kept running as a program's is: Mono's Windows Forms
+    // synchronization context posts to the first UI thread only (the discovery worker reports there).
+    static readonly Control Ui = StartUiThread();
+
+    static Control StartUiThread()
+    {
+        Control? control = null;
+        using var ready = new ManualResetEventSlim();
+        var thread = new Thread(() =>
+        {
+            control = new Control();
+            _ = control.Handle;
+            ready.Set();
+            Application.Run();
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        ready.Wait();
+        return control!;
+    }
+
+    static T OnUi<T>(Func<T> call) => (T)Ui.Invoke(call);
+
+    // Opens the connections dialog as a macro does, on the UI thread, and lets drive work it from
+    // here; returns once it has closed.
+    static void ConfigureConnections(Action<Form> drive)
+    {
+        Exception? error = null;
+        using var closed = new ManualResetEventSlim();
+        Ui.BeginInvoke(new Action(() =>
+        {
+            try { new QWOPCUAClient().ConfigureConnections(); }
+            catch (Exception e) { error = e; }
+            finally { closed.Set(); }
+        }));
+        try
+        {
+            drive(WaitForForm("QWOPCUAConfigurationDialog"));
+        }
+        finally
+        {
+            if (!closed.Wait(TimeSpan.FromSeconds(20)))
+                OnUi(() => { foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList()) form.Close(); return 0; });
+            closed.Wait(TimeSpan.FromSeconds(20));
+        }
+        if (error != null) throw error;
+    }
+
+    static void WaitUntil(Func<bool> condition, string failure)
+    {
+        for (var i = 0; !condition(); i++, Thread.Sleep(100))
+            if (i == 200) throw new TimeoutException(failure);
+    }
+
+    // The newest visible form of that type (a message box is Mono's MessageBoxForm).
+    static Form WaitForForm(string typeName)
+    {
+        Form? form = null;
+        WaitUntil(() => (form = OnUi(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == typeName && f.Visible))) != null, typeName + " did not open");
+        return form!;
+    }
+
+    static T Get<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
+
+    // Later, on the UI thread: a click may open a modal dialog.
+    static void Click(Form form, string button) => Ui.BeginInvoke(new Action(() => Get<Button>(form, button).PerformClick()));
+
+    // Sets text boxes' text, combo boxes' item and list boxes' selected index, in order.
+    static void Fill(Form form, params (string control, object value)[] values) => OnUi(() =>
+    {
+        foreach (var (name, value) in values)
+        {
+            Control control = Get<Control>(form, name);
+            if (control is ComboBox combo) combo.SelectedItem = value;
+            else if (control is ListBox list) list.SelectedIndex = (int)value;
+            else control.Text = (string)value;
+        }
+        return 0;
+    });
+
+    static string[] Listed(Form dialog) =>
+        OnUi(() => Get<ListBox>(dialog, "ListConnections").Items.Cast<OPCUAConnectionConfiguration>().Select(c => c.ServerName).ToArray());
+
+    // Closes the open message box and returns its message.
+    static string AnswerMessageBox()
+    {
+        Form box = WaitForForm("MessageBoxForm");
+        return OnUi(() =>
+        {
+            var text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(box)!;
+            box.Close();
+            return text;
+        });
+    }
+}
