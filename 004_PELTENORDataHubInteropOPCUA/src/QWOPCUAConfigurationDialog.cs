@@ -187,7 +187,7 @@ namespace PELTENOR.DataHub.Interop.OPCUA
       }
       catch (Exception ex)
       {
-        MessageBox.Show(ex.Message, "Save failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
         return;
       }
       DialogResult = DialogResult.OK;
