@@ -71,7 +71,6 @@ partial class AddEditServerForm
         // _btnConnect
         // 
         resources.ApplyResources(_btnConnect, "_btnConnect");
-        _btnConnect.DialogResult = DialogResult.OK;
         _btnConnect.Name = "_btnConnect";
         _btnConnect.Click += BtnConnect_Click;
         // 

@@ -63,8 +63,8 @@ public partial class AddEditServerForm : SfForm
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Warning
             );
-            // DialogResult.None cancels the OK set on the connect button, so the dialog stays open
-            // for correction. Each failed check below resets it the same way.
+            // The connect button sets no result of its own, so the dialog stays open for correction
+            // until a save succeeds. Each failed check below leaves it the same way.
             this.DialogResult = DialogResult.None;
             return;
         }
@@ -141,7 +141,10 @@ public partial class AddEditServerForm : SfForm
             // A failed save keeps the dialog open, but Result is already set and holds the unsaved
             // values.
             this.DialogResult = DialogResult.None;
+            return;
         }
+
+        this.DialogResult = DialogResult.OK;
     }
 
     protected override void Dispose(bool disposing)

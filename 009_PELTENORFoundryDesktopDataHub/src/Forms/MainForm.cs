@@ -1719,7 +1719,8 @@ public class MainForm : SfForm
 
    protected override void Dispose(bool disposing)
    {
-      if (disposing)
+      // Mono disposes the form a second time on exit. The poll source is then already disposed.
+      if (disposing && !IsDisposed)
       {
          // The poll source is cancelled before disposal, so a tick still awaiting a query stops
          // and does not restart the timer.
