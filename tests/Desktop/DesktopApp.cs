@@ -1,0 +1,144 @@
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using PELTENOR.Foundry.Desktop.DataHub;
+using PELTENOR.Foundry.Desktop.DataHub.Forms;
+using Tests.Cli;
+using Xunit;
+
+namespace Tests.Desktop;
+
+/// <summary>
+/// Runs the desktop's MainForm as Program builds it, on the tests' UI thread, with the given
+/// settings.connections.json (and, when given, the local DataHub's settings file); both files are
+/// put back as they were when disposed. Needs an X display (xvfb-run).
+/// </summary>
+internal sealed class DesktopApp : IDisposable
+{
+    public static readonly string LocalDataHubConfigPath = Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Lorvilor", "QW6DataHub", "QW6DataHub.config.json");
+
+    /// <summary>
+    /// One UI thread for all the tests, as a program has: Mono's Windows Forms synchronization
+    /// context posts to the first UI thread only.
+    /// </summary>
+    private static readonly Control UiThread = StartUiThread();
+
+    private readonly CliRunner _settings;
+    private readonly string? _savedLocalConfig = File.Exists(LocalDataHubConfigPath) ? File.ReadAllText(LocalDataHubConfigPath) : null;
+    private readonly IHost _host;
+
+    public DesktopApp(string settings, string? localDataHubConfig = null)
+    {
+        _settings = new CliRunner(settings);
+        WriteFile(LocalDataHubConfigPath, localDataHubConfig);
+        _host = (IHost)UiThread.Invoke(new Func<IHost>(() => Program.CreateHost([])));
+        Form = (MainForm)UiThread.Invoke(new Func<MainForm>(() =>
+        {
+            var form = _host.Services.GetRequiredService<MainForm>();
+            form.Show();
+            return form;
+        }));
+        WaitFor(() => Status.StartsWith("Loaded") || Status.StartsWith("Error"));
+    }
+
+    public MainForm Form { get; private set; } = null!;
+
+    public string Status => Ui(() => Field<ToolStripStatusLabel>("_tsslStatus").Text);
+
+    public T Ui<T>(Func<T> call) => (T)Form.Invoke(call);
+
+    public void Ui(Action call) => Form.Invoke(call);
+
+    /// <summary>Starts a call that opens a modal dialog and returns at once.</summary>
+    public void Begin(Action call) => Form.BeginInvoke(call);
+
+    public T Field<T>(string name) => Get<T>(Form, name);
+
+    public static T Get<T>(object target, string name)
+        => (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(target)!;
+
+    public static object? Prop(object target, string name) => target.GetType().GetProperty(name)!.GetValue(target);
+
+    public static object? Call(object target, string name, params object[] args)
+        => target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(target, args);
+
+    public void WaitFor(Func<bool> condition, int seconds = 20)
+    {
+        var end = DateTime.Now.AddSeconds(seconds);
+        while (!condition())
+        {
+            Assert.True(DateTime.Now < end, "timed out; status: " + Ui(() => string.Join(" | ", Field<System.Collections.IEnumerable>("_statusLog").Cast<object>().Select(o => Prop(o, "Message")))));
+            Thread.Sleep(100);
+        }
+    }
+
+    /// <summary>Waits for a dialog of type <typeparamref name="T"/> (a message box: any other form) to open.</summary>
+    public T WaitForDialog<T>(Func<T, bool>? match = null) where T : Form
+    {
+        T? dialog = null;
+        WaitFor(() => (dialog = Ui(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f != Form && f.Visible && (match?.Invoke(f) ?? true)))) != null);
+        return dialog!;
+    }
+
+    /// <summary>Answers the open message box with the button of that text and returns the box's message.</summary>
+    public string AnswerMessageBox(string button = "OK")
+    {
+        var box = WaitForDialog<Form>(f => f.GetType().Name.Contains("MessageBox"));
+        return Ui(() =>
+        {
+            var text = Get<string>(box, "msgbox_text");
+            All(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+            return text;
+        });
+    }
+
+    public static IEnumerable<Control> All(Control parent)
+        => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+    public void Dispose()
+    {
+        try
+        {
+            Ui(Form.Close);
+            // The host disposes the form a second time, as Mono does on exit.
+            UiThread.Invoke(new Action(_host.Dispose));
+        }
+        finally
+        {
+            _settings.Dispose();
+            WriteFile(LocalDataHubConfigPath, _savedLocalConfig);
+        }
+    }
+
+    private static Control StartUiThread()
+    {
+        Control? control = null;
+        using var ready = new ManualResetEventSlim();
+        var thread = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            control = new Control();
+            _ = control.Handle;
+            ready.Set();
+            Application.Run();
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        ready.Wait();
+        return control!;
+    }
+
+    private static void WriteFile(string path, string? content)
+    {
+        if (content == null)
+        {
+            File.Delete(path);
+            return;
+        }
+
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllText(path, content);
+    }
+}
