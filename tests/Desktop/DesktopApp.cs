@@ -1,9 +1,12 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using PELTENOR.Foundry.Desktop.DataHub;
 using PELTENOR.Foundry.Desktop.DataHub.Forms;
+using Stubs.DataHubServer;
 using Tests.Cli;
 using Xunit;
 
@@ -28,31 +31,73 @@ internal sealed class DesktopApp : IDisposable
     private readonly CliRunner _settings;
     private readonly string? _savedLocalConfig = File.Exists(LocalDataHubConfigPath) ? File.ReadAllText(LocalDataHubConfigPath) : null;
     private readonly IHost _host;
+    private readonly DataHubServer? _standIn;
 
-    public DesktopApp(string settings, string? localDataHubConfig = null)
+    /// <summary>
+    /// The first server, "Plant 1", is the DataHub stand-in over legacy TCP; "Mock1" the mock DataHub.
+    /// </summary>
+    public static DesktopApp OnStandIn()
     {
+        var ports = new[] { new TcpListener(IPAddress.Loopback, 0), new TcpListener(IPAddress.Loopback, 0) };
+        Array.ForEach(ports, p => p.Start());
+        var (tcpPort, restPort) = (((IPEndPoint)ports[0].LocalEndpoint).Port, ((IPEndPoint)ports[1].LocalEndpoint).Port);
+        Array.ForEach(ports, p => p.Stop());
+        var standIn = new DataHubServer(new IPEndPoint(IPAddress.Loopback, tcpPort), restPort);
+        return new DesktopApp($$$"""
+            {"DataHubConnectionOptions":{"Endpoints":[
+              {"Name":"Plant 1","Address":"tcp://127.0.0.1:{{{tcpPort}}}","EncodingName":"windows-1252"},
+              {"Name":"Mock1","Address":"mock://local"}]}}
+            """, standIn: standIn);
+    }
+
+    public DesktopApp(string settings, string? localDataHubConfig = null, DataHubServer? standIn = null)
+    {
+        _standIn = standIn;
         _settings = new CliRunner(settings);
-        WriteFile(LocalDataHubConfigPath, localDataHubConfig);
-        _host = (IHost)UiThread.Invoke(new Func<IHost>(() => Program.CreateHost([])));
-        Form = (MainForm)UiThread.Invoke(new Func<MainForm>(() =>
+        try
         {
-            var form = _host.Services.GetRequiredService<MainForm>();
-            form.Show();
-            return form;
-        }));
-        WaitFor(() => Status.StartsWith("Loaded") || Status.StartsWith("Error"));
+            WriteFile(LocalDataHubConfigPath, localDataHubConfig);
+            _host = OnUiThread(UiThread, () => Program.CreateHost([]));
+            Form = OnUiThread(UiThread, () =>
+            {
+                var form = _host.Services.GetRequiredService<MainForm>();
+                form.Show();
+                return form;
+            });
+            WaitFor(() => Status.StartsWith("Loaded") || Status.StartsWith("Error"));
+        }
+        catch
+        {
+            Restore();
+            throw;
+        }
     }
 
     public MainForm Form { get; private set; } = null!;
 
     public string Status => Ui(() => Field<ToolStripStatusLabel>("_tsslStatus").Text);
 
-    public T Ui<T>(Func<T> call) => (T)Form.Invoke(call);
+    public T Ui<T>(Func<T> call) => OnUiThread(Form, call);
 
-    public void Ui(Action call) => Form.Invoke(call);
+    /// <summary>Runs the call on the UI thread; a UI thread that does not answer fails the test.</summary>
+    private static T OnUiThread<T>(Control control, Func<T> call)
+    {
+        var result = control.BeginInvoke(call);
+        Assert.True(result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)), "the UI thread does not answer");
+        return (T)control.EndInvoke(result)!;
+    }
+
+    public void Ui(Action call) => Ui(() => { call(); return 0; });
 
     /// <summary>Starts a call that opens a modal dialog and returns at once.</summary>
     public void Begin(Action call) => Form.BeginInvoke(call);
+
+    /// <summary>Clicks the button once it takes clicks again (a closing dialog gives its owner back late).</summary>
+    public void Click(Button button)
+    {
+        WaitFor(() => Ui(() => button.CanSelect));
+        Begin(button.PerformClick);
+    }
 
     public T Field<T>(string name) => Get<T>(Form, name);
 
@@ -69,7 +114,7 @@ internal sealed class DesktopApp : IDisposable
         var end = DateTime.Now.AddSeconds(seconds);
         while (!condition())
         {
-            Assert.True(DateTime.Now < end, "timed out; status: " + Ui(() => string.Join(" | ", Field<System.Collections.IEnumerable>("_statusLog").Cast<object>().Select(o => Prop(o, "Message")))));
+            Assert.True(DateTime.Now < end, "timed out; client log: " + Ui(() => string.Join(" | ", Field<System.Collections.IEnumerable>("_statusLog").Cast<object>().Select(o => Prop(o, "Message")))));
             Thread.Sleep(100);
         }
     }
@@ -86,12 +131,15 @@ internal sealed class DesktopApp : IDisposable
     public string AnswerMessageBox(string button = "OK")
     {
         var box = WaitForDialog<Form>(f => f.GetType().Name.Contains("MessageBox"));
-        return Ui(() =>
+        var text = Ui(() =>
         {
-            var text = Get<string>(box, "msgbox_text");
             All(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
-            return text;
+            return Get<string>(box, "msgbox_text");
         });
+        // Modal until MessageBox.Show has returned (it hides first), so a click that follows does not
+        // land inside the call.
+        WaitFor(() => Ui(() => !box.Modal));
+        return text;
     }
 
     public static IEnumerable<Control> All(Control parent)
@@ -103,13 +151,19 @@ internal sealed class DesktopApp : IDisposable
         {
             Ui(Form.Close);
             // The host disposes the form a second time, as Mono does on exit.
-            UiThread.Invoke(new Action(_host.Dispose));
+            OnUiThread(UiThread, () => { _host.Dispose(); return 0; });
         }
         finally
         {
-            _settings.Dispose();
-            WriteFile(LocalDataHubConfigPath, _savedLocalConfig);
+            Restore();
         }
+    }
+
+    private void Restore()
+    {
+        _standIn?.Dispose();
+        _settings.Dispose();
+        WriteFile(LocalDataHubConfigPath, _savedLocalConfig);
     }
 
     private static Control StartUiThread()

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests.Desktop;
 
-/// <summary>The main window's jobs (D1-D7) on the mock DataHubs of CliRunner.MockSettings.</summary>
+/// <summary>The main window's jobs (D1-D7), on the DataHub stand-in over legacy TCP.</summary>
 public class MainWindowTests
 {
     private const string LocalDataHub = """{"TCPServer":true,"IPaddress":"127.0.0.1","PortNo":16000}""";
@@ -17,41 +17,47 @@ public class MainWindowTests
     [Fact]
     public void Start_shows_version_and_servers_and_adds_the_local_datahub_once()
     {
+        var settings = CliRunner.MockSettings;
         for (int run = 0; run < 2; run++)
         {
-            using var app = new DesktopApp(run == 0 ? CliRunner.MockSettings : File.ReadAllText(CliRunner.SettingsPath), LocalDataHub);
+            using var app = new DesktopApp(settings, LocalDataHub);
 
             Assert.StartsWith("PELTENOR DataHub Client", app.Ui(() => app.Form.Text));
             var combo = app.Field<ComboBox>("_cmbDataHub");
             Assert.Equal(["Mock1", "Other", "Local PELTENOR DataHub Server"], app.Ui(() => combo.Items.Cast<string>().ToArray()));
             Assert.Equal("Mock1", app.Ui(() => combo.SelectedItem));
-            Assert.Single(File.ReadAllLines(CliRunner.SettingsPath), l => l.Contains("tcp://127.0.0.1:16000"));
+            settings = File.ReadAllText(CliRunner.SettingsPath);
+            Assert.Single(settings.Split('\n'), l => l.Contains("tcp://127.0.0.1:16000"));
         }
     }
 
     [Fact]
     public void Selecting_a_server_shows_its_status_and_groups()
     {
-        using var app = new DesktopApp(CliRunner.MockSettings);
+        using var app = DesktopApp.OnStandIn();
         Assert.Equal("Running", app.Ui(() => app.Field<Label>("_labelDataHubStatus").Text));
-        Assert.Equal("Loaded 2 groups from Mock1.", app.Status);
+        Assert.Equal("Loaded 3 groups from Plant 1.", app.Status);
+        var grid = app.Field<SfDataGrid>("_dataGrid");
+        Func<object?[]> servers = () => app.Ui(() => ((System.Collections.IList)grid.DataSource!).Cast<object>().Select(g => DesktopApp.Prop(g, "Server")).ToArray());
+        Assert.Equal(["PLC1", "PLC2", "PLC3"], servers());
 
         app.Ui(() => app.Field<ComboBox>("_cmbDataHub").SelectedIndex = 1);
 
-        app.WaitFor(() => app.Status == "Loaded 2 groups from Other.");
-        var groups = app.Ui(() => (System.Collections.IList)app.Field<SfDataGrid>("_dataGrid").DataSource!);
-        Assert.Equal(["other", "other"], groups.Cast<object>().Select(g => DesktopApp.Prop(g, "Server")));
+        app.WaitFor(() => app.Status == "Loaded 2 groups from Mock1.");
+        Assert.Equal(["local", "local"], servers());
     }
 
     [Fact]
     public void Expanding_a_group_shows_its_tags_with_quality_colours()
     {
-        using var app = new DesktopApp(CliRunner.MockSettings);
+        using var app = DesktopApp.OnStandIn();
         var grid = app.Field<SfDataGrid>("_dataGrid");
 
-        app.Ui(() => grid.ExpandDetailsViewAt(1));
+        app.Ui(() => grid.ExpandDetailsViewAt(2));
+        app.WaitFor(() => app.Status == "Loaded 1 tags for group 'Utilities'.");
+        app.Ui(() => grid.ExpandDetailsViewAt(0));
+        app.WaitFor(() => app.Status == "Loaded 3 tags for group 'Boiler'.");
 
-        app.WaitFor(() => app.Status == "Loaded 3 tags for group 'Line1'.");
         var colours = app.Ui(() =>
         {
             using var bitmap = new Bitmap(grid.Width, grid.Height);
@@ -69,7 +75,7 @@ public class MainWindowTests
     [Fact]
     public void Double_clicking_a_tag_copies_its_datahub_address()
     {
-        using var app = new DesktopApp(CliRunner.MockSettings);
+        using var app = DesktopApp.OnStandIn();
         var grid = app.Field<SfDataGrid>("_dataGrid");
         app.Ui(() => grid.ExpandDetailsViewAt(0));
         app.WaitFor(() => app.Status == "Loaded 3 tags for group 'Boiler'.");
@@ -85,19 +91,21 @@ public class MainWindowTests
     [Fact]
     public void Activity_tab_shows_the_activity_log()
     {
-        using var app = new DesktopApp(CliRunner.MockSettings);
+        using var app = DesktopApp.OnStandIn();
 
         app.Ui(() => app.Field<TabControlAdv>("_tabs").SelectedTab = app.Field<TabPageAdv>("_tabPageDataHubActivity"));
 
         app.WaitFor(() => app.Status == "Activity log loaded.");
-        var log = app.Ui(() => (System.Collections.IList)app.Field<SfDataGrid>("_gridDataHubActivity").DataSource!);
-        Assert.Equal(["STATUS", "GROUPS", "ACTIVITY"], log.Cast<object>().Select(e => DesktopApp.Prop(e, "Command")));
+        var log = app.Ui(() => ((System.Collections.IList)app.Field<SfDataGrid>("_gridDataHubActivity").DataSource!).Cast<object>().ToList());
+        Assert.Contains(log, e => (string)DesktopApp.Prop(e, "Command")! == "GROUPS");
+        Assert.Contains(log, e => (string)DesktopApp.Prop(e, "Command")! == "STATUS");
+        Assert.All(log, e => Assert.Equal("TCP", DesktopApp.Prop(e, "Source")));
     }
 
     [Fact]
     public void Client_logs_tab_shows_status_lines_and_the_last_info_message()
     {
-        using var app = new DesktopApp(CliRunner.MockSettings);
+        using var app = DesktopApp.OnStandIn();
         var messages = () => app.Ui(() => app.Field<System.Collections.IList>("_statusLog").Cast<object>().Select(e => (string)DesktopApp.Prop(e, "Message")!).ToList());
 
         app.Ui(() =>
@@ -106,15 +114,15 @@ public class MainWindowTests
             app.Field<NumericUpDown>("RefreshSeconds").Value = 1;
         });
 
-        app.WaitFor(() => messages().Any(m => m.StartsWith("Last information message from Mock1: Mock DataHub 'Mock1' running since")));
-        Assert.Equal(["Loading from Mock1...", "Loaded 2 groups from Mock1."], messages().Take(2));
+        app.WaitFor(() => messages().Any(m => m.StartsWith("Last information message from Plant 1: DataHub stand-in started at")));
+        Assert.Equal(["Loading from Plant 1...", "Loaded 3 groups from Plant 1."], messages().Take(2));
         Assert.Same(app.Field<object>("_statusLog"), app.Ui(() => app.Field<SfDataGrid>("_dataGridLogs").DataSource));
     }
 
     [Fact]
     public void Auto_refresh_merges_changed_tags_caps_fast_intervals_and_reloads_when_running_again()
     {
-        using var app = new DesktopApp(CliRunner.MockSettings);
+        using var app = DesktopApp.OnStandIn();
         var grid = app.Field<SfDataGrid>("_dataGrid");
         app.Ui(() => grid.ExpandDetailsViewAt(0));
         app.WaitFor(() => app.Status == "Loaded 3 tags for group 'Boiler'.");
@@ -123,7 +131,7 @@ public class MainWindowTests
         var temperature = () => app.Ui(() => (string)DesktopApp.Prop(tags[0]!, "Value")!);
         var first = temperature();
 
-        // A one-second interval; the temperature changes every second.
+        // A one-second interval; the temperature drifts every second.
         app.Ui(() => app.Field<NumericUpDown>("RefreshSeconds").Value = 1);
         app.WaitFor(() => temperature() != first);
         Assert.Same(groups, app.Ui(() => grid.DataSource));
@@ -138,7 +146,7 @@ public class MainWindowTests
 
         // A DataHub seen as stopped that runs again is loaded anew.
         app.Ui(() => DesktopApp.Call(app.Form, "SetDataHubStatus", PELTENOR.Foundry.Core.Clients.DataHub.Operations.Models.DataHubStatus.Stopped));
-        app.WaitFor(() => !ReferenceEquals(groups, app.Ui(() => grid.DataSource)) && app.Status == "Loaded 2 groups from Mock1.", 15);
+        app.WaitFor(() => !ReferenceEquals(groups, app.Ui(() => grid.DataSource)) && app.Status == "Loaded 3 groups from Plant 1.", 15);
         Assert.Equal("Running", app.Ui(() => app.Field<Label>("_labelDataHubStatus").Text));
     }
 

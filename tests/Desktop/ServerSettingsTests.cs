@@ -23,13 +23,13 @@ public class ServerSettingsTests
         DesktopApp.Get<NumericUpDown>(dialog, "_portNumber").Value = port;
     });
 
-    private static void Save(DesktopApp app, AddEditServerForm dialog) => app.Begin(DesktopApp.Get<Button>(dialog, "_btnConnect").PerformClick);
+    private static void Save(DesktopApp app, AddEditServerForm dialog) => app.Click(DesktopApp.Get<Button>(dialog, "_btnConnect"));
 
     [Fact]
     public void Add_validates_then_saves_lists_and_selects_the_server()
     {
         using var app = new DesktopApp(CliRunner.MockSettings);
-        app.Begin(app.Field<Button>("BtnAddServer").PerformClick);
+        app.Click(app.Field<Button>("BtnAddServer"));
         var dialog = app.WaitForDialog<AddEditServerForm>();
 
         Fill(app, dialog, " ", "127.0.0.1", 16001);
@@ -57,7 +57,7 @@ public class ServerSettingsTests
     {
         using var app = new DesktopApp(WithPlant2);
         app.Ui(() => app.Field<ComboBox>("_cmbDataHub").SelectedIndex = 1);
-        app.Begin(app.Field<Button>("BtnEditServer").PerformClick);
+        app.Click(app.Field<Button>("BtnEditServer"));
         var dialog = app.WaitForDialog<AddEditServerForm>();
         Assert.Equal(16001, app.Ui(() => DesktopApp.Get<NumericUpDown>(dialog, "_portNumber").Value));
 
@@ -76,7 +76,7 @@ public class ServerSettingsTests
     {
         using var app = new DesktopApp(WithPlant2);
         app.Ui(() => app.Field<ComboBox>("_cmbDataHub").SelectedIndex = 1);
-        app.Begin(app.Field<Button>("BtnRemoveServer").PerformClick);
+        app.Click(app.Field<Button>("BtnRemoveServer"));
 
         Assert.Equal("Are you sure you want to remove the server connection 'Plant 2'?", app.AnswerMessageBox("Yes"));
         Assert.Equal("Server connection removed.", app.AnswerMessageBox());
@@ -88,7 +88,7 @@ public class ServerSettingsTests
     [Fact]
     public void Export_writes_csv_and_json_through_the_cli_and_reports_its_error()
     {
-        using var app = new DesktopApp(CliRunner.MockSettings);
+        using var app = DesktopApp.OnStandIn();
         var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         try
@@ -100,13 +100,13 @@ public class ServerSettingsTests
             }
 
             Assert.Equal(7, File.ReadAllLines(Path.Combine(folder, "tags.csv")).Length);
-            Assert.Contains("\"dataHubTagAddress\": \"Line1.Scale\"", File.ReadAllText(Path.Combine(folder, "tags.json")));
+            Assert.Contains("\"dataHubTagAddress\": \"Utilities.Water\"", File.ReadAllText(Path.Combine(folder, "tags.json")));
 
-            // The window still lists "Other" after it left the settings file.
-            CliRunner.WriteSettings("""{"DataHubConnectionOptions":{"Endpoints":[{"Name":"Mock1","Address":"mock://local"}]}}""");
+            // The window still lists "Mock1" after it left the settings file.
+            CliRunner.WriteSettings("""{"DataHubConnectionOptions":{"Endpoints":[]}}""");
             app.Ui(() => app.Field<ComboBox>("_cmbDataHub").SelectedIndex = 1);
             Export(app, Path.Combine(folder, "other.csv"));
-            Assert.Contains("Unknown DataHub endpoint 'Other'.", app.AnswerMessageBox());
+            Assert.Contains("Unknown DataHub endpoint 'Mock1'.", app.AnswerMessageBox());
         }
         finally
         {
