@@ -151,7 +151,9 @@ namespace Stubs.DataHubServer
 
         private void Drift(object state)
         {
-            var now = Now();
+            // Full precision: a tag that drifts later in the second a client last asked about
+            // (UPDATED takes whole seconds) is still updated after that time.
+            var now = DateTime.Now;
             lock (_tags)
             {
                 for (var i = 0; i < _tags.Count; i++)
