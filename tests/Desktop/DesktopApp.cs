@@ -22,12 +22,6 @@ internal sealed class DesktopApp : IDisposable
     public static readonly string LocalDataHubConfigPath = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Lorvilor", "QW6DataHub", "QW6DataHub.config.json");
 
-    /// <summary>
-    /// One UI thread for all the tests, as a program has: Mono's Windows Forms synchronization
-    /// context posts to the first UI thread only.
-    /// </summary>
-    private static readonly Control UiThread = StartUiThread();
-
     private readonly CliRunner _settings;
     private readonly string? _savedLocalConfig = File.Exists(LocalDataHubConfigPath) ? File.ReadAllText(LocalDataHubConfigPath) : null;
     private readonly IHost _host;
@@ -57,8 +51,8 @@ internal sealed class DesktopApp : IDisposable
         try
         {
             WriteFile(LocalDataHubConfigPath, localDataHubConfig);
-            _host = OnUiThread(UiThread, () => Program.CreateHost([]));
-            Form = OnUiThread(UiThread, () =>
+            _host = OnUiThread(UiThread.Control, () => Program.CreateHost([]));
+            Form = OnUiThread(UiThread.Control, () =>
             {
                 var form = _host.Services.GetRequiredService<MainForm>();
                 form.Show();
@@ -151,7 +145,7 @@ internal sealed class DesktopApp : IDisposable
         {
             Ui(Form.Close);
             // The host disposes the form a second time, as Mono does on exit.
-            OnUiThread(UiThread, () => { _host.Dispose(); return 0; });
+            OnUiThread(UiThread.Control, () => { _host.Dispose(); return 0; });
         }
         finally
         {
@@ -164,24 +158,6 @@ internal sealed class DesktopApp : IDisposable
         _standIn?.Dispose();
         _settings.Dispose();
         WriteFile(LocalDataHubConfigPath, _savedLocalConfig);
-    }
-
-    private static Control StartUiThread()
-    {
-        Control? control = null;
-        using var ready = new ManualResetEventSlim();
-        var thread = new Thread(() =>
-        {
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            control = new Control();
-            _ = control.Handle;
-            ready.Set();
-            Application.Run();
-        }) { IsBackground = true };
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        ready.Wait();
-        return control!;
     }
 
     private static void WriteFile(string path, string? content)

@@ -194,26 +194,7 @@ public class QWOPCUAClientTests : IDisposable
         Assert.Equal(new[] { First }, client.GetConfiguredServers());
     }
 
-    // One UI thread for the dialogs, kept running as a program's is: Mono's Windows Forms
-    // synchronization context posts to the first UI thread only (the discovery worker reports there).
-    static readonly Control Ui = StartUiThread();
-
-    static Control StartUiThread()
-    {
-        Control? control = null;
-        using var ready = new ManualResetEventSlim();
-        var thread = new Thread(() =>
-        {
-            control = new Control();
-            _ = control.Handle;
-            ready.Set();
-            Application.Run();
-        }) { IsBackground = true };
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        ready.Wait();
-        return control!;
-    }
+    static readonly Control Ui = UiThread.Control;
 
     static T OnUi<T>(Func<T> call) => (T)Ui.Invoke(call);
 
