@@ -1,4 +1,4 @@
-namespace Opc.Ua.Client
+namespace SolriTia.Opc.Ua.Client
 {
     internal class ShowLicense
     {
