@@ -253,25 +253,17 @@ namespace Opc.Ua
 
 namespace Opc.Ua.Configuration
 {
-    /// <summary>The client application's instance: builds its configuration and finds its certificate.</summary>
-    public class InstanceConfiguration
+    /// <summary>A client application's instance: loads its configuration and finds its certificate.</summary>
+    public class ApplicationInstance
     {
         public ApplicationType ApplicationType { get; set; }
-        public string ConfigurationFilePath { get; set; }
-        public ApplicationConfiguration ApplicationConfiguration { get; private set; }
+        public ApplicationConfiguration ApplicationConfiguration { get; protected set; }
 
-        /// <summary>Loads ConfigurationFilePath when set; otherwise the defaults.</summary>
-        public Task<ApplicationConfiguration> Build(bool silent) => Task.Run(() => ApplicationConfiguration =
-            string.IsNullOrEmpty(ConfigurationFilePath)
-                ? new ApplicationConfiguration { ApplicationType = ApplicationType }
-                : ApplicationConfiguration.Load(ConfigurationFilePath, ApplicationType));
+        public Task<ApplicationConfiguration> LoadApplicationConfiguration(string filePath, bool silent) =>
+            Task.Run(() => ApplicationConfiguration = ApplicationConfiguration.Load(filePath, ApplicationType));
 
         /// <summary>Whether the configured application certificate is present; the stand-in has no security and makes none.</summary>
-        public Task<bool> CheckApplicationInstanceCertificate(bool silent, int minimumKeySize) =>
+        public Task<bool> CheckApplicationInstanceCertificate(bool silent, ushort minimumKeySize) =>
             Task.FromResult(ApplicationConfiguration?.SecurityConfiguration.ApplicationCertificate.Find(true).Result != null);
-
-        /// <summary>The configured application certificate, or null (no certificate is made here).</summary>
-        public Task<X509Certificate2> CreateApplicationInstanceCertificateAsync() =>
-            ApplicationConfiguration?.SecurityConfiguration.ApplicationCertificate.Find(true) ?? Task.FromResult<X509Certificate2>(null);
     }
 }
