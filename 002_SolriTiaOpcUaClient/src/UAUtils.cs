@@ -18,7 +18,7 @@ namespace SolriTia.Opc.Ua.Client
 
         /// <summary>
         /// Asks the server for its endpoints and returns the one with the URL's scheme, or its first.
-        /// The stack's endpoints here all come without security, so bUseSecurity finds no other.
+        /// bUseSecurity is not applied.
         /// </summary>
         public static EndpointDescription SelectClosestEndpoint(UAServer objUAServer, bool bUseSecurity)
         {

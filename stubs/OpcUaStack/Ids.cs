@@ -7,7 +7,6 @@ namespace Opc.Ua
         public static readonly NodeId RootFolder = new NodeId(84u);
         public static readonly NodeId ObjectsFolder = new NodeId(85u);
         public static readonly NodeId TypesFolder = new NodeId(86u);
-        public static readonly NodeId ViewsFolder = new NodeId(87u);
         public static readonly NodeId Server = new NodeId(2253u);
         public static readonly NodeId Server_ServerCapabilities = new NodeId(2268u);
         public static readonly NodeId Server_ServerCapabilities_AggregateFunctions = new NodeId(2997u);
@@ -85,7 +84,6 @@ namespace Opc.Ua
     public static class ReferenceTypeIds
     {
         public static readonly NodeId References = new NodeId(31u);
-        public static readonly NodeId NonHierarchicalReferences = new NodeId(32u);
         public static readonly NodeId HierarchicalReferences = new NodeId(33u);
         public static readonly NodeId HasChild = new NodeId(34u);
         public static readonly NodeId Organizes = new NodeId(35u);

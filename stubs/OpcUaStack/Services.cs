@@ -33,7 +33,6 @@ namespace Opc.Ua
     public class ResponseHeader
     {
         public StatusCode ServiceResult { get; set; }
-        public DateTime Timestamp { get; set; } = DateTime.UtcNow;
     }
 
     /// <summary>Checks that a service answered each request element once.</summary>
@@ -158,8 +157,6 @@ namespace Opc.Ua
 
     public class MonitoredItemNotification : IEncodeable
     {
-        public uint ClientHandle { get; set; }
-        public DataValue Value { get; set; }
     }
 
     /// <summary>One event: its fields are EventId, EventType, SourceNode, Time, Message and Severity, in that order.</summary>
@@ -176,8 +173,6 @@ namespace Opc.Ua
 
     public class SubscriptionAcknowledgement
     {
-        public uint SubscriptionId { get; set; }
-        public uint SequenceNumber { get; set; }
     }
 
     public class HistoryReadValueId

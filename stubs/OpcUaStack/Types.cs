@@ -127,7 +127,6 @@ namespace Opc.Ua
         public int Count => m_strings.Count;
         public int GetIndex(string value) => m_strings.IndexOf(value);
         public string GetString(uint index) => index < m_strings.Count ? m_strings[(int)index] : null;
-        public int Append(string value) { m_strings.Add(value); return m_strings.Count - 1; }
     }
 
     public class NamespaceTable : StringTable
@@ -184,7 +183,6 @@ namespace Opc.Ua
         public const uint Bad = 0x80000000;
         public const uint BadUnexpectedError = 0x80010000;
         public const uint BadCommunicationError = 0x80050000;
-        public const uint BadServiceUnsupported = 0x800B0000;
         public const uint BadServerNotConnected = 0x800D0000;
         public const uint BadNothingToDo = 0x800F0000;
         public const uint BadCertificateInvalid = 0x80120000;

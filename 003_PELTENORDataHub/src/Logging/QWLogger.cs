@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Serilog;
 using Serilog.Core;
+using PELTENOR.DataHub.OPCUA;
 
 namespace PELTENOR.Logging
 {
@@ -19,9 +20,7 @@ namespace PELTENOR.Logging
         private static readonly ILogger _root = new LoggerConfiguration()
             .WriteTo.File(
                 Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                    "Lorvilor",
-                    "QW6DataHub",
+                    Path.GetDirectoryName(OPCUAConfigurationManager.ConfigurationFilePath),
                     "logs",
                     "PELTENOR.DataHub-.log"),
                 outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss.fff} [{Level:u3}] {SourceContext}: {Message:lj}{NewLine}{Exception}",

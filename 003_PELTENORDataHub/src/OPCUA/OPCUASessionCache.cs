@@ -393,7 +393,7 @@ namespace PELTENOR.DataHub.OPCUA
             if (!_disposed)
             {
                 // Without a manager there is nothing to close. Building one here would run its
-                // licence check again at exit.
+                // licence check (which may end the process) at exit.
                 if (disposing && _uaManager != null)
                 {
                     TryCloseAllSessions();
