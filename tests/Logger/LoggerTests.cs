@@ -214,16 +214,24 @@ public class LoggerTests : IDisposable
     [Fact]
     public void WithoutLicence_StaticTracesAreDroppedSilently()
     {
+        Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(folder, "events"));
         Licensed(false);
-        var log = new IOLog("no licence", user, Config(), null, true, name);
+        var log = new IOLog("no licence", user, Config(), new WindowsLogConfiguration { LogName = "DataHubTest" }, true, name);
 
         IOLog.TraceLog("Main.cs", "not licensed", MessageType.Error);
         IOLog.TraceLog("Main.cs", "not licensed", MessageType.Error, name);
+        IOLog.TraceLog(name, "Main.cs", "not licensed", MessageType.Error, 1, "2024-01-02 03:04:05");
+        IOLog.TraceEvent(name, "Main.cs", "not licensed", MessageType.Error, 1, "2024-01-02 03:04:05");
+        IOLog.TraceSystemInformations(name);
         Assert.False(IOLog.ChangeLogLevel(name, MessageType.Debug));
+        var entries = new EventLog("DataHubTest").Entries.Cast<EventLogEntry>().ToList();
+        Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
         log.Release();
 
         var text = WaitForText(Path.Combine(folder, "app.log"), "Trace level");
         Assert.DoesNotContain("not licensed", text);
+        Assert.DoesNotContain("TraceSystemInformations", text);
+        Assert.Empty(entries);
         Assert.Empty(user.Messages);
     }
 }

@@ -235,10 +235,12 @@ namespace SolriTia.Logger.SDK
 
         /// <summary>
         /// While connected the service traces the system information itself; otherwise the core
-        /// loggers of the log do. A null or released log is ignored.
+        /// loggers of the log do. A null or released log is ignored, and so is every log while the
+        /// license has not been accepted.
         /// </summary>
         private static void TraceSystemInformations(IOLog objLog)
         {
+            if (!bIsInitialized) return;
             if (objLog == null || objLog.bIsReleased) return;
             while (objLog.enumConnectionStatus == ConnectionStatus.IsConnecting) System.Threading.Thread.Sleep(30);
             if (objLog.enumConnectionStatus == ConnectionStatus.Conneted)
@@ -463,10 +465,12 @@ namespace SolriTia.Logger.SDK
 
         /// <summary>
         /// While connected the trace goes to the service; otherwise the core file logger writes it.
-        /// A null or released log drops the trace.
+        /// A null or released log drops the trace, and so does every log while the license has not
+        /// been accepted.
         /// </summary>
         private static void TraceLog(IOLog objLog, string strSource, string strMessage, MessageType enumMessageType, int iID, string strTimeStamp)
         {
+            if (!bIsInitialized) return;
             if (objLog == null || objLog.bIsReleased) return;
             while (objLog.enumConnectionStatus == ConnectionStatus.IsConnecting) System.Threading.Thread.Sleep(30);
             if (objLog.enumConnectionStatus == ConnectionStatus.Conneted)
@@ -664,10 +668,12 @@ namespace SolriTia.Logger.SDK
 
         /// <summary>
         /// While connected the trace goes to the service; otherwise the core event logger writes
-        /// it. A null or released log drops the trace.
+        /// it. A null or released log drops the trace, and so does every log while the license has
+        /// not been accepted.
         /// </summary>
         private static void TraceEvent(IOLog objLog, string strSource, string strMessage, MessageType enumMessageType, int iID, string strTimeStamp)
         {
+            if (!bIsInitialized) return;
             if (objLog == null || objLog.bIsReleased) return;
             while (objLog.enumConnectionStatus == ConnectionStatus.IsConnecting) System.Threading.Thread.Sleep(30);
             if (objLog.enumConnectionStatus == ConnectionStatus.Conneted)
