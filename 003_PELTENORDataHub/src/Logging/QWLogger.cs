@@ -18,6 +18,7 @@ namespace PELTENOR.Logging
         #region Private Fields
 
         private static readonly ILogger _root = new LoggerConfiguration()
+            .MinimumLevel.Debug()
             .WriteTo.File(
                 Path.Combine(
                     Path.GetDirectoryName(OPCUAConfigurationManager.ConfigurationFilePath),
