@@ -111,11 +111,12 @@ public class OPCUAClientTests : IDisposable
         Assert.Empty(client.Browse("opc.tcp://localhost:48422/Other", null));
     }
 
-    // Host names come from Netapi32 (Windows); here that call fails, as the code handles it.
+    // Host names come from Netapi32 (its stand-in off Windows: this machine alone).
     [Fact]
-    public void DiscoverServers_WithoutTheHostList_ReturnsAnEmptyList()
+    public void DiscoverServers_ListsTheServersOfEachHost()
     {
-        Assert.Empty(client.DiscoverServers());
+        using StandInServer found = StandInServer.Register($"opc.tcp://{System.Net.Dns.GetHostName()}:48424/Found");
+        Assert.Equal(new[] { Url, found.EndpointUrl }.OrderBy(url => url), client.DiscoverServers().OrderBy(url => url));
     }
 
     [Fact]

@@ -76,7 +76,6 @@ public class QWOPCUAClientTests : IDisposable
         Assert.Equal((false, "Failed to write value."), (refused.Success, refused.ErrorMessage));
     }
 
-    // Discovery's host names come from Netapi32 (Windows); here it finds none, as the code handles it.
     [Fact]
     public void Browse_ConfiguredAndDiscoveredServers_AreListed()
     {
@@ -89,7 +88,8 @@ public class QWOPCUAClientTests : IDisposable
         Assert.Empty(client.GetConfiguredServers());
         OPCUAClientTests.Save(new OPCUAConnectionConfiguration { ServerName = Url }, new OPCUAConnectionConfiguration { ServerName = "opc.tcp://localhost:48432/Other" });
         Assert.Equal(new[] { Url, "opc.tcp://localhost:48432/Other" }, client.GetConfiguredServers());
-        Assert.Empty(client.DiscoverServers());
+        using StandInServer found = StandInServer.Register(Found);
+        Assert.Equal(new[] { Url, Found }.OrderBy(url => url), client.DiscoverServers().OrderBy(url => url));
     }
 
     [Fact]
@@ -128,7 +128,9 @@ public class QWOPCUAClientTests : IDisposable
     }
 
     const string First = "opc.tcp://localhost:48432/First", Second = "opc.tcp://localhost:48433/Second", Edited = "opc.tcp://localhost:48434/Edited",
-        New = "https://localhost:48435/New", Found = "opc.tcp://localhost:48436/Found";
+        New = "https://localhost:48435/New";
+    // On this machine's host name, which the Netapi32 stand-in lists as the network's one host.
+    static readonly string Found = $"opc.tcp://{System.Net.Dns.GetHostName()}:48436/Found";
 
     [Fact]
     public void ConfigureConnections_ListsAddsEditsRemovesAndDiscovers_AndSavesThem()
@@ -153,18 +155,18 @@ public class QWOPCUAClientTests : IDisposable
                 ("ComboSecurityMode", OPCUASecurityModes.None), ("ComboSecurityPolicy", OPCUASecurityPolicies.None));
             Click(dialog, "BtnAdd");
 
-            // Discovery's host names come from Netapi32 (Windows), so here it finds none: the
-            // servers are put into its list as if found, one of them already listed above.
+            // Discovery finds the servers of this host that are not saved, one of them listed above.
+            using StandInServer found = StandInServer.Register(Found), listed = StandInServer.Register(New);
             Click(dialog, "BtnDiscover");
             Form discovery = WaitForForm("QWOPCUADiscoverServerDialog");
-            Assert.Equal("Found 0 servers.", AnswerMessageBox());
-            Assert.True(OnUi(() =>
+            Assert.Equal("Found 3 servers.", AnswerMessageBox());
+            WaitUntil(() => OnUi(() => Get<Button>(discovery, "BtnAdd").Enabled), "the discovered servers were not listed");
+            Assert.Equal(new[] { Url, New, Found }.OrderBy(url => url), OnUi(() =>
             {
-                var found = Get<CheckedListBox>(discovery, "ListFoundServers");
-                found.Items.AddRange(new object[] { Found, New.ToUpperInvariant() });
-                found.SetItemChecked(0, true);
-                found.SetItemChecked(1, true);
-                return Get<Button>(discovery, "BtnAdd").Enabled;
+                var servers = Get<CheckedListBox>(discovery, "ListFoundServers");
+                servers.SetItemChecked(servers.Items.IndexOf(Found), true);
+                servers.SetItemChecked(servers.Items.IndexOf(New), true);
+                return servers.Items.Cast<string>().OrderBy(url => url).ToArray();
             }));
             Click(discovery, "BtnAdd");
             WaitUntil(() => OnUi(() => discovery.IsDisposed), "the discovery dialog did not close");

@@ -17,9 +17,9 @@ public class UAManagerToolkitTests : UAManagerTestBase
     {
         using StandInServer second = StandInServer.Register("opc.tcp://localhost:48414/Second");
 
-        // Netapi32 is Windows': here the network browse fails as the code handles it.
-        Assert.Equal(0x80000000u, manager.BrowseLocalNetwork(out List<string> hosts));
-        Assert.Empty(hosts);
+        // Netapi32 (its stand-in off Windows) lists this machine as the one host of the network.
+        Assert.Equal(0u, manager.BrowseLocalNetwork(out List<string> hosts));
+        Assert.Equal(new[] { System.Net.Dns.GetHostName() }, hosts);
         Assert.Equal(0u, manager.GetEndpoints("localhost", out List<string> urls));
         Assert.Equal(new[] { Url, second.EndpointUrl }, urls.OrderBy(url => url));
         Assert.Equal(0u, manager.GetEndpointScheme(Url, out EndpointDescriptionCollection endpoints));
