@@ -17,11 +17,10 @@ namespace Opc.Ua.Client
 
     public class KeepAliveEventArgs : EventArgs
     {
-        public KeepAliveEventArgs(ServiceResult status, ServerState currentState, DateTime currentTime) { Status = status; CurrentState = currentState; CurrentTime = currentTime; }
+        public KeepAliveEventArgs(ServiceResult status, ServerState currentState) { Status = status; CurrentState = currentState; }
         /// <summary>Null when the server answered.</summary>
         public ServiceResult Status { get; }
         public ServerState CurrentState { get; }
-        public DateTime CurrentTime { get; }
     }
 
     public class PublishErrorEventArgs : EventArgs
@@ -36,13 +35,7 @@ namespace Opc.Ua.Client
         public IEncodeable NotificationValue { get; }
     }
 
-    public class BrowserEventArgs : EventArgs
-    {
-        public BrowserEventArgs(ReferenceDescriptionCollection references) { References = references; }
-        public ReferenceDescriptionCollection References { get; }
-        public bool Cancel { get; set; }
-        public bool ContinueUntilDone { get; set; }
-    }
+    public class BrowserEventArgs : EventArgs { }
 
     public interface INodeCache : ITypeTable
     {
@@ -128,7 +121,7 @@ namespace Opc.Ua.Client
                 m_broken |= !reachable;
                 KeepAliveStopped = !reachable;
                 var status = reachable ? null : new ServiceResult(StatusCodes.BadServerNotConnected);
-                KeepAlive?.Invoke(this, new KeepAliveEventArgs(status, reachable ? ServerState.Running : ServerState.CommunicationFault, DateTime.UtcNow));
+                KeepAlive?.Invoke(this, new KeepAliveEventArgs(status, reachable ? ServerState.Running : ServerState.CommunicationFault));
                 if (!reachable && SubscriptionCount > 0) PublishError?.Invoke(this, new PublishErrorEventArgs(status));
             }
             catch (Exception e)
@@ -577,9 +570,10 @@ namespace Opc.Ua.Client
         public bool IncludeSubtypes { get; set; } = true;
         public int NodeClassMask { get; set; }
         public uint ResultMask { get; set; } = (uint)BrowseResultMask.All;
+        /// <summary>Whether to fetch the references after a continuation point; otherwise only the first page.</summary>
         public bool ContinueUntilDone { get; set; }
-        /// <summary>Asked, unless ContinueUntilDone, whether to fetch the references after a continuation point.</summary>
-        public event BrowserEventHandler MoreReferences;
+        /// <summary>Takes a handler and never raises it.</summary>
+        public event BrowserEventHandler MoreReferences { add { } remove { } }
 
         public ReferenceDescriptionCollection Browse(NodeId nodeId)
         {
@@ -592,19 +586,12 @@ namespace Opc.Ua.Client
             if (StatusCode.IsBad(results[0].StatusCode)) throw new ServiceResultException(results[0].StatusCode.Code);
             var references = new ReferenceDescriptionCollection(results[0].References);
             byte[] continuationPoint = results[0].ContinuationPoint;
-            bool continueUntilDone = ContinueUntilDone;
             while (continuationPoint != null)
             {
-                if (!continueUntilDone)
+                if (!ContinueUntilDone)
                 {
-                    var args = new BrowserEventArgs(references);
-                    MoreReferences?.Invoke(this, args);
-                    if (MoreReferences == null || args.Cancel)
-                    {
-                        Session.BrowseNext(null, true, continuationPoint, out _, out _);
-                        break;
-                    }
-                    continueUntilDone = args.ContinueUntilDone;
+                    Session.BrowseNext(null, true, continuationPoint, out _, out _);
+                    break;
                 }
                 Session.BrowseNext(null, false, continuationPoint, out continuationPoint, out ReferenceDescriptionCollection more);
                 references.AddRange(more);

@@ -14,21 +14,20 @@ namespace Opc.Ua
 
     public class ApplicationConfiguration
     {
-        public string ApplicationName { get; set; }
         public ApplicationType ApplicationType { get; set; }
         public SecurityConfiguration SecurityConfiguration { get; set; } = new SecurityConfiguration();
         public ClientConfiguration ClientConfiguration { get; set; } = new ClientConfiguration();
 
         public ServiceMessageContext CreateMessageContext() => new ServiceMessageContext();
 
-        /// <summary>Reads the configuration file's application name, certificate stores and session timeout.</summary>
+        /// <summary>Reads the configuration file's certificate stores and session timeout.</summary>
         public static ApplicationConfiguration Load(string filePath, ApplicationType applicationType)
         {
             XElement root = XDocument.Load(filePath).Root;
             XElement Find(XElement parent, string name) => parent?.Elements().FirstOrDefault(e => e.Name.LocalName == name);
             string Text(XElement parent, string name) => Find(parent, name)?.Value.Trim();
             XElement security = Find(root, "SecurityConfiguration");
-            var configuration = new ApplicationConfiguration { ApplicationName = Text(root, "ApplicationName"), ApplicationType = applicationType };
+            var configuration = new ApplicationConfiguration { ApplicationType = applicationType };
             configuration.SecurityConfiguration.ApplicationCertificate = new CertificateIdentifier
             {
                 StoreType = Text(Find(security, "ApplicationCertificate"), "StoreType"),
@@ -44,7 +43,6 @@ namespace Opc.Ua
 
         static string ExpandPath(string path) => path?
             .Replace("%CommonApplicationData%", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData))
-            .Replace("%LocalApplicationData%", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData))
             .Replace('\\', Path.DirectorySeparatorChar);
     }
 

@@ -78,10 +78,7 @@ namespace Opc.Ua
         internal bool Writable { get; set; } = true;
     }
 
-    public class ObjectNode : Node
-    {
-        public byte EventNotifier { get; internal set; }
-    }
+    public class ObjectNode : Node { }
 
     public class ObjectTypeNode : Node { }
     public class VariableTypeNode : Node { }
@@ -162,14 +159,10 @@ namespace Opc.Ua
     /// <summary>One event: its fields are EventId, EventType, SourceNode, Time, Message and Severity, in that order.</summary>
     public class EventFieldList : IEncodeable
     {
-        public uint ClientHandle { get; set; }
         public VariantCollection EventFields { get; set; } = new VariantCollection();
     }
 
-    public class EventNotificationList : IEncodeable
-    {
-        public List<EventFieldList> Events { get; set; } = new List<EventFieldList>();
-    }
+    public class EventNotificationList : IEncodeable { }
 
     public class SubscriptionAcknowledgement
     {

@@ -121,7 +121,7 @@ namespace Opc.Ua
                 new Variant(DateTime.UtcNow), new Variant(new LocalizedText(message)), new Variant(severity),
             };
             foreach (MonitoredItem item in MonitoredItems(Attributes.EventNotifier, id => id == source || id == ObjectIds.Server))
-                item.Subscription.Publish(item, new EventFieldList { ClientHandle = item.ClientHandle, EventFields = fields });
+                item.Subscription.Publish(item, new EventFieldList { EventFields = fields });
         }
 
         internal static StandInServer Find(string endpointUrl)
@@ -231,7 +231,6 @@ namespace Opc.Ua
             Node node = FindNode(description.NodeId);
             if (node == null) return new BrowseResult { StatusCode = StatusCodes.BadNodeIdUnknown };
             var result = new BrowseResult();
-            var mask = (BrowseResultMask)description.ResultMask;
             foreach (var reference in node.References.ToList())
             {
                 if (description.BrowseDirection != BrowseDirection.Both && reference.IsInverse != (description.BrowseDirection == BrowseDirection.Inverse)) continue;
@@ -242,14 +241,10 @@ namespace Opc.Ua
                 result.References.Add(new ReferenceDescription
                 {
                     NodeId = target.NodeId,
-                    ReferenceTypeId = mask.HasFlag(BrowseResultMask.ReferenceTypeId) ? reference.ReferenceTypeId : null,
-                    IsForward = mask.HasFlag(BrowseResultMask.IsForward) && !reference.IsInverse,
-                    NodeClass = mask.HasFlag(BrowseResultMask.NodeClass) ? target.NodeClass : NodeClass.Unspecified,
-                    BrowseName = mask.HasFlag(BrowseResultMask.BrowseName) ? target.BrowseName : null,
-                    DisplayName = mask.HasFlag(BrowseResultMask.DisplayName) ? target.DisplayName : null,
-                    TypeDefinition = mask.HasFlag(BrowseResultMask.TypeDefinition)
-                        ? target.References.Where(r => !r.IsInverse && r.ReferenceTypeId == ReferenceTypeIds.HasTypeDefinition).Select(r => r.TargetId).FirstOrDefault()
-                        : null,
+                    NodeClass = target.NodeClass,
+                    BrowseName = target.BrowseName,
+                    DisplayName = target.DisplayName,
+                    TypeDefinition = target.References.Where(r => !r.IsInverse && r.ReferenceTypeId == ReferenceTypeIds.HasTypeDefinition).Select(r => r.TargetId).FirstOrDefault(),
                 });
             }
             return result;
@@ -356,7 +351,7 @@ namespace Opc.Ua
             };
             foreach (var n in standard)
             {
-                Node node = n.NodeClass == NodeClass.Object ? new ObjectNode { EventNotifier = (byte)(n.Id == 2253 ? 1 : 0) }
+                Node node = n.NodeClass == NodeClass.Object ? new ObjectNode()
                     : n.NodeClass == NodeClass.ObjectType ? new ObjectTypeNode() : n.NodeClass == NodeClass.VariableType ? new VariableTypeNode() : new Node();
                 node.NodeId = new NodeId(n.Id);
                 node.NodeClass = n.NodeClass;

@@ -2,12 +2,10 @@
 // members this suite calls, on a plain Windows Forms Form.
 namespace Syncfusion.Licensing
 {
-    /// <summary>Keeps the registered key; it checks nothing and makes no key.</summary>
+    /// <summary>Takes the registered key; it checks nothing and makes no key.</summary>
     public static class SyncfusionLicenseProvider
     {
-        private static string? _licenseKey;
-
-        public static void RegisterLicense(string licenseKey) => _licenseKey = licenseKey;
+        public static void RegisterLicense(string licenseKey) { }
     }
 }
 
