@@ -12,13 +12,24 @@ namespace SolriTia.Opc.Ua.Client
     {
         public string ConfigurationFilePath { get; set; }
 
-        /// <summary>Loads ConfigurationFilePath when set; otherwise the defaults of ApplicationType.</summary>
-        public Task<ApplicationConfiguration> Build(bool silent) => string.IsNullOrEmpty(ConfigurationFilePath)
-            ? Task.FromResult(ApplicationConfiguration = new ApplicationConfiguration { ApplicationType = ApplicationType })
-            : LoadApplicationConfiguration(ConfigurationFilePath, silent);
+        /// <summary>
+        /// Loads ConfigurationFilePath when set; otherwise the defaults of ApplicationType.
+        /// </summary>
+        public Task<ApplicationConfiguration> Build(bool silent)
+        {
+            if (string.IsNullOrEmpty(ConfigurationFilePath))
+            {
+                return Task.FromResult(ApplicationConfiguration = new ApplicationConfiguration { ApplicationType = ApplicationType });
+            }
+            return LoadApplicationConfiguration(ConfigurationFilePath, silent);
+        }
 
-        /// <summary>The configured application certificate, or null when none is found.</summary>
-        public Task<X509Certificate2> CreateApplicationInstanceCertificateAsync() =>
-            ApplicationConfiguration?.SecurityConfiguration.ApplicationCertificate.Find(true) ?? Task.FromResult<X509Certificate2>(null);
+        /// <summary>
+        /// The configured application certificate, or null when none is found.
+        /// </summary>
+        public Task<X509Certificate2> CreateApplicationInstanceCertificateAsync()
+        {
+            return ApplicationConfiguration?.SecurityConfiguration.ApplicationCertificate.Find(true) ?? Task.FromResult<X509Certificate2>(null);
+        }
     }
 }

@@ -15,7 +15,9 @@ public static class QWDataHubConfigLoader
         "QW6DataHub",
         "QW6DataHub.config.json");
 
-    /// <summary>False when no local DataHub is installed or its settings cannot be read.</summary>
+    /// <summary>
+    /// False when no local DataHub is installed or its settings cannot be read.
+    /// </summary>
     public static bool TryLoad([NotNullWhen(true)] out QWDataHubConfig? config)
     {
         config = null;
@@ -35,7 +37,9 @@ public static class QWDataHubConfigLoader
     }
 }
 
-/// <summary>The local DataHub's TCP server settings.</summary>
+/// <summary>
+/// The local DataHub's TCP server settings.
+/// </summary>
 public sealed class QWDataHubConfig
 {
     public bool TCPServer { get; set; }
