@@ -8,7 +8,6 @@ using PELTENOR.Foundry.Desktop.DataHub;
 using PELTENOR.Foundry.Desktop.DataHub.Forms;
 using Stubs.DataHubServer;
 using Tests.Cli;
-using Xunit;
 
 namespace Tests.Desktop;
 
@@ -51,8 +50,8 @@ internal sealed class DesktopApp : IDisposable
         try
         {
             WriteFile(LocalDataHubConfigPath, localDataHubConfig);
-            _host = OnUiThread(UiThread.Control, () => Program.CreateHost([]));
-            Form = OnUiThread(UiThread.Control, () =>
+            _host = UiThread.Invoke(() => Program.CreateHost([]));
+            Form = UiThread.Invoke(() =>
             {
                 var form = _host.Services.GetRequiredService<MainForm>();
                 form.Show();
@@ -71,27 +70,12 @@ internal sealed class DesktopApp : IDisposable
 
     public string Status => Ui(() => Field<ToolStripStatusLabel>("_tsslStatus").Text);
 
-    public T Ui<T>(Func<T> call) => OnUiThread(Form, call);
-
-    /// <summary>Runs the call on the UI thread; a UI thread that does not answer fails the test.</summary>
-    private static T OnUiThread<T>(Control control, Func<T> call)
-    {
-        var result = control.BeginInvoke(call);
-        Assert.True(result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(30)), "the UI thread does not answer");
-        return (T)control.EndInvoke(result)!;
-    }
+    public T Ui<T>(Func<T> call) => UiThread.Invoke(call);
 
     public void Ui(Action call) => Ui(() => { call(); return 0; });
 
     /// <summary>Starts a call that opens a modal dialog and returns at once.</summary>
     public void Begin(Action call) => Form.BeginInvoke(call);
-
-    /// <summary>Clicks the button once it takes clicks again (a closing dialog gives its owner back late).</summary>
-    public void Click(Button button)
-    {
-        WaitFor(() => Ui(() => button.CanSelect));
-        Begin(button.PerformClick);
-    }
 
     public T Field<T>(string name) => Get<T>(Form, name);
 
@@ -103,41 +87,9 @@ internal sealed class DesktopApp : IDisposable
     public static object? Call(object target, string name, params object[] args)
         => target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(target, args);
 
-    public void WaitFor(Func<bool> condition, int seconds = 20)
-    {
-        var end = DateTime.Now.AddSeconds(seconds);
-        while (!condition())
-        {
-            Assert.True(DateTime.Now < end, "timed out; client log: " + Ui(() => string.Join(" | ", Field<System.Collections.IEnumerable>("_statusLog").Cast<object>().Select(o => Prop(o, "Message")))));
-            Thread.Sleep(100);
-        }
-    }
-
-    /// <summary>Waits for a dialog of type <typeparamref name="T"/> (a message box: any other form) to open.</summary>
-    public T WaitForDialog<T>(Func<T, bool>? match = null) where T : Form
-    {
-        T? dialog = null;
-        WaitFor(() => (dialog = Ui(() => Application.OpenForms.OfType<T>().FirstOrDefault(f => f != Form && f.Visible && (match?.Invoke(f) ?? true)))) != null);
-        return dialog!;
-    }
-
-    /// <summary>Answers the open message box with the button of that text and returns the box's message.</summary>
-    public string AnswerMessageBox(string button = "OK")
-    {
-        var box = WaitForDialog<Form>(f => f.GetType().Name.Contains("MessageBox"));
-        var text = Ui(() =>
-        {
-            All(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
-            return Get<string>(box, "msgbox_text");
-        });
-        // Modal until MessageBox.Show has returned (it hides first), so a click that follows does not
-        // land inside the call.
-        WaitFor(() => Ui(() => !box.Modal));
-        return text;
-    }
-
-    public static IEnumerable<Control> All(Control parent)
-        => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+    /// <summary>Waits for the condition; a time-out fails the test with the client log.</summary>
+    public void WaitFor(Func<bool> condition, int seconds = 20) => UiThread.WaitUntil(condition,
+        () => "timed out; client log: " + Ui(() => string.Join(" | ", Field<System.Collections.IEnumerable>("_statusLog").Cast<object>().Select(o => Prop(o, "Message")))), seconds);
 
     public void Dispose()
     {
@@ -145,7 +97,7 @@ internal sealed class DesktopApp : IDisposable
         {
             Ui(Form.Close);
             // The host disposes the form a second time, as Mono does on exit.
-            OnUiThread(UiThread.Control, () => { _host.Dispose(); return 0; });
+            UiThread.Invoke(() => { _host.Dispose(); return 0; });
         }
         finally
         {

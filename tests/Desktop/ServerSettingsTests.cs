@@ -23,26 +23,26 @@ public class ServerSettingsTests
         DesktopApp.Get<NumericUpDown>(dialog, "_portNumber").Value = port;
     });
 
-    private static void Save(DesktopApp app, AddEditServerForm dialog) => app.Click(DesktopApp.Get<Button>(dialog, "_btnConnect"));
+    private static void Save(DesktopApp app, AddEditServerForm dialog) => UiThread.Click(DesktopApp.Get<Button>(dialog, "_btnConnect"));
 
     [Fact]
     public void Add_validates_then_saves_lists_and_selects_the_server()
     {
         using var app = new DesktopApp(CliRunner.MockSettings);
-        app.Click(app.Field<Button>("BtnAddServer"));
-        var dialog = app.WaitForDialog<AddEditServerForm>();
+        UiThread.Click(app.Field<Button>("BtnAddServer"));
+        var dialog = UiThread.WaitForForm<AddEditServerForm>();
 
         Fill(app, dialog, " ", "127.0.0.1", 16001);
         Save(app, dialog);
-        Assert.Equal("A DataHub name is required.", app.AnswerMessageBox());
+        Assert.Equal("A DataHub name is required.", UiThread.AnswerMessageBox());
         Fill(app, dialog, "Plant 2", "", 16001);
         Save(app, dialog);
-        Assert.Equal("The host and port must form a valid address.", app.AnswerMessageBox());
+        Assert.Equal("The host and port must form a valid address.", UiThread.AnswerMessageBox());
         Assert.True(app.Ui(() => dialog.Visible && DesktopApp.Get<TextBox>(dialog, "_txtName").Text == "Plant 2"));
 
         Fill(app, dialog, "Plant 2", "127.0.0.1", 16001);
         Save(app, dialog);
-        Assert.Equal("Server connection added.", app.AnswerMessageBox());
+        Assert.Equal("Server connection added.", UiThread.AnswerMessageBox());
 
         app.WaitFor(() => app.Ui(() => app.Field<ComboBox>("_cmbDataHub").SelectedItem as string) == "Plant 2");
         Assert.Equal(["Mock1", "Other", "Plant 2"], Servers(app));
@@ -57,13 +57,13 @@ public class ServerSettingsTests
     {
         using var app = new DesktopApp(WithPlant2);
         app.Ui(() => app.Field<ComboBox>("_cmbDataHub").SelectedIndex = 1);
-        app.Click(app.Field<Button>("BtnEditServer"));
-        var dialog = app.WaitForDialog<AddEditServerForm>();
+        UiThread.Click(app.Field<Button>("BtnEditServer"));
+        var dialog = UiThread.WaitForForm<AddEditServerForm>();
         Assert.Equal(16001, app.Ui(() => DesktopApp.Get<NumericUpDown>(dialog, "_portNumber").Value));
 
         Fill(app, dialog, "Plant 3", "127.0.0.1", 16002);
         Save(app, dialog);
-        Assert.Equal("Server connection saved.", app.AnswerMessageBox());
+        Assert.Equal("Server connection saved.", UiThread.AnswerMessageBox());
 
         Assert.Equal(["Mock1", "Plant 3"], Servers(app));
         var file = File.ReadAllText(CliRunner.SettingsPath);
@@ -76,10 +76,10 @@ public class ServerSettingsTests
     {
         using var app = new DesktopApp(WithPlant2);
         app.Ui(() => app.Field<ComboBox>("_cmbDataHub").SelectedIndex = 1);
-        app.Click(app.Field<Button>("BtnRemoveServer"));
+        UiThread.Click(app.Field<Button>("BtnRemoveServer"));
 
-        Assert.Equal("Are you sure you want to remove the server connection 'Plant 2'?", app.AnswerMessageBox("Yes"));
-        Assert.Equal("Server connection removed.", app.AnswerMessageBox());
+        Assert.Equal("Are you sure you want to remove the server connection 'Plant 2'?", UiThread.AnswerMessageBox("Yes"));
+        Assert.Equal("Server connection removed.", UiThread.AnswerMessageBox());
 
         Assert.Equal(["Mock1"], Servers(app));
         Assert.DoesNotContain("Plant 2", File.ReadAllText(CliRunner.SettingsPath));
@@ -106,7 +106,7 @@ public class ServerSettingsTests
             CliRunner.WriteSettings("""{"DataHubConnectionOptions":{"Endpoints":[]}}""");
             app.Ui(() => app.Field<ComboBox>("_cmbDataHub").SelectedIndex = 1);
             Export(app, Path.Combine(folder, "other.csv"));
-            Assert.Contains("Unknown DataHub endpoint 'Mock1'.", app.AnswerMessageBox());
+            Assert.Contains("Unknown DataHub endpoint 'Mock1'.", UiThread.AnswerMessageBox());
         }
         finally
         {
@@ -118,11 +118,11 @@ public class ServerSettingsTests
     private static void Export(DesktopApp app, string path)
     {
         app.Begin(app.Field<StatusStripButton>("BtnExport").PerformClick);
-        var dialog = app.WaitForDialog<Form>(f => DesktopApp.All(f).OfType<ComboBox>().Any(c => c.Text == "DataHubTags.csv"));
+        var dialog = UiThread.WaitForForm<Form>(f => UiThread.All(f).OfType<ComboBox>().Any(c => c.Text == "DataHubTags.csv"));
         app.Begin(() =>
         {
-            DesktopApp.All(dialog).OfType<ComboBox>().First(c => c.Text == "DataHubTags.csv").Text = path;
-            DesktopApp.All(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+            UiThread.All(dialog).OfType<ComboBox>().First(c => c.Text == "DataHubTags.csv").Text = path;
+            UiThread.All(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
         });
     }
 

@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Reflection;
 using System.Windows.Forms;
 using Opc.Ua;
 using PELTENOR.DataHub.Interop.OPCUA;
@@ -141,37 +140,37 @@ public class QWOPCUAClientTests : IDisposable
             Assert.Equal(new[] { First, Second }, Listed(dialog));
             Fill(dialog, ("ListConnections", 0), ("TextServerName", Edited), ("ComboConnectionType", OPCUAConnnectionTypes.Certificate), ("TextCertificatePath", "user.pfx"),
                 ("TextCertificatePassword", "secret"), ("ComboSecurityMode", OPCUASecurityModes.SignAndEncrypt), ("ComboSecurityPolicy", OPCUASecurityPolicies.Basic256Sha256));
-            Click(dialog, "BtnUpdate");
+            UiThread.Click(Get<Button>(dialog, "BtnUpdate"));
             Fill(dialog, ("ListConnections", 1));
-            Click(dialog, "BtnRemove");
+            UiThread.Click(Get<Button>(dialog, "BtnRemove"));
 
             Fill(dialog, ("TextServerName", "opc.tcp://localhost/NoPort"));
-            Click(dialog, "BtnAdd");
-            Assert.StartsWith("Enter the server's endpoint URL with its port", AnswerMessageBox());
+            UiThread.Click(Get<Button>(dialog, "BtnAdd"));
+            Assert.StartsWith("Enter the server's endpoint URL with its port", UiThread.AnswerMessageBox());
             Fill(dialog, ("TextServerName", Edited.ToUpperInvariant()));
-            Click(dialog, "BtnAdd");
-            Assert.Equal(Edited.ToUpperInvariant() + " is already configured.", AnswerMessageBox());
+            UiThread.Click(Get<Button>(dialog, "BtnAdd"));
+            Assert.Equal(Edited.ToUpperInvariant() + " is already configured.", UiThread.AnswerMessageBox());
             Fill(dialog, ("TextServerName", New), ("ComboConnectionType", OPCUAConnnectionTypes.UsernamePassword), ("TextUserName", "op"), ("TextPassword", "pw"),
                 ("ComboSecurityMode", OPCUASecurityModes.None), ("ComboSecurityPolicy", OPCUASecurityPolicies.None));
-            Click(dialog, "BtnAdd");
+            UiThread.Click(Get<Button>(dialog, "BtnAdd"));
 
             // Discovery finds the servers of this host that are not saved, one of them listed above.
             using StandInServer found = StandInServer.Register(Found), listed = StandInServer.Register(New);
-            Click(dialog, "BtnDiscover");
-            Form discovery = WaitForForm("QWOPCUADiscoverServerDialog");
-            Assert.Equal("Found 3 servers.", AnswerMessageBox());
-            WaitUntil(() => OnUi(() => Get<Button>(discovery, "BtnAdd").Enabled), "the discovered servers were not listed");
-            Assert.Equal(new[] { Url, New, Found }.OrderBy(url => url), OnUi(() =>
+            UiThread.Click(Get<Button>(dialog, "BtnDiscover"));
+            Form discovery = UiThread.WaitForForm<Form>(f => f.GetType().Name == "QWOPCUADiscoverServerDialog");
+            Assert.Equal("Found 3 servers.", UiThread.AnswerMessageBox());
+            UiThread.WaitUntil(() => UiThread.Invoke(() => Get<Button>(discovery, "BtnAdd").Enabled), () => "the discovered servers were not listed");
+            Assert.Equal(new[] { Url, New, Found }.OrderBy(url => url), UiThread.Invoke(() =>
             {
                 var servers = Get<CheckedListBox>(discovery, "ListFoundServers");
                 servers.SetItemChecked(servers.Items.IndexOf(Found), true);
                 servers.SetItemChecked(servers.Items.IndexOf(New), true);
                 return servers.Items.Cast<string>().OrderBy(url => url).ToArray();
             }));
-            Click(discovery, "BtnAdd");
-            WaitUntil(() => OnUi(() => discovery.IsDisposed), "the discovery dialog did not close");
+            UiThread.Click(Get<Button>(discovery, "BtnAdd"));
+            UiThread.WaitUntil(() => UiThread.Invoke(() => discovery.IsDisposed), () => "the discovery dialog did not close");
             Assert.Equal(new[] { Edited, New, Found }, Listed(dialog));
-            Click(dialog, "BtnSave");
+            UiThread.Click(Get<Button>(dialog, "BtnSave"));
         });
 
         Assert.Equal(new[] { $"{Edited} Certificate   user.pfx secret SignAndEncrypt Basic256Sha256", $"{New} UsernamePassword op pw   None None", $"{Found} Anonymous     None None" },
@@ -186,19 +185,15 @@ public class QWOPCUAClientTests : IDisposable
         ConfigureConnections(dialog =>
         {
             Fill(dialog, ("ListConnections", 0));
-            Click(dialog, "BtnRemove");
+            UiThread.Click(Get<Button>(dialog, "BtnRemove"));
             Fill(dialog, ("TextServerName", New));
-            Click(dialog, "BtnAdd");
+            UiThread.Click(Get<Button>(dialog, "BtnAdd"));
             Assert.Equal(new[] { New }, Listed(dialog));
-            Click(dialog, "BtnCancel");
+            UiThread.Click(Get<Button>(dialog, "BtnCancel"));
         });
 
         Assert.Equal(new[] { First }, client.GetConfiguredServers());
     }
-
-    static readonly Control Ui = UiThread.Control;
-
-    static T OnUi<T>(Func<T> call) => (T)Ui.Invoke(call);
 
     // Opens the connections dialog as a macro does, on the UI thread, and lets drive work it from
     // here; returns once it has closed.
@@ -206,7 +201,7 @@ public class QWOPCUAClientTests : IDisposable
     {
         Exception? error = null;
         using var closed = new ManualResetEventSlim();
-        Ui.BeginInvoke(new Action(() =>
+        UiThread.Control.BeginInvoke(new Action(() =>
         {
             try { new QWOPCUAClient().ConfigureConnections(); }
             catch (Exception e) { error = e; }
@@ -214,38 +209,21 @@ public class QWOPCUAClientTests : IDisposable
         }));
         try
         {
-            drive(WaitForForm("QWOPCUAConfigurationDialog"));
+            drive(UiThread.WaitForForm<Form>(f => f.GetType().Name == "QWOPCUAConfigurationDialog"));
         }
         finally
         {
             if (!closed.Wait(TimeSpan.FromSeconds(20)))
-                OnUi(() => { foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList()) form.Close(); return 0; });
+                UiThread.Invoke(() => { foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList()) form.Close(); return 0; });
             closed.Wait(TimeSpan.FromSeconds(20));
         }
         if (error != null) throw error;
     }
 
-    static void WaitUntil(Func<bool> condition, string failure)
-    {
-        for (var i = 0; !condition(); i++, Thread.Sleep(100))
-            if (i == 200) throw new TimeoutException(failure);
-    }
-
-    // The newest visible form of that type (a message box is Mono's MessageBoxForm).
-    static Form WaitForForm(string typeName)
-    {
-        Form? form = null;
-        WaitUntil(() => (form = OnUi(() => Application.OpenForms.Cast<Form>().LastOrDefault(f => f.GetType().Name == typeName && f.Visible))) != null, typeName + " did not open");
-        return form!;
-    }
-
     static T Get<T>(Form form, string name) where T : Control => (T)form.Controls.Find(name, true).Single();
 
-    // Later, on the UI thread: a click may open a modal dialog.
-    static void Click(Form form, string button) => Ui.BeginInvoke(new Action(() => Get<Button>(form, button).PerformClick()));
-
     // Sets text boxes' text, combo boxes' item and list boxes' selected index, in order.
-    static void Fill(Form form, params (string control, object value)[] values) => OnUi(() =>
+    static void Fill(Form form, params (string control, object value)[] values) => UiThread.Invoke(() =>
     {
         foreach (var (name, value) in values)
         {
@@ -258,17 +236,5 @@ public class QWOPCUAClientTests : IDisposable
     });
 
     static string[] Listed(Form dialog) =>
-        OnUi(() => Get<ListBox>(dialog, "ListConnections").Items.Cast<OPCUAConnectionConfiguration>().Select(c => c.ServerName).ToArray());
-
-    // Closes the open message box and returns its message.
-    static string AnswerMessageBox()
-    {
-        Form box = WaitForForm("MessageBoxForm");
-        return OnUi(() =>
-        {
-            var text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(box)!;
-            box.Close();
-            return text;
-        });
-    }
+        UiThread.Invoke(() => Get<ListBox>(dialog, "ListConnections").Items.Cast<OPCUAConnectionConfiguration>().Select(c => c.ServerName).ToArray());
 }

@@ -1,9 +1,6 @@
-using System.CodeDom.Compiler;
 using System.Collections;
-using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.Serialization;
-using Microsoft.CSharp;
 using Opc.Ua;
 using Opc.Ua.Client;
 using Opc.Ua.Configuration;
@@ -68,9 +65,9 @@ public abstract class UAManagerTestBase : IDisposable
         new() { NodeId = new NodeId(id, 2), DisplayName = new LocalizedText(id), NodeClass = nodeClass };
 }
 
-// UAManager's constructors refuse without License.dll, which is absent here: the first test shows
-// that in a child process. The others begin behind that gate, with a UAManager filled the way the
-// constructors fill it once the licence is accepted, against a stand-in server.
+// UAManager's constructors refuse without License.dll, which is absent here (OPCUAClientTests shows
+// that in a child process, through 003's Connect). These begin behind that gate, with a UAManager
+// filled the way the constructors fill it once the licence is accepted, against a stand-in server.
 public class UAManagerTests : UAManagerTestBase
 {
     Subscription Subscribe(Session session)
@@ -93,33 +90,6 @@ public class UAManagerTests : UAManagerTestBase
     {
         for (var i = 0; i < 100 && !condition(); i++) Thread.Sleep(50);
         Assert.True(condition());
-    }
-
-    [Fact]
-    public void Constructor_WithoutLicenseDll_EndsTheProcessAfterTwelveSeconds()
-    {
-        string toolkit = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SolriTia.OpcUaNetClientToolkit.dll");
-        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UAManagerChild.exe");
-        var options = new CompilerParameters(new[] { toolkit }, exe) { GenerateExecutable = true };
-        CompilerResults compiled = new CSharpCodeProvider().CompileAssemblyFromSource(options,
-            "class Child { static void Main() { new SolriTia.Opc.Ua.Client.UAManager(); System.Console.Write(\"constructed\"); } }");
-        Assert.Empty(compiled.Errors);
-        string folder = Path.Combine(Path.GetTempPath(), "uamanager-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        bool mono = Type.GetType("Mono.Runtime") != null;
-        var start = new ProcessStartInfo(mono ? "mono" : exe, mono ? "\"" + exe + "\"" : "")
-        {
-            WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true,
-        };
-        var watch = Stopwatch.StartNew();
-        using var child = Process.Start(start)!;
-        string output = child.StandardOutput.ReadToEnd();
-        child.WaitForExit();
-
-        Assert.Equal("", output);
-        Assert.Equal(0, child.ExitCode);
-        Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(12));
-        Directory.Delete(folder, true);
     }
 
     [Fact]
