@@ -47,11 +47,10 @@ namespace PELTENOR.Shared
                 return path;
             }
 
-            // Only produce a relative path if fullPath lives under basePath
-            if (!fullPath.StartsWith(basePath, StringComparison.InvariantCultureIgnoreCase))
+            // Only produce a relative path if fullPath lives under basePath; the separator keeps
+            // a sibling such as "C:\AppData\x" out for base "C:\App".
+            if (!fullPath.StartsWith(basePath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
             {
-                // The prefix test is textual, so "C:\AppData\x" also passes for base "C:\App";
-                // MakeRelativeUri then yields "..\AppData\x".
                 return path;
             }
 

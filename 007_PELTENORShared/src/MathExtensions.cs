@@ -24,9 +24,17 @@ namespace PELTENOR.Shared
                 throw new ArgumentOutOfRangeException(nameof(decimals), "Decimals must be non-negative.");
 
             double factor = Math.Pow(10, decimals);
-            // Binary rounding can show here: 0.29 * 100 gives 28.999999999999996, so
-            // Truncate(0.29, 2) returns 0.28.
-            return Math.Truncate(value * factor) / factor;
+            try
+            {
+                // Decimal keeps a double's 15 significant digits, so 0.29 * 100 is exactly 29 there
+                // (in binary it is 28.999999999999996, which would truncate to 0.28).
+                return (double)(Math.Truncate((decimal)value * (decimal)factor) / (decimal)factor);
+            }
+            catch (OverflowException)
+            {
+                // NaN, infinities and values beyond decimal's range stay in binary.
+                return Math.Truncate(value * factor) / factor;
+            }
         }
     }
 }

@@ -62,6 +62,8 @@ public class TextAndNumberTests
         Assert.Equal(3.14, 3.14159.Truncate(2));
         Assert.Equal(-3.14, (-3.14159).Truncate(2));
         Assert.Equal(3, 3.99.Truncate(0));
+        Assert.Equal(0.29, 0.29.Truncate(2));
+        Assert.Equal(double.NaN, double.NaN.Truncate(2));
         Assert.Throws<ArgumentOutOfRangeException>(() => 1.5.Truncate(-1));
     }
 
