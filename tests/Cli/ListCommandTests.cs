@@ -30,6 +30,28 @@ public class ListCommandTests
 
         Assert.Equal(0, exitCode);
         Assert.Contains("No DataHub instances configured.", output);
+        // The Serilog settings file is optional: without it the program logs no fallback.
+        Assert.DoesNotContain("Falling back", output);
+    }
+
+    [Fact]
+    public void A_malformed_serilog_file_is_reported_and_the_command_still_runs()
+    {
+        using var cli = new CliRunner(CliRunner.MockSettings);
+        var serilog = Path.Combine(Path.GetDirectoryName(CliRunner.SettingsPath)!, "serilog.json");
+        File.WriteAllText(serilog, "{ not json");
+        try
+        {
+            var (exitCode, output) = cli.Run("list");
+
+            Assert.Equal(0, exitCode);
+            Assert.Contains("Mock1", output);
+            Assert.Contains("Falling back to default logger due to configuration error.", output);
+        }
+        finally
+        {
+            File.Delete(serilog);
+        }
     }
 
     [Fact]

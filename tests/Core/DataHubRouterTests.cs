@@ -18,6 +18,7 @@ public class DataHubRouterTests
     private sealed class Factories : IDataHubLegacyFactory, IDataHubRestFactory, IDataHubMockFactory
     {
         public readonly List<(DataHubKind Kind, DataHubEndpoint Endpoint)> Created = [];
+        public int FailuresLeft;
 
         IDataHub IDataHubLegacyFactory.Create(DataHubEndpoint endpoint) => Add(DataHubKind.LegacyTcp, endpoint);
         IDataHub IDataHubRestFactory.Create(DataHubEndpoint endpoint) => Add(DataHubKind.Rest, endpoint);
@@ -25,6 +26,12 @@ public class DataHubRouterTests
 
         private IDataHub Add(DataHubKind kind, DataHubEndpoint endpoint)
         {
+            if (FailuresLeft > 0)
+            {
+                FailuresLeft--;
+                throw new InvalidOperationException("Factory failed.");
+            }
+
             Created.Add((kind, endpoint));
             return new DataHubMockClient(endpoint);
         }
@@ -70,6 +77,17 @@ public class DataHubRouterTests
         Assert.Equal("utf-8", System.Text.Encoding.GetEncoding(factories.Created[0].Endpoint.EncodingName).WebName);
 
         await Assert.ThrowsAsync<InvalidOperationException>(() => router.For("Ftp").Value!.GetStatusAsync(CancellationToken.None));
+    }
+
+    [Fact]
+    public async Task A_client_that_failed_to_create_is_created_again_on_the_next_use()
+    {
+        var factories = new Factories { FailuresLeft = 1 };
+        using var router = CreateRouter(factories, ("Mock", "mock://local"));
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => router.For("Mock").Value!.GetStatusAsync(CancellationToken.None));
+
+        Assert.Equal(DataHubStatus.Running, await router.For("Mock").Value!.GetStatusAsync(CancellationToken.None));
     }
 
     [Fact]

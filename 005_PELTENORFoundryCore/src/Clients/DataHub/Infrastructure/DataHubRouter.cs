@@ -174,6 +174,10 @@ public sealed class DataHubRouter : IDataHubRouter
             return CreateEntry(endpoint);
         });
 
+        // A creation that failed at once evicted nothing, as its entry was not stored yet.
+        if(entry.Task.IsFaulted)
+            _cache.TryRemove(new KeyValuePair<string, HubEntry>(endpoint.Name, entry));
+
         return entry.Task;
     }
 

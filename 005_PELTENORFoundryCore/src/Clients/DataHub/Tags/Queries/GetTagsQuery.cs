@@ -64,7 +64,7 @@ public class GetTagsQuery
     /// </exception>
     public async Task<OperationResult<IReadOnlyList<DataHubTagDTO>>> GetTagsAsync(Options options, CancellationToken ct)
     {
-        _logger.LogTraceWithCaller("DataHub: {DataHubName}", [options.DataHubName]);
+        _logger.LogTraceWithCaller("DataHub: {DataHubName}", [options?.DataHubName]);
 
         Validate(options);
 

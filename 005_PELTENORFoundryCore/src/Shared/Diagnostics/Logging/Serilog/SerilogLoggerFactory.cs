@@ -79,10 +79,12 @@ public static class SerilogLoggerFactory
         }
         catch (Exception ex)
         {
-            // Any failure, including a missing settings file, lands here. The warning is logged to
-            // the fallback logger itself, whose general level is Error.
+            // Any failure, including a missing settings file, lands here. The settings file is
+            // optional, so only another failure is logged, as an error: the fallback logger's
+            // general level is Error.
             var fallbackLogger = CreateFallbackLogger(options);
-            fallbackLogger.Warning(ex, "Falling back to default logger due to configuration error.");
+            if (ex is not FileNotFoundException)
+                fallbackLogger.Error(ex, "Falling back to default logger due to configuration error.");
             return fallbackLogger;
         }
     }
