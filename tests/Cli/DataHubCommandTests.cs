@@ -25,6 +25,10 @@ public sealed class DataHubCommandTests : IDisposable
         Assert.Equal(0, exitCode);
         Assert.Contains("Total tags: 6", output);
 
+        // The default table goes to the file too.
+        Assert.Equal(0, _cli.Run("get-tags", "-d", "Mock1", "-g", "line1", "-o", _outputFile).ExitCode);
+        Assert.Contains("Total tags: 3", File.ReadAllText(_outputFile));
+
         (exitCode, output) = _cli.Run("get-tags", "-d", "Mock1", "-g", "line1", "-f", "csv", "-o", _outputFile);
         Assert.Equal(0, exitCode);
         Assert.Contains("Output written to:", output);
@@ -47,11 +51,17 @@ public sealed class DataHubCommandTests : IDisposable
         (exitCode, output) = _cli.Run("get-updated-tags", "-d", "Mock1", "-s", "2099-01-01T00:00:00");
         Assert.Equal(0, exitCode);
         Assert.Contains("No updated tags found.", output);
+
+        Assert.Equal(0, _cli.Run("get-updated-tags", "-d", "Mock1", "-s", since, "-o", _outputFile).ExitCode);
+        Assert.Contains("Total tags:", File.ReadAllText(_outputFile));
     }
 
     [Fact]
-    public void Get_groups_writes_csv_file()
+    public void Get_groups_writes_table_and_csv_files()
     {
+        Assert.Equal(0, _cli.Run("get-groups", "-d", "Mock1", "-o", _outputFile).ExitCode);
+        Assert.Contains("Total groups: 2", File.ReadAllText(_outputFile));
+
         var (exitCode, _) = _cli.Run("get-groups", "-d", "Mock1", "-f", "csv", "-o", _outputFile);
 
         Assert.Equal(0, exitCode);
@@ -61,13 +71,16 @@ public sealed class DataHubCommandTests : IDisposable
     }
 
     [Fact]
-    public void Get_activity_log_prints_json()
+    public void Get_activity_log_prints_json_and_writes_a_table_file()
     {
         var (exitCode, output) = _cli.Run("get-activity-log", "-d", "Mock1", "-f", "json");
 
         Assert.Equal(0, exitCode);
         var log = JsonDocument.Parse(output.Substring(output.IndexOf('{'))).RootElement.GetProperty("activityLogs");
         Assert.Equal("ACTIVITY", log[0].GetProperty("command").GetString());
+
+        Assert.Equal(0, _cli.Run("get-activity-log", "-d", "Mock1", "-o", _outputFile).ExitCode);
+        Assert.Contains("Total activity logs:", File.ReadAllText(_outputFile));
     }
 
     [Fact]

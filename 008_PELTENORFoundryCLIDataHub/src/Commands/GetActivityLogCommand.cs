@@ -100,13 +100,14 @@ public class GetActivityLogCommand : AsyncCommand<GetActivityLogCommand.Settings
             }
             else
             {
-                // The table format always goes to the console; OutputFile is not used here.
-                var formatter = new TableOutputFormatter();
-                formatter.WriteActivityLog(activityLogs);
+                // The table format goes to the console, or as plain text to OutputFile.
+                using (var outputWriter = string.IsNullOrWhiteSpace(settings.OutputFile) ? null : OutputWriterFactory.Create(settings.OutputFile))
+                {
+                    var formatter = new TableOutputFormatter(outputWriter);
+                    formatter.WriteActivityLog(activityLogs);
+                }
             }
 
-            // This line is printed whenever OutputFile is set, including for table format, which
-            // wrote nothing to the file.
             if (!string.IsNullOrWhiteSpace(settings.OutputFile))
             {
                 AnsiConsole.MarkupLine($"[green]Output written to:[/] {settings.OutputFile}");

@@ -101,9 +101,12 @@ public class GetGroupsCommand : AsyncCommand<GetGroupsCommand.Settings>
             }
             else
             {
-                // The table format ignores OutputFile and writes to the console.
-                var formatter = new TableOutputFormatter();
-                formatter.WriteGroups(groups);
+                // The table format goes to the console, or as plain text to OutputFile.
+                using (var outputWriter = string.IsNullOrWhiteSpace(settings.OutputFile) ? null : OutputWriterFactory.Create(settings.OutputFile))
+                {
+                    var formatter = new TableOutputFormatter(outputWriter);
+                    formatter.WriteGroups(groups);
+                }
             }
 
             // Shown for any non-blank OutputFile, whichever format was chosen.

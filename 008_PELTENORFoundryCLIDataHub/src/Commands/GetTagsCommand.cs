@@ -109,11 +109,11 @@ public class GetTagsCommand : AsyncCommand<GetTagsCommand.Settings>
                     formatter.WriteTags(tags, writer);
                     break;
                 }
-                // Table output always goes to the console. OutputFile is ignored here, yet the
-                // message below still reports it as written.
+                // Table output goes to the console, or as plain text to OutputFile.
                 default:
                 {
-                    TableOutputFormatter formatter = new TableOutputFormatter();
+                    using var writer = string.IsNullOrWhiteSpace(settings.OutputFile) ? null : OutputWriterFactory.Create(settings.OutputFile);
+                    TableOutputFormatter formatter = new TableOutputFormatter(writer);
                     formatter.WriteTags(tags);
                     break;
                 }

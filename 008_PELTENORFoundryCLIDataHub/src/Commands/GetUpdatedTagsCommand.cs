@@ -49,6 +49,12 @@ public class GetUpdatedTagsCommand : AsyncCommand<GetUpdatedTagsCommand.Settings
             return ValidationResult.Error("DataHub name is required.");
         }
 
+        // An omitted --since leaves the default date, which would select every tag.
+        if (settings.Since == default)
+        {
+            return ValidationResult.Error("Since date/time is required.");
+        }
+
         return ValidationResult.Success();
     }
 
@@ -101,10 +107,11 @@ public class GetUpdatedTagsCommand : AsyncCommand<GetUpdatedTagsCommand.Settings
                     formatter.WriteTags(tags, writer);
                     break;
                 }
-                // Table output ignores OutputFile.
+                // Table output goes to the console, or as plain text to OutputFile.
                 default:
                 {
-                    TableOutputFormatter formatter = new TableOutputFormatter();
+                    using var writer = string.IsNullOrWhiteSpace(settings.OutputFile) ? null : OutputWriterFactory.Create(settings.OutputFile);
+                    TableOutputFormatter formatter = new TableOutputFormatter(writer);
                     formatter.WriteTags(tags);
                     break;
                 }

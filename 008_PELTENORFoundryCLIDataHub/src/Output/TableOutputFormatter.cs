@@ -10,6 +10,21 @@ namespace PELTENOR.Foundry.CLI.DataHub.Output;
 /// </summary>
 public class TableOutputFormatter
 {
+    private readonly IAnsiConsole _console;
+
+    /// <summary>
+    /// Writes to the console, or as plain text to <paramref name="writer"/> when one is given.
+    /// </summary>
+    public TableOutputFormatter(TextWriter? writer = null)
+    {
+        _console = writer == null ? AnsiConsole.Console : AnsiConsole.Create(new AnsiConsoleSettings
+        {
+            Ansi = AnsiSupport.No,
+            ColorSystem = ColorSystemSupport.NoColors,
+            Out = new AnsiConsoleOutput(writer),
+        });
+    }
+
     /// <summary>
     /// Writes one row per tag in the order the list is given, then a count line; an empty list
     /// still prints the header-only table and "Total tags: 0".
@@ -52,8 +67,8 @@ public class TableOutputFormatter
             );
         }
 
-        AnsiConsole.Write(table);
-        AnsiConsole.MarkupLine($"\n[bold]Total tags:[/] {tags.Count}");
+        _console.Write(table);
+        _console.MarkupLine($"\n[bold]Total tags:[/] {tags.Count}");
     }
 
     /// <summary>
@@ -85,14 +100,14 @@ public class TableOutputFormatter
             );
         }
 
-        AnsiConsole.Write(table);
-        AnsiConsole.MarkupLine($"\n[bold]Total activity logs:[/] {activityLogs.Count}");
+        _console.Write(table);
+        _console.MarkupLine($"\n[bold]Total activity logs:[/] {activityLogs.Count}");
     }
 
     public void WriteInfoMessage(string message)
     {
         // The message is escaped, so brackets in it show as text.
-        AnsiConsole.Write(new Panel(Markup.Escape(message))
+        _console.Write(new Panel(Markup.Escape(message))
             .Header("[bold]Last Info Message[/]")
             .BorderColor(Color.Green)
             .Border(BoxBorder.Rounded)
@@ -119,7 +134,7 @@ public class TableOutputFormatter
 
         table.AddRow("Status", $"[{statusColor}]{status}[/]");
 
-        AnsiConsole.Write(table);
+        _console.Write(table);
     }
 
     /// <summary>
@@ -154,7 +169,7 @@ public class TableOutputFormatter
             );
         }
 
-        AnsiConsole.Write(table);
-        AnsiConsole.MarkupLine($"\n[bold]Total groups:[/] {groups.Count}");
+        _console.Write(table);
+        _console.MarkupLine($"\n[bold]Total groups:[/] {groups.Count}");
     }
 }
