@@ -45,6 +45,16 @@ public class MainWindowTests
 
         app.WaitFor(() => app.Status == "Loaded 2 groups from Mock1.");
         Assert.Equal(["local", "local"], servers());
+
+        // A server selected while the previous one is still loading is loaded after it.
+        var combo = app.Field<ComboBox>("_cmbDataHub");
+        app.Ui(() =>
+        {
+            combo.SelectedIndex = 0;
+            combo.SelectedIndex = 1;
+        });
+        app.WaitFor(() => app.Status == "Loaded 2 groups from Mock1.");
+        Assert.Equal(["local", "local"], servers());
     }
 
     [Fact]
@@ -165,10 +175,14 @@ public class MainWindowTests
             new("boiler", "TEMPERATURE", "40001", "Temperature [C]", "-1", QualityLevel.Bad, DateTime.Now, "Boiler.Temperature"),
             new("Boiler", "Flow", "40004", "Flow [l/s]", "7", QualityLevel.Good, DateTime.Now, "Boiler.Flow"),
             new("Line1", "Speed", "40101", "Conveyor speed", "9", QualityLevel.Good, DateTime.Now, "Line1.Speed"),
+            // Of two updates of one alias, the later is applied.
+            new("Boiler", "PRESSURE", "40002", "Pressure [bar]", "2", QualityLevel.Good, DateTime.Now, "Boiler.Pressure"),
+            new("Boiler", "Pressure", "40002", "Pressure [bar]", "3", QualityLevel.Good, DateTime.Now, "Boiler.Pressure"),
         ];
         app.Ui(() => DesktopApp.Call(app.Form, "ApplyUpdatedTagsToCache", updates));
 
         Assert.Equal(["-1", "Bad"], new[] { DesktopApp.Prop(tags[0]!, "Value"), DesktopApp.Prop(tags[0]!, "QualityText") });
+        Assert.Equal("3", DesktopApp.Prop(tags[1]!, "Value"));
         Assert.Equal(["TEMPERATURE", "Pressure", "Level", "Flow"], tags.Cast<object>().Select(t => DesktopApp.Prop(t, "Alias")));
         Assert.Equal(1, changes);
         Assert.False(app.Field<System.Collections.IDictionary>("_tagCache").Contains("Line1"));

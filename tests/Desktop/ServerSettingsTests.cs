@@ -72,6 +72,21 @@ public class ServerSettingsTests
     }
 
     [Fact]
+    public void Edit_of_the_first_server_loads_it_again()
+    {
+        using var app = DesktopApp.OnStandIn();
+        UiThread.Click(app.Field<Button>("BtnEditServer"));
+        var dialog = UiThread.WaitForForm<AddEditServerForm>();
+        var port = app.Ui(() => (int)DesktopApp.Get<NumericUpDown>(dialog, "_portNumber").Value);
+
+        Fill(app, dialog, "Plant 9", "127.0.0.1", port);
+        Save(app, dialog);
+        Assert.Equal("Server connection saved.", UiThread.AnswerMessageBox());
+
+        app.WaitFor(() => app.Status == "Loaded 3 groups from Plant 9.");
+    }
+
+    [Fact]
     public void Remove_after_yes_deletes_the_server()
     {
         using var app = new DesktopApp(WithPlant2);

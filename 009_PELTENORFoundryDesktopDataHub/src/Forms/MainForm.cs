@@ -166,6 +166,11 @@ public class MainForm : SfForm
    /// This is 1 while RefreshAsync is running, and is read through Volatile.
    /// </summary>
    private int _refreshStatus;
+   /// <summary>
+   /// This is set when a refresh is asked for while one is running. That one is cancelled and
+   /// RefreshAsync runs again when it ends.
+   /// </summary>
+   private bool _refreshAgain;
    private DateTime? _lastFastRefresh;
    /// <summary>
    /// This is the status last shown, used to detect the change into Running.
@@ -508,6 +513,11 @@ public class MainForm : SfForm
                }
 
                SetStatus(ApplicationStrings.LoadedTagsForGroup(bindingTags.Count, groupName));
+            }
+            else
+            {
+               // An empty or failed load is not kept, so the next expand asks again.
+               _tagCache.Remove(groupName);
             }
          }
          catch (OperationCanceledException)
@@ -1056,10 +1066,15 @@ public class MainForm : SfForm
           MessageBoxIcon.Information);
 
       // Selecting the saved entry here raises the reattached handler, so the edited or added
-      // server is loaded.
+      // server is loaded. The rebuild has already selected index 0, which raises nothing again,
+      // so the handler is called for it directly.
       var endpointIndex = _cmbDataHub.Items.IndexOf(form.Result.Name);
 
-      if (endpointIndex >= 0)
+      if (endpointIndex == _cmbDataHub.SelectedIndex)
+      {
+         CmbDataHub_SelectedIndexChanged(_cmbDataHub, EventArgs.Empty);
+      }
+      else if (endpointIndex >= 0)
       {
          _cmbDataHub.SelectedIndex = endpointIndex;
       }
@@ -1368,11 +1383,13 @@ public class MainForm : SfForm
    private async Task RefreshAsync()
    {
       // This is the single-entry guard for full refreshes. Only the caller that swaps the flag
-      // from 0 to 1 continues, and any later call returns at once until the finally block clears
-      // it. UpdateDataHubDataAsync reads the same flag, so polling stands aside while a refresh is
-      // running.
+      // from 0 to 1 continues. A later call cancels the running refresh, which may be for a server
+      // no longer selected, and has it run again from the finally block. UpdateDataHubDataAsync
+      // reads the same flag, so polling stands aside while a refresh is running.
       if (Interlocked.CompareExchange(ref _refreshStatus, 1, 0) != 0)
       {
+         _refreshAgain = true;
+         _cts.Cancel();
          return;
       }
 
@@ -1442,6 +1459,12 @@ public class MainForm : SfForm
       {
          _ = Interlocked.Exchange(ref _refreshStatus, 0);
          _dataGrid.ShowBusyIndicator = false;
+
+         if (_refreshAgain)
+         {
+            _refreshAgain = false;
+            _ = RefreshAsync();
+         }
       }
    }
 
@@ -1515,11 +1538,11 @@ public class MainForm : SfForm
 
    private void ApplyUpdatedTagsToCache(IReadOnlyList<DataHubTagDTO> updatedTags)
    {
-      // Groups and aliases are matched without regard to case. Two updates with the same alias in
-      // one group make the inner ToDictionary throw.
+      // Groups and aliases are matched without regard to case. Of two updates with the same alias
+      // in one group, the later one is applied.
       var updatesByGroup = updatedTags
           .GroupBy(t => t.GroupName, StringComparer.OrdinalIgnoreCase)
-          .ToDictionary(g => g.Key, g => g.ToDictionary(t => t.Alias, StringComparer.OrdinalIgnoreCase), StringComparer.OrdinalIgnoreCase);
+          .ToDictionary(g => g.Key, g => g.GroupBy(t => t.Alias, StringComparer.OrdinalIgnoreCase).ToDictionary(a => a.Key, a => a.Last(), StringComparer.OrdinalIgnoreCase), StringComparer.OrdinalIgnoreCase);
 
       foreach (var (groupName, cachedBindingTags) in _tagCache)
       {
