@@ -221,7 +221,10 @@ namespace Opc.Ua.Client
             return new ResponseHeader();
         }
 
-        /// <summary>Browses each node; with maxReferences above 0 the rest waits behind a continuation point.</summary>
+        /// <summary>
+        /// Browses each node; with maxReferences or the server's MaxReferencesPerNode above 0 (the
+        /// smaller of the two) the rest waits behind a continuation point.
+        /// </summary>
         public ResponseHeader Browse(RequestHeader requestHeader, ViewDescription view, uint maxReferences, BrowseDescriptionCollection nodesToBrowse, out BrowseResultCollection results, out DiagnosticInfoCollection diagnosticInfos)
         {
             StandInServer server = Server;
@@ -229,7 +232,8 @@ namespace Opc.Ua.Client
             foreach (BrowseDescription description in nodesToBrowse)
             {
                 BrowseResult result = server.Browse(description);
-                result.References = Page(result.References, maxReferences, out byte[] continuationPoint);
+                uint max = server.MaxReferencesPerNode != 0 && (maxReferences == 0 || server.MaxReferencesPerNode < maxReferences) ? server.MaxReferencesPerNode : maxReferences;
+                result.References = Page(result.References, max, out byte[] continuationPoint);
                 result.ContinuationPoint = continuationPoint;
                 results.Add(result);
             }

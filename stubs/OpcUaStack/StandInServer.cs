@@ -55,6 +55,8 @@ namespace Opc.Ua
         public bool Running { get; set; } = true;
         /// <summary>User names and passwords accepted for user-name identities.</summary>
         public Dictionary<string, string> Users { get; } = new Dictionary<string, string>();
+        /// <summary>Most references a browse returns per node, the rest behind a continuation point (0: no limit of its own).</summary>
+        public uint MaxReferencesPerNode { get; set; }
         internal ApplicationDescription Description { get; }
 
         internal EndpointDescription Endpoint => new EndpointDescription

@@ -102,6 +102,8 @@ public class OPCUAClientTests : IDisposable
     [Fact]
     public void Browse_ListsTheObjectsFolder_AndTheChildrenOfANode()
     {
+        // A server that returns one child per reply, the rest behind continuation points.
+        server.MaxReferencesPerNode = 1;
         client.Connect(Url);
 
         OPCUANode tank = Assert.Single(client.Browse(Url, null), node => node.DisplayName == "Tank");

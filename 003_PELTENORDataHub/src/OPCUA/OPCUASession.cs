@@ -248,7 +248,8 @@ namespace PELTENOR.DataHub.OPCUA
                 BrowseResultCollection results;
                 DiagnosticInfoCollection diagnosticInfos;
                 
-                // A maximum of 0 references per node means the server applies no limit of its own.
+                // A maximum of 0 references per node sets no limit from the client; the server may
+                // still apply its own.
                 var responseHeader = session.Browse(requestHeader, view, (uint)0, nodesToBrowse, out results, out diagnosticInfos);
 
                 var nodes = new List<OPCUANode>();
@@ -262,6 +263,14 @@ namespace PELTENOR.DataHub.OPCUA
                 _logger.LogDebug($"[{{name}}] Found {{count}} results rows", nameof(BrowseNodeByNodeId), results.Count);
                 foreach (var result in results)
                 {
+                    // Children beyond what the server returns in one reply wait behind a
+                    // continuation point; they are fetched until none is left.
+                    var continuationPoint = result.ContinuationPoint;
+                    while (continuationPoint != null && continuationPoint.Length > 0)
+                    {
+                        session.BrowseNext(requestHeader, false, continuationPoint, out continuationPoint, out var references);
+                        result.References.AddRange(references);
+                    }
                     _logger.LogDebug($"[{{name}}] Found {{count}} references rows, status {{status}}", nameof(BrowseNodeByNodeId), result.References.Count,result.StatusCode);
                     foreach (var reference in result.References)
                     {
