@@ -159,6 +159,11 @@ public class OPCUAClientTests : IDisposable
         Assert.False(first.IsConnected || second.IsConnected);
         Assert.Empty(OPCUASessionCache.Instance.SessionManager.SessionList);
         Assert.False(client.IsConnected(Url));
+
+        // The cache's cleanup tick (every minute on a timer thread) fails on a session disposed
+        // while cached: the failure stays in the tick.
+        ((IDisposable)client.Connect(Url)).Dispose();
+        typeof(OPCUASessionCache).GetMethod("CleanupCacheCallback", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(OPCUASessionCache.Instance, new object?[] { null });
     }
 
     [Fact]

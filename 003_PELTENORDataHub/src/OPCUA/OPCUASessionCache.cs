@@ -97,6 +97,12 @@ namespace PELTENOR.DataHub.OPCUA
                         // it ends, so the lock stays held for the whole cleanup.
                         Task.Run(() => CleanupCache()).Wait();
                     }
+                    catch (Exception ex)
+                    {
+                        // A failed cleanup is logged and the next tick tries again; an exception
+                        // escaping this timer callback would end the process.
+                        _logger.LogError(ex, "[{name}] Cleanup failed", nameof(CleanupCacheCallback));
+                    }
                     finally
                     {
                         Monitor.Exit(_cleanupLockObject);
