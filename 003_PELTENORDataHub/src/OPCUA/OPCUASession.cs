@@ -75,11 +75,11 @@ namespace PELTENOR.DataHub.OPCUA
             {
                 _logger.LogWarning($"[{{name}}] Keep alive failed. Status: {{status}}", nameof(Session_KeepAlive), e.Status);
                 _isLive = false;
-                if (_session.KeepAliveStopped)
+                if (session.KeepAliveStopped)
                 {
                     // The session is closed through the cache by name, not by calling Close here,
                     // so the cache's own entry is dealt with too.
-                    OPCUASessionCache.Instance.TryCloseSession(_session.SessionName);
+                    OPCUASessionCache.Instance.TryCloseSession(session.SessionName);
                 }
             }
             else

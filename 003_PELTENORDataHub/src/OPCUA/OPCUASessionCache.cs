@@ -54,25 +54,30 @@ namespace PELTENOR.DataHub.OPCUA
         {
             get
             {
-                // The manager is created on first access and reused afterwards. While the config
-                // file is missing, every access throws FileNotFoundException.
-                if (_uaManager != null)
+                // The manager is created on first access and reused afterwards; the lock lets one
+                // thread create it while the timer and a caller ask at once. While the config file
+                // is missing, every access throws FileNotFoundException.
+                lock (_managerLockObject)
+                {
+                    if (_uaManager != null)
+                        return _uaManager;
+
+                    var configPath = Path.Combine(
+                        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), 
+                        "Lorvilor", "QW6DataHub", "QW.DataHub.OPCUA.Config.xml");
+
+                    if (!File.Exists(configPath))
+                        throw new FileNotFoundException("OPCUA configuration file not found", configPath);
+
+                    _uaManager = new UAManager(configPath);
+
                     return _uaManager;
-
-                var configPath = Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), 
-                    "Lorvilor", "QW6DataHub", "QW.DataHub.OPCUA.Config.xml");
-
-                if (!File.Exists(configPath))
-                    throw new FileNotFoundException("OPCUA configuration file not found", configPath);
-
-                _uaManager = new UAManager(configPath);
-
-                return _uaManager;
+                }
             }
         }
 
         private readonly object _cleanupLockObject = new object();
+        private readonly object _managerLockObject = new object();
 
         /// <summary>
         /// The first cleanup runs one minute after creation, then every minute.
@@ -398,6 +403,9 @@ namespace PELTENOR.DataHub.OPCUA
             // ProcessExit handler.
             if (!_disposed)
             {
+                // No cleanup tick runs after this, so none touches the released manager.
+                _cleanupTimer.Dispose();
+
                 // Without a manager there is nothing to close. Building one here would run its
                 // licence check (which may end the process) at exit.
                 if (disposing && _uaManager != null)
