@@ -71,6 +71,15 @@ namespace PELTENOR.DataHub.Interop.OPCUA
         return;
       }
 
+      // e.g. saved connections that cannot be read: reported, and the dialog closes with Cancel
+      if (e.Error != null)
+      {
+        MessageBox.Show(string.Format("Server discovery failed: {0}", e.Error.Message), "Discovery failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        DialogResult = DialogResult.Cancel;
+        Close();
+        return;
+      }
+
       OnDiscoveryDone();
     }
 

@@ -195,6 +195,22 @@ public class QWOPCUAClientTests : IDisposable
         Assert.Equal(new[] { First }, client.GetConfiguredServers());
     }
 
+    [Fact]
+    public void ConfigureConnections_UnreadableSavedConnections_StartEmpty_AndDiscoveryReportsItsFailure()
+    {
+        File.WriteAllText(OPCUAConfigurationManager.ConfigurationFilePath, "saved on another machine");
+        ConfigureConnections(dialog =>
+        {
+            Assert.StartsWith("The saved connections cannot be read: ", UiThread.AnswerMessageBox("Yes"));
+            Assert.Empty(Listed(dialog));
+            UiThread.Click(Get<Button>(dialog, "BtnDiscover"));
+            Form discovery = UiThread.WaitForForm<Form>(f => f.GetType().Name == "QWOPCUADiscoverServerDialog");
+            Assert.StartsWith("Server discovery failed: ", UiThread.AnswerMessageBox());
+            UiThread.WaitUntil(() => UiThread.Invoke(() => discovery.IsDisposed), () => "the discovery dialog did not close");
+            UiThread.Click(Get<Button>(dialog, "BtnCancel"));
+        });
+    }
+
     // Opens the connections dialog as a macro does, on the UI thread, and lets drive work it from
     // here; returns once it has closed.
     static void ConfigureConnections(Action<Form> drive)
