@@ -43,9 +43,8 @@ namespace PELTENOR.DataHub.Interop.OPCUA
 
       PELTENOR.DataHub.OPCUA.OPCUAConnectionConfigurations connections = OPCUAConfigurationManager.LoadConfigurations();
 
-      // Cancellation is seen only here, after discovery and config loading have returned. A
-      // request made after this check is missed, so the worker completes normally and shows its
-      // results.
+      // Cancellation is seen here, after discovery and config loading have returned. A request
+      // made after this check is seen when the worker has completed.
       if (ServerDiscoveryWorker.CancellationPending)
       {
         e.Cancel = true;
@@ -63,7 +62,8 @@ namespace PELTENOR.DataHub.Interop.OPCUA
     private void ServerDiscoveryWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
     {
       ProgressTimer.Stop();
-      if (e.Cancelled)
+      // Cancel is disabled once the user asked to cancel, also after the worker's own check.
+      if (e.Cancelled || !BtnCancel.Enabled)
       {
         // IsBusy is already false here, so FormClosing lets this Close through.
         DialogResult = DialogResult.Cancel;
