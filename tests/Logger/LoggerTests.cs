@@ -27,10 +27,10 @@ public class LoggerTests : IDisposable
 
     // Built while the licence is not yet accepted, as the first log of a program is, so it becomes
     // the main log of the static trace calls; then the licence counts as accepted.
-    IOLog InternalLog(FileLogConfiguration config, WindowsLogConfiguration? events = null)
+    IOLog InternalLog(FileLogConfiguration config, WindowsLogConfiguration? events = null, string? logName = null)
     {
         Licensed(false);
-        var log = new IOLog("no licence", user, config, events, true, name);
+        var log = new IOLog("no licence", user, config, events, true, logName ?? name);
         Licensed(true);
         return log;
     }
@@ -110,6 +110,24 @@ public class LoggerTests : IDisposable
         log.Release();
 
         var text = WaitForText(Path.Combine(folder, "app.log"), "later run");
+        Assert.StartsWith("earlier run", text);
+
+        // Every numbered file up to MaximumFiles is present: the file under its size limit is
+        // still appended to.
+        var config = Config();
+        config.FolderPath = Path.Combine(folder, "rolled");
+        config.FileMaxSize = 1;
+        config.MaximumFiles = 3;
+        Directory.CreateDirectory(config.FolderPath);
+        File.WriteAllText(Path.Combine(config.FolderPath, "app.log"), "earlier run\n");
+        foreach (var rolled in new[] { "app[1].log", "app[2].log" })
+            File.WriteAllText(Path.Combine(config.FolderPath, rolled), new string('x', 2048));
+        log = InternalLog(config, null, name + "-rolled");
+
+        IOLog.TraceLog("Main.cs", "later run", MessageType.Error);
+        log.Release();
+
+        text = WaitForText(Path.Combine(config.FolderPath, "app.log"), "later run");
         Assert.StartsWith("earlier run", text);
     }
 

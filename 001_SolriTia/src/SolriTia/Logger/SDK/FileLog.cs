@@ -320,11 +320,11 @@ namespace SolriTia.Logger.SDK
                         if (nbrFileLog >= objFileConfig.nbrMaxFileLog)
                         {
                             nbrFileLog = 0;
-                            FileInfo objFileInfo = new FileInfo(strFilePath);
-                            // Appending is kept only if the last existing numbered file found is
-                            // under dMxMbSizeFile, which is compared against its length in bytes.
+                            FileInfo objFileInfo = new FileInfo(string.Concat(objFileConfig.strRoot, strDefaultFileName));
+                            // Appending is kept only if the file that is opened, the unnumbered
+                            // one, is under dMxMbSizeFile (in bytes; 0 means no limit).
                             bCanUseExistentFile = objFileConfig.bAutoAppend
-                                                  && objFileInfo.Length < objFileConfig.dMxMbSizeFile;
+                                                  && (objFileConfig.dMxMbSizeFile <= 0 || objFileInfo.Length < objFileConfig.dMxMbSizeFile);
                             break;
                         }
                     }
