@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using QuareLia.Core.Scheduler;
 using SolriTia.Logger.SDK;
 using Xunit;
 
@@ -18,6 +19,15 @@ public class LoggerTests : IDisposable
         public readonly List<string> Messages = new();
         public void OnReciveLogNotification(string Message) { lock (Messages) Messages.Add(Message); }
         public string All() { lock (Messages) return string.Join("\n", Messages); }
+    }
+
+    class Timer : ITimerElement, IWaitUntilTimerElement
+    {
+        readonly Action<Timer> onNotify;
+        public int Count;
+        public Timer(string name, Action<Timer> onNotify) { Name = name; this.onNotify = onNotify; }
+        public string Name { get; }
+        public void Notify(object objValue) { Count++; onNotify(this); }
     }
 
     static void Licensed(bool value) =>
@@ -251,5 +261,29 @@ public class LoggerTests : IDisposable
         Assert.DoesNotContain("TraceSystemInformations", text);
         Assert.Empty(entries);
         Assert.Empty(user.Messages);
+    }
+
+    [Fact]
+    public void TimersScheduler_CallbacksScheduleUpdateAndRemoveTimersDuringAPass()
+    {
+        var scheduler = new TimersScheduler("licence");
+        // A Once timer schedules its key once more, a repetitive one removes itself, another
+        // slows itself down; an until-timer due now removes one due later.
+        var again = new Timer("again", t => { if (t.Count == 1) scheduler.ScheduleTimerElement(t, 0, GeneralEnums.TimerType.Once, false, null, out _); });
+        var removed = new Timer("removed", t => scheduler.RemoveTimerElement((ITimerElement)t, out _));
+        var slowed = new Timer("slowed", t => scheduler.UpdateTimerElement(t, 3600, false, out _));
+        var later = new Timer("later", t => { });
+        var first = new Timer("first", t => scheduler.RemoveTimerElement((IWaitUntilTimerElement)later, out _));
+        scheduler.ScheduleTimerElement(again, 0, GeneralEnums.TimerType.Once, false, null, out _);
+        scheduler.ScheduleTimerElement(removed, 0, GeneralEnums.TimerType.Repetitive, false, null, out _);
+        scheduler.ScheduleTimerElement(slowed, 0, GeneralEnums.TimerType.Repetitive, false, null, out _);
+        scheduler.ScheduleTimerElement(first, DateTime.Now, false, null, out _);
+        scheduler.ScheduleTimerElement(later, DateTime.Now.AddSeconds(1), false, null, out _);
+
+        scheduler.Initialize(out _);
+        Thread.Sleep(2000);
+        scheduler.Release(out _);
+
+        Assert.Equal(new[] { 2, 1, 1, 1, 0 }, new[] { again, removed, slowed, first, later }.Select(t => t.Count));
     }
 }

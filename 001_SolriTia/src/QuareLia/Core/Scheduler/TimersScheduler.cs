@@ -712,31 +712,12 @@ namespace QuareLia.Core.Scheduler
 
 							try
 							{
-								// The upgradeable read lock lets this thread copy the values and
-								// then move up to the write lock to clear them, with no other
-								// writer getting in between. Only one thread can hold an
-								// upgradeable lock at a time.
-								objRWLS.EnterUpgradeableReadLock();
+								// The values are copied under the read lock and stay in the map
+								// during the pass, so the callbacks run without the lock and can
+								// still find, update or remove any timer.
+								objRWLS.EnterReadLock();
 								objArrayTimerElementsToNotify = new TimerElement[objArrayTimerElements.Count()];
 								objArrayTimerElements.Values.CopyTo(objArrayTimerElementsToNotify, 0);
-
-								try
-								{
-									objRWLS.EnterWriteLock();
-									// From this clear until the write lock further down, the map
-									// holds only timers scheduled while the snapshot is being
-									// notified. This lets the callbacks run without holding the
-									// lock.
-									objArrayTimerElements.Clear();
-								}
-								catch (System.Exception exClear)
-								{
-									strError = CommonFunctions.GetExceptionMessage(exClear, "TimersScheduler", "ExecuteTimerElements(out string strError)");
-								}
-								finally
-								{
-									objRWLS.ExitWriteLock();
-								}
 							}
 							catch (System.Exception exCopy)
 							{
@@ -744,14 +725,12 @@ namespace QuareLia.Core.Scheduler
 							}
 							finally
 							{
-								objRWLS.ExitUpgradeableReadLock();
+								objRWLS.ExitReadLock();
 							}
 
 							if ((objArrayTimerElementsToNotify != null) && (objArrayTimerElementsToNotify.Length > 0))
 							{
 								int nNotifyCount = 0;
-								List<string> objKeyListToRemove = new List<string>();
-								List<TimerElement> objTimerElementsToReapeat = new List<TimerElement>();
 								foreach (TimerElement objTimerElement in objArrayTimerElementsToNotify)
 								{
 									DateTime objTimeSpanDateTime = DateTime.Now;
@@ -763,20 +742,29 @@ namespace QuareLia.Core.Scheduler
 									// are about 250 ms apart, so it can fire up to that much late.
 									if (objSpan.TotalSeconds > objTimerElement.TimerPeriod)
 									{
-										// trigger to timerelement's notify delegate
-										objTimerElement.Notify(out strError);
+										bool bScheduled = false;
+										try
+										{
+											// A timer fires only while the map still holds it,
+											// so one removed or replaced earlier in this pass
+											// does not. A fired timer of any type but Repetitive
+											// leaves the map before its callback runs, so the
+											// callback can schedule its key again.
+											objRWLS.EnterWriteLock();
+											TimerElement objScheduled;
+											bScheduled = objArrayTimerElements.TryGetValue(objTimerElement.TimerObject.Name, out objScheduled) && (objScheduled == objTimerElement);
+											if (bScheduled && !objTimerElement.TimerType.Equals(GeneralEnums.TimerType.Repetitive))
+												objArrayTimerElements.Remove(objTimerElement.TimerObject.Name);
+										}
+										finally
+										{
+											objRWLS.ExitWriteLock();
+										}
 
-										// A fired Once timer is queued for removal and a fired
-										// Repetitive timer is queued to go back. A fired timer of
-										// any other type is in neither list, and since the map was
-										// cleared it is dropped.
-										if (objTimerElement.TimerType.Equals(GeneralEnums.TimerType.Once))
-											objKeyListToRemove.Add(objTimerElement.TimerObject.Name);
-										else if (objTimerElement.TimerType.Equals(GeneralEnums.TimerType.Repetitive))
-											objTimerElementsToReapeat.Add(objTimerElement);
+										// trigger to timerelement's notify delegate
+										if (bScheduled)
+											objTimerElement.Notify(out strError);
 									}
-									else
-										objTimerElementsToReapeat.Add(objTimerElement);
 
 									nNotifyCount++;
 									// Every 500 timers the pass sleeps 10 ms, so a long list gets
@@ -789,38 +777,7 @@ namespace QuareLia.Core.Scheduler
 									}
 								}
 
-								try
-								{
-									objRWLS.EnterWriteLock();
-				
-									// remove entry to be removed
-									foreach (string strKey in objKeyListToRemove)
-									{
-										if (objArrayTimerElements.ContainsKey(strKey))
-											objArrayTimerElements.Remove(strKey);
-									}
-						
-									// add entry to be reapeated
-									foreach (TimerElement temp in objTimerElementsToReapeat)
-									{
-										// A key that is already present was scheduled during this
-										// pass, and that newer entry is kept instead of the
-										// snapshot copy.
-										if (!objArrayTimerElements.ContainsKey(temp.TimerObject.Name))
-											objArrayTimerElements.Add(temp.TimerObject.Name, temp);
-									}
-								}
-								catch (System.Exception e)
-								{
-									strError = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "ExecuteTimerElements(out string strError)");
-								}
-								finally
-								{
-									objRWLS.ExitWriteLock();
-								}
-
 								objArrayTimerElementsToNotify = null;
-								objKeyListToRemove.Clear();
 							}
 						}
 						catch (System.Exception exInner)
@@ -857,23 +814,10 @@ namespace QuareLia.Core.Scheduler
 
 							try
 							{
-								objUntilTimerRWLS.EnterUpgradeableReadLock();
+								// As for period timers, the elements stay in the map during the pass.
+								objUntilTimerRWLS.EnterReadLock();
 								objArrayUntilTimerElementsToNotify = new WaitUntilTimerElement[objArrayUntilTimerElements.Count()];
 								objArrayUntilTimerElements.Values.CopyTo(objArrayUntilTimerElementsToNotify, 0);
-
-								try
-								{
-									objUntilTimerRWLS.EnterWriteLock();
-									objArrayUntilTimerElements.Clear();
-								}
-								catch (System.Exception exClear)
-								{
-									strError = CommonFunctions.GetExceptionMessage(exClear, "TimersScheduler", "ExecuteLauncherClockElements(out string strError)");
-								}
-								finally
-								{
-									objUntilTimerRWLS.ExitWriteLock();
-								}
 							}
 							catch (System.Exception exCopy)
 							{
@@ -881,7 +825,7 @@ namespace QuareLia.Core.Scheduler
 							}
 							finally
 							{
-								objUntilTimerRWLS.ExitUpgradeableReadLock();
+								objUntilTimerRWLS.ExitReadLock();
 							}
 
 							if((objArrayUntilTimerElementsToNotify != null) && (objArrayUntilTimerElementsToNotify.Length > 0))
@@ -895,30 +839,29 @@ namespace QuareLia.Core.Scheduler
 									// An until-timer fires on the first pass at or after Until.
 									// With Until at 12:00:00, a pass at 11:59:59.9 gives -0.1 s
 									// and keeps it, while a pass at 12:00:00.1 fires it. A fired
-									// element is not put back, so it fires only once.
+									// element leaves the map, so it fires only once.
 									if(objSpan.TotalSeconds >= 0)
 									{
-										objTimerElement.Notify(out strError);
-									}
-									else
-									{
+										bool bScheduled = false;
 										try
 										{
-											// Elements that are not yet due go back one at a time,
-											// each under its own short write lock, so callers can
-											// schedule or remove timers in between.
+											// Due elements leave the map one at a time, each under
+											// its own short write lock, before their callback runs.
+											// One removed or replaced earlier in this pass does not
+											// fire.
 											objUntilTimerRWLS.EnterWriteLock();
-
-											// Entries whose TimerElement is null are dropped here.
-											// If the key is already present, it was scheduled
-											// during this pass and that entry is kept.
-											if ((objTimerElement.TimerObject != null) && (!objArrayUntilTimerElements.ContainsKey(objTimerElement.TimerObject.Name)))
-												objArrayUntilTimerElements.Add(objTimerElement.TimerObject.Name, objTimerElement);
+											WaitUntilTimerElement objScheduled;
+											bScheduled = objArrayUntilTimerElements.TryGetValue(objTimerElement.TimerObject.Name, out objScheduled) && (objScheduled == objTimerElement);
+											if (bScheduled)
+												objArrayUntilTimerElements.Remove(objTimerElement.TimerObject.Name);
 										}
 										finally
 										{
 											objUntilTimerRWLS.ExitWriteLock();
 										}
+
+										if (bScheduled)
+											objTimerElement.Notify(out strError);
 									}
 
 									nNotifyCount++;
