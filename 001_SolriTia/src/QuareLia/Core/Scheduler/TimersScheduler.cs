@@ -81,6 +81,9 @@ namespace QuareLia.Core.Scheduler
 				if (bIsLicenseVerified == true)
 				{
 				
+					// A start after Release clears the quit flag that Release set.
+					bWantToQuit = false;
+
 					#region Instance Task
 					objExecutionThread = new Thread(DoWork);
 					objExecutionThread.IsBackground = true;
@@ -124,9 +127,9 @@ namespace QuareLia.Core.Scheduler
 					{
 						if (objExecutionThread != null)
 						{
-							// Join is called only for a thread that is in the Running state at
-							// this moment.
-							if (objExecutionThread.ThreadState.Equals(System.Threading.ThreadState.Running))
+							// A worker that has not ended is joined, unless Release runs on it
+							// (from a timer callback).
+							if (objExecutionThread.IsAlive && objExecutionThread != Thread.CurrentThread)
 								objExecutionThread.Join();
 						}
 
@@ -143,7 +146,7 @@ namespace QuareLia.Core.Scheduler
 					{
 						if (objUntilTimerExecutionThread != null)
 						{
-							if (objUntilTimerExecutionThread.ThreadState.Equals(System.Threading.ThreadState.Running))
+							if (objUntilTimerExecutionThread.IsAlive && objUntilTimerExecutionThread != Thread.CurrentThread)
 								objUntilTimerExecutionThread.Join();
 						}
 
