@@ -41,8 +41,9 @@ namespace SolriTia.Logger.SDK
                 string strValue = string.Empty;
                 try
                 {
-                    ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select BiosCharacteristics, SerialNumber  from Win32_BIOS");
-                    foreach (ManagementObject wmi in searcher.Get())
+                    using ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select BiosCharacteristics, SerialNumber  from Win32_BIOS");
+                    using ManagementObjectCollection objects = searcher.Get();
+                    foreach (ManagementObject wmi in objects)
                     {
                         try
                         {
@@ -67,7 +68,6 @@ namespace SolriTia.Logger.SDK
                         }
                         wmi.Dispose();
                     }
-                    searcher.Dispose();
                 }
                 catch (Exception ex)
                 {
@@ -286,8 +286,8 @@ namespace SolriTia.Logger.SDK
                 strError = string.Empty;
                 try
                 {
-                    ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT  maxclockspeed,  datawidth,  name,  manufacturer  FROM  Win32_Processor");
-                    ManagementObjectCollection dataCollection = searcher.Get();
+                    using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT  maxclockspeed,  datawidth,  name,  manufacturer  FROM  Win32_Processor");
+                    using ManagementObjectCollection dataCollection = searcher.Get();
                     foreach (ManagementObject queryObj in dataCollection)
                     {
                         string strCPUName = (queryObj.GetPropertyValue("name") ?? "").ToString();
@@ -318,13 +318,14 @@ namespace SolriTia.Logger.SDK
                 {
                     double nbrTotalMemory = 0;
                     ObjectQuery objQuery = new ObjectQuery("select * from Win32_PhysicalMemory");
-                    ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(objQuery);
-                    ManagementObjectCollection objects = objSearcher.Get();
+                    using ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(objQuery);
+                    using ManagementObjectCollection objects = objSearcher.Get();
                     foreach (ManagementObject objManagementObject in objects)
                     {
                         // Capacity is in bytes and is summed over all modules; two 8589934592-byte
                         // modules give 16 GB.
                         nbrTotalMemory = nbrTotalMemory + Convert.ToDouble(objManagementObject["Capacity"]);
+                        objManagementObject.Dispose();
                     }
                     double nbrRAM = nbrTotalMemory / (1024.0f * 1024.0f * 1024.0f);
                     // Uses the current culture and full precision, for example "15.5 GB" or "15,5
