@@ -90,8 +90,8 @@ namespace SolriTia.Logger.SDK
                     string strMACAddress = string.Empty;
                     int nbrTryOut = 5;
                     // Retries up to 5 times, 2 seconds apart, so this can block for about 10
-                    // seconds. The adapter lookup returns a non-empty value whenever either source
-                    // answers, so a retry happens only when the WMI fallback throws.
+                    // seconds. The adapter lookup returns an empty value when neither source finds
+                    // an active adapter, and then it is tried again.
                     while ((string.IsNullOrEmpty(strMACAddress)) && nbrTryOut != 0)
                     {
                         try
@@ -133,10 +133,10 @@ namespace SolriTia.Logger.SDK
                     for (int nCont = 0; nCont < arrInterface.Length; nCont++)
                     {
                         var item = arrInterface[nCont];
-                        // Takes the first multicast-capable interface in enumeration order,
-                        // whatever its state. PhysicalAddress.ToString gives the hex digits with
-                        // no separators.
-                        if (item.SupportsMulticast)
+                        // Takes the first multicast-capable interface in enumeration order that
+                        // is up and has a physical address. PhysicalAddress.ToString gives the hex
+                        // digits with no separators.
+                        if (item.SupportsMulticast && item.OperationalStatus == OperationalStatus.Up && item.GetPhysicalAddress().GetAddressBytes().Length > 0)
                         {
                             string strMACAddress = "MAC-" + item.GetPhysicalAddress().ToString();
                             return strMACAddress;
@@ -174,10 +174,9 @@ namespace SolriTia.Logger.SDK
                         strError = ex.ToString();
                     }
                     objManagementClass.Dispose();
-                    // If no IP-enabled adapter is found the result is "MAC-" alone, not empty, so
-                    // this path never returns an empty string unless it throws.
+                    // If no IP-enabled adapter is found the result is empty, not "MAC-" alone.
                     strValue = strValue.Replace(":", "");
-                    string strMACAddress2 = "MAC-" + strValue;
+                    string strMACAddress2 = string.IsNullOrEmpty(strValue) ? "" : "MAC-" + strValue;
                     return strMACAddress2;
                 }
                 catch (Exception ex)
