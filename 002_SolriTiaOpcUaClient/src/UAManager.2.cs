@@ -180,13 +180,16 @@ namespace SolriTia.Opc.Ua.Client
       try
       {
        EndpointDescriptionCollection endpoints = client.GetEndpoints(null);
+       // The normalised discovery URL without the discovery suffix, which endpoint URLs do not carry.
+       string strEndpointUrl = discoveryUrl.ToString();
+       if (strEndpointUrl.EndsWith("/discovery")) { strEndpointUrl = strEndpointUrl.Substring(0, strEndpointUrl.Length - "/discovery".Length); }
 
        for (int i = 0; i < endpoints.Count; i++)
        {
         EndpointDescription endpoint = endpoints[i];
 
-        // Keeps only endpoints whose URL text contains the normalised discovery URL.
-        if (endpoint.EndpointUrl.Contains(discoveryUrl.ToString()))
+        // Keeps only endpoints whose URL text contains the normalised URL.
+        if (endpoint.EndpointUrl.Contains(strEndpointUrl))
         {
          discoveredEndpoints.Add(endpoint);
         }

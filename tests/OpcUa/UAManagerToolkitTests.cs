@@ -24,6 +24,11 @@ public class UAManagerToolkitTests : UAManagerTestBase
         Assert.Equal(new[] { Url, second.EndpointUrl }, urls.OrderBy(url => url));
         Assert.Equal(0u, manager.GetEndpointScheme(Url, out EndpointDescriptionCollection endpoints));
         Assert.Equal(Url, Assert.Single(endpoints).EndpointUrl);
+
+        // A plain http URL is asked at its discovery address, and its endpoints are still listed.
+        using StandInServer web = StandInServer.Register("http://localhost:48415/UAManagerTests");
+        Assert.Equal(0u, manager.GetEndpointScheme(web.EndpointUrl, out endpoints));
+        Assert.Equal(web.EndpointUrl, Assert.Single(endpoints).EndpointUrl);
     }
 
     [Fact]
