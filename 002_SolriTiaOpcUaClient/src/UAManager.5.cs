@@ -137,12 +137,10 @@ namespace SolriTia.Opc.Ua.Client
                         else
                         {
                             VariableNode node = session.ReadNode(new NodeId(strNodeId)) as VariableNode;
-                            // When the current value carries no type, the supertype of the node's
-                            // DataType is used. Its numeric identifier is read as a BuiltInType
-                            // because the built-in DataType ids match that enum; for example, a
-                            // supertype of i=6 gives Int32. A non-numeric identifier throws and is
-                            // caught below.
-                            BuiltInType type = (BuiltInType)Convert.ToInt32(session.NodeCache.FindSuperType(node.DataType).Identifier.ToString());
+                            // When the current value carries no type, the node's DataType is
+                            // resolved through the session's type tree to its built-in type; for
+                            // example, a DataType of i=6 gives Int32.
+                            BuiltInType type = TypeInfo.GetBuiltInType(node.DataType, session.TypeTree);
                             // A value rank of -1 asks for the scalar system type.
                             VarWithValue = Convert.ChangeType(dataValue.Value, TypeInfo.GetSystemType(type, -1));
                         }
@@ -257,7 +255,7 @@ namespace SolriTia.Opc.Ua.Client
                         else
                         {
                             VariableNode node = session.ReadNode(new NodeId(lstNodeId[i])) as VariableNode;
-                            BuiltInType type = (BuiltInType)Convert.ToInt32(session.NodeCache.FindSuperType(node.DataType).Identifier.ToString());
+                            BuiltInType type = TypeInfo.GetBuiltInType(node.DataType, session.TypeTree);
                             VarWithValue = Convert.ChangeType(lstValueToWrite[i].Value, TypeInfo.GetSystemType(type, -1));
                         }
                     }

@@ -179,6 +179,14 @@ public class UAManagerTests : UAManagerTestBase
         Assert.Equal(new uint[] { 0, 0 }, statuses);
         Assert.Equal((short)5, Read("ns=2;s=Tank.Count"));
         Assert.Equal(2.5, Read("ns=2;s=Tank.Level"));
+
+        // A variable without a value yet takes the value in its data type.
+        server.SetValue("ns=2;s=Tank.Count", null);
+        Assert.Equal(0u, manager.WriteValue("S1", "ns=2;s=Tank.Count", new DataValue { Value = "6" }));
+        Assert.Equal((short)6, Read("ns=2;s=Tank.Count"));
+        server.SetValue("ns=2;s=Tank.Count", null);
+        Assert.Equal(new uint[] { 0 }, manager.WriteValues("S1", new List<string> { "ns=2;s=Tank.Count" }, new List<DataValue> { new() { Value = "4" } }));
+        Assert.Equal((short)4, Read("ns=2;s=Tank.Count"));
     }
 
     [Fact]
