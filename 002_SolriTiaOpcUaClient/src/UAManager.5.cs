@@ -35,8 +35,8 @@ namespace SolriTia.Opc.Ua.Client
                 nodeToWrite.IndexRange = null;
                 object VarWithValue = null;
                 StatusCode currentStatus = default(StatusCode);
-                // Any failure in reading or converting leaves VarWithValue null, and the write
-                // still goes ahead with it.
+                // Any failure in reading or converting is logged and returned before any write is
+                // sent.
                 try
                 {
                     currentStatus = session.ReadValue(new NodeId(strNodeId)).StatusCode;
@@ -47,8 +47,10 @@ namespace SolriTia.Opc.Ua.Client
                     // an Int16.
                     VarWithValue = Convert.ChangeType(dataValue.Value, TypeInfo.GetSystemType(ExpectedType, expectedType.ValueRank));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    WriteLog(MessageType.Error, "An error occurred when trying to write a value. Exception : " + ex.Message);
+                    return ex is ServiceResultException ? ((ServiceResultException)ex).StatusCode : 0x80000000;
                 }
                 // This new DataValue carries only the converted value and a status, so the
                 // caller's timestamps are not sent.
