@@ -65,8 +65,8 @@ namespace SolriTia.Opc.Ua.Client
                 // create the items     
                 objSubscription.AddItems(lstMonitoredItems);
                 objSubscription.ApplyChanges(out lstStatusCode);
-                // check if the item has been created.
-                if (lstStatusCode[0] != StatusCodes.Good)
+                // check if the items have been created.
+                if (lstStatusCode.Any(code => code != StatusCodes.Good))
                 {
                     // Items the server refused are logged with their error and taken out of the
                     // subscription, so they are not tracked below.

@@ -208,7 +208,9 @@ public class UAManagerTests : UAManagerTestBase
         Assert.Same(subscription, manager.GetSubscription("S1", "Tank"));
         Assert.Equal(0u, manager.CreateMonitoredItem(Reference("Tank.Level"), ref subscription));
         Assert.Equal(0u, manager.CreateDataMonitoredItem(Reference("Tank.Count"), ref subscription));
-        Assert.Equal(new List<uint> { 0 }, manager.CreateMonitoredItems(new List<ReferenceDescription> { Reference("Tank.Temperature") }, ref subscription));
+        Assert.Equal(new List<uint> { 0, StatusCodes.BadNodeIdUnknown }, manager.CreateMonitoredItems(new List<ReferenceDescription> { Reference("Tank.Temperature"), Reference("Missing") }, ref subscription));
+        // The item the server refused is not kept.
+        Assert.Equal(new[] { "Tank.Level", "Tank.Count", "Tank.Temperature" }, subscription.MonitoredItems.Select(item => item.DisplayName));
         List<object> received = Received(subscription);
 
         Assert.Equal(0u, manager.WriteValue("S1", "ns=2;s=Tank.Level", new DataValue { Value = "13.5" }));
