@@ -223,6 +223,10 @@ namespace SolriTia.Opc.Ua.Client
                     WriteLog(SolriTia.Logger.SDK.MessageType.Inform,
                     "Delete Monitored Items succeeded. Count = " + lstReferenceDescriptionref.Count());
 
+                    // The deleted items leave the subscription too, so a later CreateMonitoredItems
+                    // does not track them again from its item list.
+                    subscription.RemoveItems(items.deleteditems);
+
                     // Deleted items are removed from every tracked subscription, and a
                     // subscription left with no items is dropped from the dictionary.
                     foreach (var client in dict_monitoredItems.Keys.ToList())

@@ -233,6 +233,8 @@ public class UAManagerTests : UAManagerTestBase
         server.SetValue("ns=2;s=Tank.Level", 20.0);
 
         Assert.Equal(new object[] { "High level" }, received);
+        // Items created later do not bring the deleted one back.
+        Assert.Equal(new List<uint> { 0 }, manager.CreateMonitoredItems(new List<ReferenceDescription> { Reference("Tank.Temperature") }, ref subscription));
         Assert.Equal(StatusCodes.BadNothingToDo, manager.DeleteMonitoredItems(new List<ReferenceDescription> { Reference("Tank.Level") }, ref subscription));
     }
 
