@@ -212,6 +212,14 @@ namespace SolriTia.Opc.Ua.Client
 
                                     break;
                                 }
+                            // Any other type (a byte string, a Guid, a NodeId...) takes the
+                            // caller's value as it is, so every argument keeps its place.
+                            default:
+                                {
+                                    inputValues.Add(new Variant(argument.DefaultValue));
+
+                                    break;
+                                }
                         }
                     }
 

@@ -115,16 +115,20 @@ public class UAManagerToolkitTests : UAManagerTestBase
         Connect();
         var number = new NodeId((uint)BuiltInType.Double);
         server.AddMethod("ns=2;s=Tank.Fill", "Fill", "ns=2;s=Tank",
-            new[] { new Argument { Name = "Litres", DataType = number, Description = new LocalizedText("litres to add") } },
+            new[]
+            {
+                new Argument { Name = "Batch", DataType = new NodeId((uint)BuiltInType.ByteString) },
+                new Argument { Name = "Litres", DataType = number, Description = new LocalizedText("litres to add") },
+            },
             new[] { new Argument { Name = "Level", DataType = number } },
-            inputs => new object[] { 12.5 + (double)inputs[0] });
+            inputs => new object[] { 12.5 + (double)inputs[1] + ((byte[])inputs[0]).Length });
 
         manager.FetchArgumentForMethod("S1", "ns=2;s=Tank.Fill", true, out object[] dataTypes, out object[] names, out object[] descriptions);
-        Assert.Equal(new object[] { "Double" }, dataTypes);
-        Assert.Equal(new object[] { "Litres" }, names);
-        Assert.Equal("litres to add", descriptions[0].ToString());
-        Assert.Equal(0u, manager.CallMethod("S1", Reference("Tank.Fill", NodeClass.Method), Reference("Tank", NodeClass.Object), new object[] { 2.5 }, out VariantCollection outputs));
-        Assert.Equal(15.0, Assert.Single(outputs).Value);
+        Assert.Equal(new object[] { "ByteString", "Double" }, dataTypes);
+        Assert.Equal(new object[] { "Batch", "Litres" }, names);
+        Assert.Equal("litres to add", descriptions[1].ToString());
+        Assert.Equal(0u, manager.CallMethod("S1", Reference("Tank.Fill", NodeClass.Method), Reference("Tank", NodeClass.Object), new object[] { new byte[] { 7 }, 2.5 }, out VariantCollection outputs));
+        Assert.Equal(16.0, Assert.Single(outputs).Value);
     }
 
     [Fact]
