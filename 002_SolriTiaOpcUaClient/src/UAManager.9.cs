@@ -47,7 +47,7 @@ namespace SolriTia.Opc.Ua.Client
                     {
                         if (m_session != session)
                         {
-                            SessionList[session.SessionName] = m_session;
+                            SessionList[session.SessionName] = session;
                             m_session = session;
                         }
                         session.LastStatus = e.CurrentState;

@@ -139,6 +139,14 @@ public class UAManagerTests : UAManagerTestBase
         Assert.All(reported, s => Assert.Same(session, s));
         Assert.True(session.Connected);
         Assert.Equal(12.5, Read("ns=2;s=Tank.Level"));
+
+        // The name, taken over by a session whose server then fails, passes back to the session whose server runs.
+        using StandInServer other = StandInServer.Register("opc.tcp://localhost:48413/Other");
+        Assert.Equal(0u, manager.CreateSession(new UAServer { ServerName = other.EndpointUrl }, "S1", out _, out Session replacing));
+        replacing.KeepAliveInterval = 50;
+        other.Running = false;
+        WaitUntil(() => manager.GetSession("S1") == session);
+        replacing.Dispose();
     }
 
     [Fact]
