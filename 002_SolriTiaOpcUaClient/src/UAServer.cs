@@ -48,6 +48,7 @@ namespace SolriTia.Opc.Ua.Client
             MessageEncoding = copy.MessageEncoding;
             SecurityPolicy = copy.SecurityPolicy;
             UserIdentity = copy.UserIdentity;
+            UserIdentityString = copy.UserIdentityString;
             CertificationPath = copy.CertificationPath;
             CertificationPassword = copy.CertificationPassword;
             CertificationStore = copy.CertificationStore;
