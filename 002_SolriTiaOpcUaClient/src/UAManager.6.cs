@@ -122,7 +122,7 @@ namespace SolriTia.Opc.Ua.Client
 
                 ((Subscription)objSubscription).ApplyChanges(out results);
 
-                if (results[0] != (uint)StatusCodes.Good)
+                if (results[0] == (uint)StatusCodes.Good)
                 {
                     ((Subscription)objSubscription).ItemsCreated(monitoredItem);
                 }
