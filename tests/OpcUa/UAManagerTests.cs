@@ -201,10 +201,10 @@ public class UAManagerTests : UAManagerTestBase
     public void Writes_ThatCannotConvertOrFindTheNode_FailAndLeaveTheValue()
     {
         Connect();
-        Assert.True(StatusCode.IsBad(manager.WriteValue("S1", "ns=2;s=Tank.Count", new DataValue { Value = "many" })));
-        Assert.True(StatusCode.IsBad(manager.WriteValueW("S1", "ns=2;s=Tank.Count", new DataValue { Value = "many" })));
         // The conversion's failure, not the server's refusal of an empty write.
+        Assert.Equal(0x80000000u, manager.WriteValue("S1", "ns=2;s=Tank.Count", new DataValue { Value = "many" }));
         Assert.Equal(0x80000000u, manager.WriteValueT("S1", "ns=2;s=Tank.Count", new DataValue { Value = "many" }));
+        Assert.True(StatusCode.IsBad(manager.WriteValueW("S1", "ns=2;s=Tank.Count", new DataValue { Value = "many" })));
         Assert.Equal(StatusCodes.BadNodeIdUnknown, manager.WriteValue("S1", "ns=2;s=Missing", new DataValue { Value = "1" }));
         Assert.Equal((short)7, Read("ns=2;s=Tank.Count"));
     }
