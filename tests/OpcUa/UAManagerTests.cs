@@ -118,6 +118,12 @@ public class UAManagerTests : UAManagerTestBase
         Assert.Equal(StatusCodes.BadUserAccessDenied, Assert.Throws<ServiceResultException>(() => manager.CreateSession(user, "S3", out _, out _)).StatusCode);
         user.UserPassword = "secret";
         Assert.Equal(0u, manager.CreateSession(user, "S3", out _, out _));
+
+        // A user certificate is loaded from its file with its password.
+        string pfx = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OpcUa", "UAManagerTests.pfx");
+        var certificate = new UAServer { ServerName = Url, UserIdentity = UserIdentityType.Certificate, CertificationPath = pfx, CertificationPassword = "secret" };
+        Assert.Equal(0u, manager.CreateSession(certificate, "S4", out _, out _));
+        Assert.Equal(0u, manager.CreateSession(certificate, null, "S5", out _, out _));
         Assert.Equal(0x80000000u, manager.CloseSession("unknown"));
     }
 
