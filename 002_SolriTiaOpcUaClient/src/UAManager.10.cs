@@ -401,14 +401,15 @@ namespace SolriTia.Opc.Ua.Client
                 if (MyThread != null)
                 {
                     // On runtimes where Thread.Abort is unsupported, it throws
-                    // PlatformNotSupportedException. That exception lands in the catch below, and
-                    // the thread is not stopped.
+                    // PlatformNotSupportedException. That exception is logged in the catch below,
+                    // and the thread is not stopped.
                     MyThread.Abort();
                 }
             }
             catch (Exception e)
             {
                 string strExceptionMsg = Utils.Format("OPCUANetClient::ReleaseManager()   Exception due to : " + ExceptionMessage(e));
+                WriteLog(MessageType.Error, strExceptionMsg);
             }
 
         }
