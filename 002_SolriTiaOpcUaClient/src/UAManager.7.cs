@@ -142,7 +142,7 @@ namespace SolriTia.Opc.Ua.Client
                     }
                 }
                 bool isRemoved = objSubscription.Session.RemoveSubscription(objSubscription);
-                return StatusCodes.Good;
+                return isRemoved ? StatusCodes.Good : StatusCodes.Bad;
             }
             catch (Exception ex)
             {
