@@ -217,6 +217,8 @@ namespace SolriTia.Opc.Ua.Client
 
                 var res = subscription.Session.DeleteMonitoredItems(null, subscription.Id, statusCodesOfItempToRemove, out var results, out var diagnosticInfos);
                 var statusCode = results[0];
+                // Only the items the server deleted are dropped below.
+                items.deleteditems.RemoveAll(item => StatusCode.IsBad(results[statusCodesOfItempToRemove.IndexOf(item.Status.Id)]));
 
                 if (StatusCode.IsGood(statusCode))
                 {
