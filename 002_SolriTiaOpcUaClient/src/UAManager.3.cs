@@ -299,7 +299,7 @@ namespace SolriTia.Opc.Ua.Client
                     SubscriptionList.Remove(strSessionName);
 
                     //fire session closed.
-                    m_reconnectHandler.SessionReconnect(strSessionName,null);
+                    m_reconnectHandler?.SessionReconnect(strSessionName,null);
                     templistSub = null;
                 }
                 catch (Exception)
