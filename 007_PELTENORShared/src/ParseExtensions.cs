@@ -60,7 +60,7 @@ namespace PELTENOR.Shared
                 return true;
             }
 
-            // String path uses your existing robust parser
+            // Strings go through TryParseDouble
             if (value is string s)
                 return s.TryParseDouble(out result);
 

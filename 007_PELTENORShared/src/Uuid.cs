@@ -35,9 +35,9 @@ namespace PELTENOR.Shared
             var b = new byte[16];
 
             // 0..5: 48-bit timestamp (ms) big-endian
-            b[0] = (byte)((ms >> 40) & 0xFF);
             // 48 bits of milliseconds cover about 8,900 years from 1970, so the upper bytes of ms
             // are dropped.
+            b[0] = (byte)((ms >> 40) & 0xFF);
             b[1] = (byte)((ms >> 32) & 0xFF);
             b[2] = (byte)((ms >> 24) & 0xFF);
             b[3] = (byte)((ms >> 16) & 0xFF);
@@ -54,10 +54,10 @@ namespace PELTENOR.Shared
             b[8] = (byte)((b[8] & 0x3F) | 0x80); // 0x80 = 10xxxxxx
 
             // .NET Guid ordering: _a (4 bytes, LE), _b (2 bytes, LE), _c (2 bytes, LE), _d..(8 bytes)
-            int a = (b[0] << 24) | (b[1] << 16) | (b[2] << 8) | b[3];
             // The Guid constructor stores a, bb and cc little-endian, and ToString/ToByteArray
             // reverse them, so building them big-endian here makes the text form start with the
             // timestamp bytes in order.
+            int a = (b[0] << 24) | (b[1] << 16) | (b[2] << 8) | b[3];
             short bb = (short)((b[4] << 8) | b[5]);
             short cc = (short)((b[6] << 8) | b[7]);
 
