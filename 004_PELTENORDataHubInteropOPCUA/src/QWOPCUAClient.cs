@@ -54,7 +54,7 @@ namespace PELTENOR.DataHub.Interop.OPCUA
         /// Return list of item change info since last call.
         /// </summary>
         /// <returns>List of IQWOPCUAItemChangeInfo</returns>
-        /// <remarks>Client is expected to poll this method to get next item change infoo.
+        /// <remarks>Client is expected to poll this method to get next item change info.
         /// Multiple changes to same item are aggregated and only the last value is returned.
         /// </remarks>
         public IQWOPCUAItemChangeInfo[] GetListOfItemChangeInfo()
