@@ -138,8 +138,7 @@ namespace SolriTia.Logger.SDK
                         // digits with no separators.
                         if (item.SupportsMulticast && item.OperationalStatus == OperationalStatus.Up && item.GetPhysicalAddress().GetAddressBytes().Length > 0)
                         {
-                            string strMACAddress = "MAC-" + item.GetPhysicalAddress().ToString();
-                            return strMACAddress;
+                            return "MAC-" + item.GetPhysicalAddress().ToString();
                         }
                     }
                 }
@@ -176,8 +175,7 @@ namespace SolriTia.Logger.SDK
                     objManagementClass.Dispose();
                     // If no IP-enabled adapter is found the result is empty, not "MAC-" alone.
                     strValue = strValue.Replace(":", "");
-                    string strMACAddress2 = string.IsNullOrEmpty(strValue) ? "" : "MAC-" + strValue;
-                    return strMACAddress2;
+                    return string.IsNullOrEmpty(strValue) ? "" : "MAC-" + strValue;
                 }
                 catch (Exception ex)
                 {
@@ -329,8 +327,7 @@ namespace SolriTia.Logger.SDK
                     double nbrRAM = nbrTotalMemory / (1024.0f * 1024.0f * 1024.0f);
                     // Uses the current culture and full precision, for example "15.5 GB" or "15,5
                     // GB". With no modules the result is "0 GB".
-                    string strResult = nbrRAM.ToString() + " GB";
-                    return strResult;
+                    return nbrRAM.ToString() + " GB";
                 }
                 catch (Exception ex)
                 {
