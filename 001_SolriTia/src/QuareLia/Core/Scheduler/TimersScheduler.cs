@@ -667,7 +667,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				string strLog = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "DoWork()");
+				CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "DoWork()");
 			}
 		}
 
@@ -689,7 +689,7 @@ namespace QuareLia.Core.Scheduler
 			}
 			catch (System.Exception e)
 			{
-				string strLog = CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "LauncherClockDoWork()");
+				CommonFunctions.GetExceptionMessage(e, "TimersScheduler", "LauncherClockDoWork()");
 			}
 		}
 
@@ -711,8 +711,6 @@ namespace QuareLia.Core.Scheduler
 					{
 						try
 						{
-							DateTime objNow = DateTime.Now;
-
 							try
 							{
 								// The values are copied under the read lock and stay in the map
@@ -813,8 +811,6 @@ namespace QuareLia.Core.Scheduler
 					{
 						try
 						{
-							DateTime objNow = DateTime.Now;
-
 							try
 							{
 								// As for period timers, the elements stay in the map during the pass.

@@ -1030,7 +1030,7 @@ namespace SolriTia.Logger.SDK
                 // in one segment; each packet ends with PACKET_SEPARATOR.
                 objLog.objSocket.NoDelay = false;
                 AsyncCallback objConnectCallback = new AsyncCallback(OnConnect);
-                IAsyncResult objConnectsache = objLog.objSocket.BeginConnect(objLocalEndp, objConnectCallback, objLog.objSocket);
+                objLog.objSocket.BeginConnect(objLocalEndp, objConnectCallback, objLog.objSocket);
             }
             catch (Exception ex)
             {
@@ -1151,7 +1151,7 @@ namespace SolriTia.Logger.SDK
                     try
                     {
                         AsyncCallback objRecieveCallback = new AsyncCallback(OnRecievedData);
-                        IAsyncResult objResult = objSocket.BeginReceive(objLog.arrBufferBytes, 0, objLog.arrBufferBytes.Length, SocketFlags.None, objRecieveCallback, objSocket);
+                        objSocket.BeginReceive(objLog.arrBufferBytes, 0, objLog.arrBufferBytes.Length, SocketFlags.None, objRecieveCallback, objSocket);
                     }
                     catch (Exception ex)
                     {
