@@ -206,7 +206,7 @@ namespace SolriTia.Logger.SDK
                 {
                     UpdateMessageFormat();
                     objStringBuilder.AppendLine(string.Format(strMessageFormat, strTimeStamp, enumMessageType, strSource, strMessage));
-                    if (bSaveNow || (objFileConfig.dMxMbSizeFile > 0 && objFileStream.Length + objStringBuilder.Length >= objFileConfig.dMxMbSizeFile))
+                    if (bSaveNow || (objFileConfig.dMaxFileSizeBytes > 0 && objFileStream.Length + objStringBuilder.Length >= objFileConfig.dMaxFileSizeBytes))
                     {
                         Flush();
                     }
@@ -236,7 +236,7 @@ namespace SolriTia.Logger.SDK
                 objStreamWriter.Write(objStringBuilder.ToString());
                 objStringBuilder.Clear();
                 objStreamWriter.Flush();
-                if (objFileConfig.dMxMbSizeFile > 0 && objFileStream.Length >= objFileConfig.dMxMbSizeFile)
+                if (objFileConfig.dMaxFileSizeBytes > 0 && objFileStream.Length >= objFileConfig.dMaxFileSizeBytes)
                 {
                     RenameFileLog();
                 }
@@ -322,9 +322,9 @@ namespace SolriTia.Logger.SDK
                             nbrFileLog = 0;
                             FileInfo objFileInfo = new FileInfo(string.Concat(objFileConfig.strRoot, strDefaultFileName));
                             // Appending is kept only if the file that is opened, the unnumbered
-                            // one, is under dMxMbSizeFile (in bytes; 0 means no limit).
+                            // one, is under dMaxFileSizeBytes (in bytes; 0 means no limit).
                             bCanUseExistentFile = objFileConfig.bAutoAppend
-                                                  && (objFileConfig.dMxMbSizeFile <= 0 || objFileInfo.Length < objFileConfig.dMxMbSizeFile);
+                                                  && (objFileConfig.dMaxFileSizeBytes <= 0 || objFileInfo.Length < objFileConfig.dMaxFileSizeBytes);
                             break;
                         }
                     }
@@ -361,9 +361,7 @@ namespace SolriTia.Logger.SDK
             {
                 if (bWhaitThread)
                 {
-                    // Thread.Sleep takes milliseconds, so nbrSecondValue is used as a millisecond
-                    // count here.
-                    Thread.Sleep(objFileConfig.nbrSecondValue);
+                    Thread.Sleep(objFileConfig.nbrAutoSaveTimeOut);
                 }
                 bIsAutoSaving = true;
                 Flush();

@@ -30,9 +30,9 @@ namespace SolriTia.Logger.SDK
         /// <summary>
         /// The size in bytes at which the file is rolled; 0 means no limit.
         /// </summary>
-        internal double dMxMbSizeFile = 0;
+        internal double dMaxFileSizeBytes = 0;
         internal int nbrBufferSize = 0;
-        internal int nbrSecondValue = 1000;
+        internal int nbrAutoSaveTimeOut = 1000;
         internal bool bAutoAppend = true;
         internal int nbrMaxFileLog = 0;
 
@@ -55,12 +55,12 @@ namespace SolriTia.Logger.SDK
         /// <summary>
         /// The size in KB at which the file is rolled; 0 means no limit.
         /// </summary>
-        public long FileMaxSize { get { return (long)(dMxMbSizeFile / 1024); } set { dMxMbSizeFile = value * 1024.0; } }
+        public long FileMaxSize { get { return (long)(dMaxFileSizeBytes / 1024); } set { dMaxFileSizeBytes = value * 1024.0; } }
         public int BufferSize { get { return nbrBufferSize; } set { nbrBufferSize = value; } }
         /// <summary>
         /// The wait in milliseconds before buffered messages are saved to the file.
         /// </summary>
-        public int AutoSaveTimeOut { get { return nbrSecondValue; } set { nbrSecondValue = value; } }
+        public int AutoSaveTimeOut { get { return nbrAutoSaveTimeOut; } set { nbrAutoSaveTimeOut = value; } }
         public bool AutoAppend { get { return bAutoAppend; } set { bAutoAppend = value; } }
         /// <summary>
         /// The number of files that rolling cycles through; 0 means no limit.
