@@ -193,7 +193,7 @@ public sealed class DataHubRouter : IDataHubRouter
         });
 
         entry = new HubEntry(task);
-		return entry;
+        return entry;
     }
 
     /// <summary>
