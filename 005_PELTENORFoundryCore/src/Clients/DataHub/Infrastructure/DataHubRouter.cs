@@ -232,15 +232,13 @@ public sealed class DataHubRouter : IDataHubRouter
 
         // Any kind without a factory mapping throws, and that failure evicts the cache entry as
         // well.
-        IDataHub client = dataHubKind switch
+        return dataHubKind switch
         {
             DataHubKind.Rest     => _dataHubRestFactory.Create(endpoint),
             DataHubKind.LegacyTcp => _dataHubLegacyFactory.Create(endpoint),
             DataHubKind.Mock     => _dataHubMockFactory.Create(endpoint),
             _ => throw new InvalidOperationException($"Unsupported DataHub kind '{dataHubKind}' for endpoint '{endpoint.Name}'.")
         };
-
-        return client;
     }
 
     /// <summary>
