@@ -5,7 +5,7 @@ namespace PELTENOR.Foundry.Core.Shared.Configuration;
 
 /// <summary>
 /// Helper for loading JSON configuration from a file path with string replacements.
-/// Useful when the content needs path substitutions (like %LogFoler%).
+/// Useful when the content needs path substitutions (like %LogFolder%).
 /// </summary>
 public static class JsonConfigurationLoader
 {
