@@ -277,8 +277,7 @@ namespace PELTENOR.DataHub.OPCUA
 
                 try
                 {
-                    var session = OPCUASessionCache.Instance.CreateSession(serverAddress);
-                    return session;
+                    return OPCUASessionCache.Instance.CreateSession(serverAddress);
                 }
                 catch (Opc.Ua.ServiceResultException ex)
                 {
