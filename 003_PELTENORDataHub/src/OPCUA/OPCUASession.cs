@@ -242,15 +242,13 @@ namespace PELTENOR.DataHub.OPCUA
                     ResultMask = (uint)BrowseResultMask.All,
                 };
                 var session = _session;
-                var requestHeader = (RequestHeader)null;
-                var view = (ViewDescription)null;
                 var nodesToBrowse = new BrowseDescriptionCollection { browseDescription };
                 BrowseResultCollection results;
                 DiagnosticInfoCollection diagnosticInfos;
                 
                 // A maximum of 0 references per node sets no limit from the client; the server may
                 // still apply its own.
-                var responseHeader = session.Browse(requestHeader, view, (uint)0, nodesToBrowse, out results, out diagnosticInfos);
+                var responseHeader = session.Browse(null, null, 0, nodesToBrowse, out results, out diagnosticInfos);
 
                 var nodes = new List<OPCUANode>();
                 // A bad service result gives an empty list, the same result as a node that has no
@@ -268,7 +266,7 @@ namespace PELTENOR.DataHub.OPCUA
                     var continuationPoint = result.ContinuationPoint;
                     while (continuationPoint != null && continuationPoint.Length > 0)
                     {
-                        session.BrowseNext(requestHeader, false, continuationPoint, out continuationPoint, out var references);
+                        session.BrowseNext(null, false, continuationPoint, out continuationPoint, out var references);
                         result.References.AddRange(references);
                     }
                     _logger.LogDebug($"[{{name}}] Found {{count}} references rows, status {{status}}", nameof(BrowseNodeByNodeId), result.References.Count,result.StatusCode);
