@@ -91,7 +91,7 @@ namespace PELTENOR.DataHub.OPCUA
 
         public bool TryWriteValue(string tagPath, string value)
         {
-            using (var et = new ExecutionTimer(_timingLogger, nameof(TryWriteValue)))
+            using (new ExecutionTimer(_timingLogger, nameof(TryWriteValue)))
             {
                 ThrowIfDisposed();
                 ThrowIfNotConnected();
@@ -108,7 +108,7 @@ namespace PELTENOR.DataHub.OPCUA
 
         public string ReadValue(string tagPath)
         {
-            using (var et = new ExecutionTimer(_timingLogger, nameof(ReadValue)))
+            using (new ExecutionTimer(_timingLogger, nameof(ReadValue)))
             {
                 ThrowIfDisposed();
                 ThrowIfNotConnected();
@@ -122,7 +122,7 @@ namespace PELTENOR.DataHub.OPCUA
 
         public void Close()
         {
-            using (var et = new ExecutionTimer(_timingLogger, nameof(Close)))
+            using (new ExecutionTimer(_timingLogger, nameof(Close)))
             {
                 ThrowIfDisposed();
                 if (_session == null)
@@ -204,7 +204,7 @@ namespace PELTENOR.DataHub.OPCUA
         }
         public IReadOnlyList<OPCUANode> BrowseNode(string nodeId)
         {
-            using (var et = new ExecutionTimer(_timingLogger, nameof(BrowseNode)))
+            using (new ExecutionTimer(_timingLogger, nameof(BrowseNode)))
             {
                 _logger.LogInfo($"[{{name}}] Browsing nodeId: {{nodeId}}", nameof(BrowseNode), nodeId ?? "NULL");
                 ThrowIfDisposed();
@@ -223,7 +223,7 @@ namespace PELTENOR.DataHub.OPCUA
 
         private IReadOnlyList<OPCUANode> BrowseNodeByNodeId(NodeId nodeId)
         {
-            using (var et = new ExecutionTimer(_timingLogger, nameof(BrowseNodeByNodeId)))
+            using (new ExecutionTimer(_timingLogger, nameof(BrowseNodeByNodeId)))
             {
                 _logger.LogInfo($"[{{name}}] Browsing node by Id {{node}}", nameof(BrowseNodeByNodeId), nodeId);
                 ThrowIfDisposed();
@@ -282,7 +282,7 @@ namespace PELTENOR.DataHub.OPCUA
 
         public string CreateSubscription(string subscriptionName, double deadband, int samplingInterval, IEnumerable<OPCUATag> tags, Action<string, uint, string, int, string> callback)
         {
-            using (var et = new ExecutionTimer(_timingLogger, nameof(CreateSubscription)))
+            using (new ExecutionTimer(_timingLogger, nameof(CreateSubscription)))
             {
                 _logger.LogInfo($"[{{name}}] Creating subscription {{subscriptionName}}", nameof(CreateSubscription), subscriptionName);
                 ThrowIfDisposed();
