@@ -56,7 +56,7 @@ namespace PELTENOR.DataHub.OPCUA
 
         private void Session_PublishError(Session session, PublishErrorEventArgs e)
         {
-            _logger.LogWarning($"[{{name}}] Publish error, closing session. Status: {{status}}", nameof(Session_PublishError), e.Status);
+            _logger.LogWarning("[{name}] Publish error, closing session. Status: {status}", nameof(Session_PublishError), e.Status);
 
         }
 
@@ -64,7 +64,7 @@ namespace PELTENOR.DataHub.OPCUA
         {
             if (session == null)
             {
-                _logger.LogWarning($"[{{name}}] Received null session", nameof(Session_KeepAlive));
+                _logger.LogWarning("[{name}] Received null session", nameof(Session_KeepAlive));
                 return;
             }
 
@@ -73,7 +73,7 @@ namespace PELTENOR.DataHub.OPCUA
             // stopped, so a single failed keep-alive does not close it.
             if (e.Status != null && Opc.Ua.ServiceResult.IsBad(e.Status))
             {
-                _logger.LogWarning($"[{{name}}] Keep alive failed. Status: {{status}}", nameof(Session_KeepAlive), e.Status);
+                _logger.LogWarning("[{name}] Keep alive failed. Status: {status}", nameof(Session_KeepAlive), e.Status);
                 _isLive = false;
                 if (session.KeepAliveStopped)
                 {
@@ -84,7 +84,7 @@ namespace PELTENOR.DataHub.OPCUA
             }
             else
             {
-                _logger.LogDebug($"[{{name}}] Keep alive succeeded. Session: {{session}}", nameof(Session_KeepAlive), session.SessionName);
+                _logger.LogDebug("[{name}] Keep alive succeeded. Session: {session}", nameof(Session_KeepAlive), session.SessionName);
                 _isLive = true;
             }
         }
@@ -143,32 +143,32 @@ namespace PELTENOR.DataHub.OPCUA
                     // and the manager is not asked to close it.
                     if (!_session.Connected)
                     {
-                        _logger.LogInfo($"[{{name}}] Session is not connected, skipping close. session {{sessionName}} / {{sessionId}}", nameof(Close), _session.SessionName, _session.SessionId);
+                        _logger.LogInfo("[{name}] Session is not connected, skipping close. session {sessionName} / {sessionId}", nameof(Close), _session.SessionName, _session.SessionId);
                         return;
                     }
 
                     // close all subscriptions
                     if (_session.SubscriptionCount > 0)
                     {
-                        _logger.LogInfo($"[{{name}}] Removing subscriptions for session {{sessionName}} / {{sessionId}}", nameof(Close), _session.SessionName, _session.SessionId);
+                        _logger.LogInfo("[{name}] Removing subscriptions for session {sessionName} / {sessionId}", nameof(Close), _session.SessionName, _session.SessionId);
                         // ToList takes a copy, so the list passed in is not the collection that
                         // the removal changes.
                         var subscriptions = _session.Subscriptions.ToList();
                         _session.RemoveSubscriptions(subscriptions);
                     }
 
-                    _logger.LogInfo($"[{{name}}] Closing session {{sessionName}} / {{sessionId}}", nameof(Close), _session.SessionName, _session.SessionId);
+                    _logger.LogInfo("[{name}] Closing session {sessionName} / {sessionId}", nameof(Close), _session.SessionName, _session.SessionId);
                     var code = SessionManager.CloseSession(_session.SessionName);
                     if (StatusCode.IsBad(code))
                     {
-                        _logger.LogError($"[{{name}}] Error while closing session {{sessionName}} / {{sessionId}}. StatusCode: {{statusCode}}, {{statusMessage}}", nameof(Close), _session.SessionName, _session.SessionId, code, new StatusCode(code).ToString());
+                        _logger.LogError("[{name}] Error while closing session {sessionName} / {sessionId}. StatusCode: {statusCode}, {statusMessage}", nameof(Close), _session.SessionName, _session.SessionId, code, new StatusCode(code).ToString());
                     }
                 }
                 catch (Exception ex)
                 {
                     // Errors are logged and swallowed. Apart from the disposed check, Close does
                     // not throw.
-                    _logger.LogError(ex, $"[{{name}}] Error closing session. session {{sessionName}} / {{sessionId}}", nameof(Close), _session.SessionName, _session.SessionId);
+                    _logger.LogError(ex, "[{name}] Error closing session. session {sessionName} / {sessionId}", nameof(Close), _session.SessionName, _session.SessionId);
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace PELTENOR.DataHub.OPCUA
         {
             using (new ExecutionTimer(_timingLogger, nameof(BrowseNode)))
             {
-                _logger.LogInfo($"[{{name}}] Browsing nodeId: {{nodeId}}", nameof(BrowseNode), nodeId ?? "NULL");
+                _logger.LogInfo("[{name}] Browsing nodeId: {nodeId}", nameof(BrowseNode), nodeId ?? "NULL");
                 ThrowIfDisposed();
                 ThrowIfNotConnected();
 
@@ -214,7 +214,7 @@ namespace PELTENOR.DataHub.OPCUA
                 // A null or blank id browses from the Objects folder.
                 if (!string.IsNullOrWhiteSpace(nodeId))
                 {
-                    _logger.LogInfo($"[{{name}}] Creating NodeId", nameof(BrowseNode));
+                    _logger.LogInfo("[{name}] Creating NodeId", nameof(BrowseNode));
                     id = new NodeId(nodeId);
                 }
                 return BrowseNodeByNodeId(id);
@@ -225,7 +225,7 @@ namespace PELTENOR.DataHub.OPCUA
         {
             using (new ExecutionTimer(_timingLogger, nameof(BrowseNodeByNodeId)))
             {
-                _logger.LogInfo($"[{{name}}] Browsing node by Id {{node}}", nameof(BrowseNodeByNodeId), nodeId);
+                _logger.LogInfo("[{name}] Browsing node by Id {node}", nameof(BrowseNodeByNodeId), nodeId);
                 ThrowIfDisposed();
                 ThrowIfNotConnected();
 
@@ -255,10 +255,10 @@ namespace PELTENOR.DataHub.OPCUA
                 // children.
                 if (StatusCode.IsBad(responseHeader.ServiceResult))
                 {
-                    _logger.LogError($"[{{name}}] Error while browsing node: {{nodeId}}. StatusCode: {{statusCode}}", nameof(BrowseNodeByNodeId), nodeId, responseHeader.ServiceResult);
+                    _logger.LogError("[{name}] Error while browsing node: {nodeId}. StatusCode: {statusCode}", nameof(BrowseNodeByNodeId), nodeId, responseHeader.ServiceResult);
                     return nodes;
                 }
-                _logger.LogDebug($"[{{name}}] Found {{count}} results rows", nameof(BrowseNodeByNodeId), results.Count);
+                _logger.LogDebug("[{name}] Found {count} results rows", nameof(BrowseNodeByNodeId), results.Count);
                 foreach (var result in results)
                 {
                     // Children beyond what the server returns in one reply wait behind a
@@ -269,10 +269,10 @@ namespace PELTENOR.DataHub.OPCUA
                         session.BrowseNext(null, false, continuationPoint, out continuationPoint, out var references);
                         result.References.AddRange(references);
                     }
-                    _logger.LogDebug($"[{{name}}] Found {{count}} references rows, status {{status}}", nameof(BrowseNodeByNodeId), result.References.Count,result.StatusCode);
+                    _logger.LogDebug("[{name}] Found {count} references rows, status {status}", nameof(BrowseNodeByNodeId), result.References.Count,result.StatusCode);
                     foreach (var reference in result.References)
                     {
-                        _logger.LogDebug($"[{{name}}] Found reference DisplayName: {{displayName}} Id: {{nodeId}} Class: {{class}}", nameof(BrowseNodeByNodeId), reference.DisplayName.Text, reference.NodeId, reference.NodeClass);
+                        _logger.LogDebug("[{name}] Found reference DisplayName: {displayName} Id: {nodeId} Class: {class}", nameof(BrowseNodeByNodeId), reference.DisplayName.Text, reference.NodeId, reference.NodeClass);
                         nodes.Add(new OPCUANode { DisplayName = reference.DisplayName.Text, NodeId = reference.NodeId.ToString(), Class = reference.NodeClass.ToString() });
                     }
                 }
@@ -284,7 +284,7 @@ namespace PELTENOR.DataHub.OPCUA
         {
             using (new ExecutionTimer(_timingLogger, nameof(CreateSubscription)))
             {
-                _logger.LogInfo($"[{{name}}] Creating subscription {{subscriptionName}}", nameof(CreateSubscription), subscriptionName);
+                _logger.LogInfo("[{name}] Creating subscription {subscriptionName}", nameof(CreateSubscription), subscriptionName);
                 ThrowIfDisposed();
                 ThrowIfNotConnected();
 
@@ -357,14 +357,14 @@ namespace PELTENOR.DataHub.OPCUA
                 {
                     x.Notification += (MonitoredItem item, MonitoredItemNotificationEventArgs args) =>
                     {
-                        _logger.LogDebug($"[{{name}}] Notification received for {{item}}", nameof(CreateSubscription), item.DisplayName);
+                        _logger.LogDebug("[{name}] Notification received for {item}", nameof(CreateSubscription), item.DisplayName);
                         // Prefers the item's last value. Otherwise it takes the newest of the
                         // queued values.
                         var dataValue = item.LastValue as DataValue ??
                                         item.DequeueValues().LastOrDefault();
                         if (dataValue == null)
                         {
-                            _logger.LogWarning($"[{{name}}] No data value found for {{item}}", nameof(CreateSubscription), item.DisplayName);
+                            _logger.LogWarning("[{name}] No data value found for {item}", nameof(CreateSubscription), item.DisplayName);
                             return;
                         }
 
@@ -378,7 +378,7 @@ namespace PELTENOR.DataHub.OPCUA
                         // DateTime is not converted before it is formatted.
                         var timestamp = dataValue.SourceTimestamp.ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
                         
-                        _logger.LogDebug($"[{{name}}] Calling callback for {{item}}", nameof(CreateSubscription), item.DisplayName);
+                        _logger.LogDebug("[{name}] Calling callback for {item}", nameof(CreateSubscription), item.DisplayName);
                         // The callback receives its arguments in this order: path, client handle,
                         // value, quality, timestamp.
                         callback(path, clientHandle, value, quality, timestamp);
@@ -391,11 +391,11 @@ namespace PELTENOR.DataHub.OPCUA
                 var code = SessionManager.CreateSubscription(_session.SessionName, ref subscription);
                 if (StatusCode.IsBad(code))
                 {
-                    _logger.LogError($"[{{name}}] Unable to create subscription status code:{{statusCode}}", nameof(CreateSubscription), code);
+                    _logger.LogError("[{name}] Unable to create subscription status code:{statusCode}", nameof(CreateSubscription), code);
                     return null;
                 }
 
-                _logger.LogDebug($"[{{name}}] Subscription created with {{count}} items", nameof(CreateSubscription), monitoredItems.Count);
+                _logger.LogDebug("[{name}] Subscription created with {count} items", nameof(CreateSubscription), monitoredItems.Count);
                 return subscription.Id.ToString();
             }
         }
