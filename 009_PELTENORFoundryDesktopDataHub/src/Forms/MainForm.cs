@@ -466,12 +466,12 @@ public class MainForm : SfForm
             return;
          }
 
-         if (e.Record is not GroupRow gR)
+         if (e.Record is not GroupRow groupRow)
          {
             return;
          }
 
-         string groupName = gR.GroupName;
+         string groupName = groupRow.GroupName;
 
          if (_tagCache.TryGetValue(groupName, out var cachedTags))
          {
