@@ -1119,7 +1119,7 @@ public class MainForm : SfForm
       // Because that is under 5000 ms, the start of the fast window is recorded, and
       // TimerRefresh_Tick later ends it.
       int intervalMs = Math.Max(1, (int)RefreshSeconds.Value) * 1000;
-      _lastFastRefresh = intervalMs < 5000
+      _lastFastRefresh = intervalMs < FAST_REFRESH_THRESHOLD_SECONDS * 1000
          ? DateTime.Now
          : null;
 
