@@ -281,14 +281,14 @@ public class MainForm : SfForm
 
       viewGrid.SelectionMode = GridSelectionMode.Single;
       viewGrid.SelectionUnit = SelectionUnit.Row;
-      viewGrid.ShowToolTip = this._dataGrid.ShowToolTip;
+      viewGrid.ShowToolTip = _dataGrid.ShowToolTip;
       viewGrid.ToolTipOption.ToolTipMode = ToolTipMode.Record;
 
-      viewGrid.Style.HeaderStyle.Font.Bold = this._dataGrid.Style.HeaderStyle.Font.Bold;
-      viewGrid.Style.HeaderStyle.BackColor = this._dataGrid.Style.HeaderStyle.BackColor;
+      viewGrid.Style.HeaderStyle.Font.Bold = _dataGrid.Style.HeaderStyle.Font.Bold;
+      viewGrid.Style.HeaderStyle.BackColor = _dataGrid.Style.HeaderStyle.BackColor;
 
-      viewGrid.AllowFiltering = this._dataGrid.AllowFiltering;
-      viewGrid.AllowEditing = this._dataGrid.AllowEditing;
+      viewGrid.AllowFiltering = _dataGrid.AllowFiltering;
+      viewGrid.AllowEditing = _dataGrid.AllowEditing;
       viewGrid.AutoGenerateColumns = false;
       viewGrid.AutoSizeColumnsMode = AutoSizeColumnsMode.Fill;
 
