@@ -926,7 +926,7 @@ public class MainForm : SfForm
 
    /// <summary>
    /// Triggered by the automatic refresh timer to refresh DataHub status and trigger refresh
-   /// when a transition from Running to Not-running is detected.
+   /// when a transition into Running is detected.
    /// </summary>
    private async void TimerRefresh_Tick(object? sender, EventArgs e)
    {
@@ -1093,8 +1093,7 @@ public class MainForm : SfForm
 
       try
       {
-         // Odd row indexes get the tint. Row 3, for example, is WhiteSpeed-free WhiteSmoke and row
-         // 4 is White.
+         // Odd row indexes get the tint. Row 3, for example, is WhiteSmoke and row 4 is White.
          bool isAlternateRow = e.RowIndex % 2 != 0;
          e.Style.BackColor = GetRowBackColor(isAlternateRow);
       }
