@@ -76,8 +76,8 @@ public class GetLastInfoMessageCommand : AsyncCommand<GetLastInfoMessageCommand.
             if (settings.Format == OutputFormat.Json)
             {
                 var formatter = new JsonOutputFormatter();
-                // Without an output writer, the JSON presumably goes to the console, as an object
-                // with a single lastInfoMessage property.
+                // Without an output writer, the JSON goes to the console, as an object with a
+                // single lastInfoMessage property.
                 formatter.Write(new { lastInfoMessage });
             }
             else
