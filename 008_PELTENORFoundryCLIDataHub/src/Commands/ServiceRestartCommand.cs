@@ -54,7 +54,7 @@ public class ServiceRestartCommand : Command<ServiceRestartCommand.Settings>
                 try
                 {
                     controller.Stop();
-                    controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                 }
                 catch (System.ServiceProcess.TimeoutException)
                 {
@@ -97,7 +97,7 @@ public class ServiceRestartCommand : Command<ServiceRestartCommand.Settings>
             try
             {
                 controller.Start();
-                controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                controller.WaitForStatus(ServiceControllerStatus.Running, timeout);
             }
             catch (System.ServiceProcess.TimeoutException)
             {

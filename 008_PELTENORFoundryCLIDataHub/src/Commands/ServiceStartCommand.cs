@@ -64,7 +64,7 @@ public class ServiceStartCommand : Command<ServiceStartCommand.Settings>
                     {
                         AnsiConsole.MarkupLine("DataHub service is currently stopping. Waiting for it to stop before starting...");
                         // Start would throw while a stop is still in progress.
-                        controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+                        controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                     }
                     catch (System.ServiceProcess.TimeoutException)
                     {
@@ -86,7 +86,7 @@ public class ServiceStartCommand : Command<ServiceStartCommand.Settings>
             }
 
             // Applies to every branch, including continuing from Paused.
-            controller.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+            controller.WaitForStatus(ServiceControllerStatus.Running, timeout);
 
             AnsiConsole.MarkupLine("[green]DataHub service started successfully.[/]");
             return 0;

@@ -55,7 +55,7 @@ public class ServiceStopCommand : Command<ServiceStopCommand.Settings>
 
             // Also covers Paused, since a paused service is stopped directly.
             controller.Stop();
-            controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+            controller.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
 
             AnsiConsole.MarkupLine("[green]DataHub service stopped successfully.[/]");
             return 0;
