@@ -88,7 +88,7 @@ public class TableOutputFormatter
 
         // OrderBy is a stable sort, so entries sharing a timestamp keep the order the query
         // returned them in.
-        foreach (var log in activityLogs.OrderBy(g => g.TimeStamp))
+        foreach (var log in activityLogs.OrderBy(a => a.TimeStamp))
         {
             table.AddRow(
                 log.TimeStamp.ToString("yyyy-MM-dd HH:mm:ss"),
