@@ -176,9 +176,9 @@ namespace SolriTia.Opc.Ua.Client
             }
 
             // get the remote namespace index.
-            ushort index = GetRemoteNamespaceIndex((ushort)localId.NamespaceIndex);
+            ushort index = GetRemoteNamespaceIndex(localId.NamespaceIndex);
 
-            if (index == (ushort)localId.NamespaceIndex)
+            if (index == localId.NamespaceIndex)
             {
                 return localId;
             }

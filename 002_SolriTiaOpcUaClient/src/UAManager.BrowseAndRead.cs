@@ -312,7 +312,7 @@ namespace SolriTia.Opc.Ua.Client
                 
                 // The string converts implicitly to a NodeId in the "ns=<index>;<type>=<id>" text
                 // form, so it must be in that form.
-                StatusCode objStatusCode = (StatusCode)objSession.ReadValue(strNodeId, out objDataValueIn);
+                StatusCode objStatusCode = objSession.ReadValue(strNodeId, out objDataValueIn);
 
                 objDataValue = objDataValueIn;
 

@@ -248,7 +248,7 @@ namespace SolriTia.Opc.Ua.Client
                 if (originalCertificate != null)
                 {
                     // The store Add runs only when SaveCertificate returns false.
-                    if (!this.SaveCertificate(store, originalCertificate))
+                    if (!SaveCertificate(store, originalCertificate))
                     {
                         Task gfh = store.Add(originalCertificate, String.Empty);
                     }
@@ -257,7 +257,7 @@ namespace SolriTia.Opc.Ua.Client
                     ICertificateStore tempStore = m_configuration.SecurityConfiguration.TrustedPeerCertificates.OpenStore();
                     if (originalCertificate != null)
                     {
-                        if (!this.SaveCertificate(tempStore, originalCertificate))
+                        if (!SaveCertificate(tempStore, originalCertificate))
                         {
                             Task hgy = tempStore.Add(originalCertificate, String.Empty);
                         }
@@ -265,10 +265,10 @@ namespace SolriTia.Opc.Ua.Client
 
                     m_configuration.SecurityConfiguration.TrustedIssuerCertificates = m_configuration.SecurityConfiguration.TrustedIssuerCertificates;
 
-                    return (uint)0x00000000;
+                    return 0x00000000;
                 }
 
-                return (uint)0x80000000;
+                return 0x80000000;
             }
             catch (Exception exAssignCert)
             {
@@ -279,7 +279,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     return ((ServiceResultException)exAssignCert).StatusCode;
                 }
-                return (uint)0x80000000;
+                return 0x80000000;
             }
 
         }
@@ -297,7 +297,7 @@ namespace SolriTia.Opc.Ua.Client
                 // returned task come back wrapped in AggregateException, so they take the generic
                 // 0x80000000 result rather than the ServiceResultException branch.
                 MoveCertificate(m_configuration, objCertificateToTrust).Wait();
-                return (uint)0x00000000;
+                return 0x00000000;
             }
             catch (Exception exTrustCert)
             {
@@ -308,7 +308,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     return ((ServiceResultException)exTrustCert).StatusCode;
                 }
-                return (uint)0x80000000;
+                return 0x80000000;
             }
 
         }
@@ -322,7 +322,7 @@ namespace SolriTia.Opc.Ua.Client
             try
             {
                 m_configuration.SecurityConfiguration.TrustedPeerCertificates.Delete(objCertificateToReject);
-                return (uint)0x00000000;
+                return 0x00000000;
             }
             catch (Exception exRejectCert)
             {
@@ -333,7 +333,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     return ((ServiceResultException)exRejectCert).StatusCode;
                 }
-                return (uint)0x80000000;
+                return 0x80000000;
             }
 
         }

@@ -193,7 +193,7 @@ public partial class UAManager
 
             foreach (var objHistoryResult in objHistoryResults)
             {
-                lstResponseHeader.Add((uint)objHistoryResult.StatusCode.Code);
+                lstResponseHeader.Add(objHistoryResult.StatusCode.Code);
             }
             return lstResponseHeader;
 

@@ -155,7 +155,7 @@ namespace SolriTia.Opc.Ua.Client
                 try
                 {
                     // Create session.
-                    session.Open(strSessionName, (uint)60000, userIdentity, null);
+                    session.Open(strSessionName, 60000u, userIdentity, null);
 
                     // Add session to the list.
                     SessionList.Add(strSessionName, session);
@@ -185,7 +185,7 @@ namespace SolriTia.Opc.Ua.Client
                 
                 if (ex is ServiceResultException)
                 {
-                    uint uResult = ((uint)((ServiceResultException)(ex)).StatusCode);
+                    uint uResult = ((ServiceResultException)ex).StatusCode;
                     switch (uResult)
                     {
                         // For these status codes the server certificate read from the endpoint is
@@ -213,7 +213,7 @@ namespace SolriTia.Opc.Ua.Client
 
                     // The status code is returned as a uint; 0 always means success, 0x80000000 is
                     // returned for exceptions that carry no status code.
-                    return (uint)(((ServiceResultException)(ex)).StatusCode);
+                    return ((ServiceResultException)ex).StatusCode;
                 }
                 else
                 {
@@ -313,7 +313,7 @@ namespace SolriTia.Opc.Ua.Client
                 WriteLog(MessageType.Inform, message);
                 if (e is ServiceResultException)
                 {
-                    return (uint)(((ServiceResultException)(e)).StatusCode);
+                    return ((ServiceResultException)e).StatusCode;
                 }
                 else
                 {
@@ -438,7 +438,7 @@ namespace SolriTia.Opc.Ua.Client
                 objReferenceDescription = null;
                 if (e is ServiceResultException)
                 {
-                    return (uint)(((ServiceResultException)(e)).StatusCode);
+                    return ((ServiceResultException)e).StatusCode;
                 }
                 else
                 {
@@ -468,7 +468,7 @@ namespace SolriTia.Opc.Ua.Client
                 // not connected.
                 if (m_browser == null || !m_browser.Session.Connected)
                 {
-                    return (ReferenceDescription)null;
+                    return null;
                 }
 
                 // default rootid.
@@ -484,7 +484,7 @@ namespace SolriTia.Opc.Ua.Client
 
                     if (node == null)
                     {
-                        return (ReferenceDescription)null;
+                        return null;
                     }
 
                     // fetch the references.
@@ -502,14 +502,14 @@ namespace SolriTia.Opc.Ua.Client
 
                     return reference;
                 }
-                return (ReferenceDescription)null;
+                return null;
             }
             catch (Exception e)
             {
                 // Errors are logged and reported as a null reference, so the public SetRoot still
                 // returns 0.
                 WriteLog(MessageType.Inform, e.Message);
-                return (ReferenceDescription)null;
+                return null;
             }
         }
         #endregion

@@ -22,9 +22,9 @@ namespace SolriTia.Opc.Ua.Client
             {
                 Subscription subscription = objSubscription;
 
-                bool bOK = ((Session)this.SessionList[strSessionName]).AddSubscription(subscription);
+                bool bOK = ((Session)SessionList[strSessionName]).AddSubscription(subscription);
 
-                ((Subscription)subscription).Create();
+                subscription.Create();
 
                 if (bOK)
                 {
@@ -54,7 +54,7 @@ namespace SolriTia.Opc.Ua.Client
                     WriteLog(MessageType.Inform, strMessage);
                 }
 
-                return (uint) StatusCodes.Good;
+                return StatusCodes.Good;
 
             }
             catch (Exception ex)
@@ -72,7 +72,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    return (uint)StatusCodes.Bad;
+                    return StatusCodes.Bad;
                 }
             }
         }
@@ -86,57 +86,57 @@ namespace SolriTia.Opc.Ua.Client
         {
             try
             {
-                MonitoredItem monitoredItem = new MonitoredItem(((Subscription)objSubscription).DefaultItem);
+                MonitoredItem monitoredItem = new MonitoredItem(objSubscription.DefaultItem);
 
-                ((MonitoredItem)monitoredItem).DisplayName = ((Subscription)objSubscription).Session.NodeCache.GetDisplayText(objReferenceDescription);
+                monitoredItem.DisplayName = objSubscription.Session.NodeCache.GetDisplayText(objReferenceDescription);
 
-                ((MonitoredItem)monitoredItem).StartNodeId = (NodeId)objReferenceDescription.NodeId;
+                monitoredItem.StartNodeId = (NodeId)objReferenceDescription.NodeId;
 
-                ((MonitoredItem)monitoredItem).NodeClass = objReferenceDescription.NodeClass;
+                monitoredItem.NodeClass = objReferenceDescription.NodeClass;
 
-                ((MonitoredItem)monitoredItem).AttributeId = Attributes.Value;
+                monitoredItem.AttributeId = Attributes.Value;
 
-                ((MonitoredItem)monitoredItem).SamplingInterval = -1;
+                monitoredItem.SamplingInterval = -1;
 
                 // The filter is read before the optional replacement below. The switch to
                 // EventNotifier therefore depends on DefaultItem's filter, not on _filter.
-                EventFilter eventFilter = ((MonitoredItem)monitoredItem).Filter as EventFilter;
+                EventFilter eventFilter = monitoredItem.Filter as EventFilter;
 
                 // With bUseDataChangeFilter set, a null _filter clears the filter copied from
                 // DefaultItem.
                 if (bUseDataChangeFilter == true)
                 {
-                    ((MonitoredItem)monitoredItem).Filter = _filter;
+                    monitoredItem.Filter = _filter;
                 }
 
-                if ((object)eventFilter != null)
+                if (eventFilter != null)
                 {
-                    ((MonitoredItem)monitoredItem).AttributeId = Attributes.EventNotifier;
+                    monitoredItem.AttributeId = Attributes.EventNotifier;
                 }
 
                 // add to the subscription.
-                ((Subscription)objSubscription).AddItem(monitoredItem);
+                objSubscription.AddItem(monitoredItem);
 
                 // update the items on the server, add the item if necessary
                 List<uint> results;
 
-                ((Subscription)objSubscription).ApplyChanges(out results);
+                objSubscription.ApplyChanges(out results);
 
-                if (results[0] == (uint)StatusCodes.Good)
+                if (results[0] == StatusCodes.Good)
                 {
-                    ((Subscription)objSubscription).ItemsCreated(monitoredItem);
+                    objSubscription.ItemsCreated(monitoredItem);
                 }
 
-                ((Subscription)objSubscription).SetPublishingMode(true);
+                objSubscription.SetPublishingMode(true);
 
                 // Items are recorded per subscription Id, one list per Id.
-                if (!dict_monitoredItems.Keys.Contains(((Subscription)objSubscription).Id))
+                if (!dict_monitoredItems.Keys.Contains(objSubscription.Id))
                 {
                     List<MonitoredItem> Item = new List<MonitoredItem>();
                     Item.Add(monitoredItem);
                     List<MonitoredItem> ItemList = Item;
 
-                    dict_monitoredItems.Add(((Subscription)objSubscription).Id, ItemList);
+                    dict_monitoredItems.Add(objSubscription.Id, ItemList);
                 }
                 else
                 {
@@ -146,13 +146,13 @@ namespace SolriTia.Opc.Ua.Client
                     List<string> lst_objRefDescriptions;
                     lst_objRefDescriptions = new List<string>();
                                         
-                    foreach (MonitoredItem lst_objMonitoredItem in dict_monitoredItems[((Subscription)objSubscription).Id])
+                    foreach (MonitoredItem lst_objMonitoredItem in dict_monitoredItems[objSubscription.Id])
                     {
                         lst_objRefDescriptions.Add(lst_objMonitoredItem.DisplayName);
                     }
 
                     if(!lst_objRefDescriptions.Contains(monitoredItem.DisplayName))
-                        dict_monitoredItems[((Subscription)objSubscription).Id].Add(monitoredItem);
+                        dict_monitoredItems[objSubscription.Id].Add(monitoredItem);
                 }
 
                 // ResolvedNodeId is read after ApplyChanges, so the log shows the node as resolved
@@ -174,7 +174,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    return (uint)StatusCodes.Bad;
+                    return StatusCodes.Bad;
                 }
             }
         }
@@ -187,24 +187,24 @@ namespace SolriTia.Opc.Ua.Client
         {
             try
             {
-                MonitoredItem monitoredItem = new MonitoredItem(((Subscription)objSubscription).DefaultItem);
+                MonitoredItem monitoredItem = new MonitoredItem(objSubscription.DefaultItem);
 
-                ((MonitoredItem)monitoredItem).DisplayName = ((Subscription)objSubscription).Session.NodeCache.GetDisplayText(objReferenceDescription);
+                monitoredItem.DisplayName = objSubscription.Session.NodeCache.GetDisplayText(objReferenceDescription);
 
-                ((MonitoredItem)monitoredItem).StartNodeId = (NodeId)objReferenceDescription.NodeId;
+                monitoredItem.StartNodeId = (NodeId)objReferenceDescription.NodeId;
 
-                ((MonitoredItem)monitoredItem).NodeClass = objReferenceDescription.NodeClass;
+                monitoredItem.NodeClass = objReferenceDescription.NodeClass;
 
-                ((MonitoredItem)monitoredItem).AttributeId = Attributes.Value;
+                monitoredItem.AttributeId = Attributes.Value;
 
-                ((MonitoredItem)monitoredItem).SamplingInterval = -1;
+                monitoredItem.SamplingInterval = -1;
 
                 // add to the subscription.
-                ((Subscription)objSubscription).AddItem(monitoredItem);
+                objSubscription.AddItem(monitoredItem);
 
                 List<uint> results;
 
-                ((Subscription)objSubscription).ApplyChanges(out results);
+                objSubscription.ApplyChanges(out results);
 
                 WriteLog(MessageType.Inform, "Subscribe to monitoreditem " + monitoredItem.ResolvedNodeId);
 
@@ -222,7 +222,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    return (uint)StatusCodes.Bad;
+                    return StatusCodes.Bad;
                 }
             }
         }
@@ -235,24 +235,24 @@ namespace SolriTia.Opc.Ua.Client
         {
             try
             {
-                MonitoredItem monitoredItem = new MonitoredItem(((Subscription)objSubscription).DefaultItem);
+                MonitoredItem monitoredItem = new MonitoredItem(objSubscription.DefaultItem);
 
-                ((MonitoredItem)monitoredItem).DisplayName = ((Subscription)objSubscription).Session.NodeCache.GetDisplayText(objReferenceDescription);
+                monitoredItem.DisplayName = objSubscription.Session.NodeCache.GetDisplayText(objReferenceDescription);
 
-                ((MonitoredItem)monitoredItem).StartNodeId = (NodeId)objReferenceDescription.NodeId;
+                monitoredItem.StartNodeId = (NodeId)objReferenceDescription.NodeId;
 
-                ((MonitoredItem)monitoredItem).NodeClass = objReferenceDescription.NodeClass;
+                monitoredItem.NodeClass = objReferenceDescription.NodeClass;
 
-                ((MonitoredItem)monitoredItem).SamplingInterval = -1;
+                monitoredItem.SamplingInterval = -1;
 
-                ((MonitoredItem)monitoredItem).AttributeId = Attributes.EventNotifier;
+                monitoredItem.AttributeId = Attributes.EventNotifier;
 
                 // add to the subscription.
-                ((Subscription)objSubscription).AddItem(monitoredItem);
+                objSubscription.AddItem(monitoredItem);
 
                 List<uint> results;
 
-                ((Subscription)objSubscription).ApplyChanges(out results);
+                objSubscription.ApplyChanges(out results);
 
                 WriteLog(MessageType.Inform, "Subscribe to monitoreditem " + monitoredItem.ResolvedNodeId);
 
@@ -270,7 +270,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    return (uint)StatusCodes.Bad;
+                    return StatusCodes.Bad;
                 }
             }
         }

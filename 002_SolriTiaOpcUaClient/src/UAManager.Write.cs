@@ -335,7 +335,7 @@ namespace SolriTia.Opc.Ua.Client
                 foreach (Dictionary<String, Subscription> list in SubscriptionList[strSessionName])
                 {
                     if (list.ContainsKey(strSubscriptionName))
-                        return (Subscription)list[strSubscriptionName];
+                        return list[strSubscriptionName];
                 }
                 // A name that is not found and a failed lookup both return null, so the caller
                 // cannot tell them apart.
