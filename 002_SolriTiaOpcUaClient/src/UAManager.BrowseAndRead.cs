@@ -394,8 +394,7 @@ namespace SolriTia.Opc.Ua.Client
 
                 objWriteValue.NodeId = strNodeId;
 
-                // 13 is the OPC UA attribute id of Value.
-                objWriteValue.AttributeId = 13;
+                objWriteValue.AttributeId = Attributes.Value;
 
                 objWriteValue.Value = new DataValue();
 

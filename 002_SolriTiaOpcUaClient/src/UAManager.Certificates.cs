@@ -265,10 +265,10 @@ namespace SolriTia.Opc.Ua.Client
 
                     m_configuration.SecurityConfiguration.TrustedIssuerCertificates = m_configuration.SecurityConfiguration.TrustedIssuerCertificates;
 
-                    return 0x00000000;
+                    return StatusCodes.Good;
                 }
 
-                return 0x80000000;
+                return StatusCodes.Bad;
             }
             catch (Exception exAssignCert)
             {
@@ -279,7 +279,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     return ((ServiceResultException)exAssignCert).StatusCode;
                 }
-                return 0x80000000;
+                return StatusCodes.Bad;
             }
 
         }
@@ -297,7 +297,7 @@ namespace SolriTia.Opc.Ua.Client
                 // returned task come back wrapped in AggregateException, so they take the generic
                 // 0x80000000 result rather than the ServiceResultException branch.
                 MoveCertificate(m_configuration, objCertificateToTrust).Wait();
-                return 0x00000000;
+                return StatusCodes.Good;
             }
             catch (Exception exTrustCert)
             {
@@ -308,7 +308,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     return ((ServiceResultException)exTrustCert).StatusCode;
                 }
-                return 0x80000000;
+                return StatusCodes.Bad;
             }
 
         }
@@ -322,7 +322,7 @@ namespace SolriTia.Opc.Ua.Client
             try
             {
                 m_configuration.SecurityConfiguration.TrustedPeerCertificates.Delete(objCertificateToReject);
-                return 0x00000000;
+                return StatusCodes.Good;
             }
             catch (Exception exRejectCert)
             {
@@ -333,7 +333,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     return ((ServiceResultException)exRejectCert).StatusCode;
                 }
-                return 0x80000000;
+                return StatusCodes.Bad;
             }
 
         }

@@ -73,7 +73,7 @@ namespace SolriTia.Opc.Ua.Client
             {
                 return ((ServiceResultException)exc).StatusCode;
             }
-            return 2147483648u;
+            return StatusCodes.Bad;
         }
 
         finally
@@ -148,7 +148,7 @@ namespace SolriTia.Opc.Ua.Client
         {
          return ((ServiceResultException)exc).StatusCode;
         }
-        return 2147483648u;
+        return StatusCodes.Bad;
       }
 
       lstDiscoveredUrls = DiscoveredUrls;
@@ -210,7 +210,7 @@ namespace SolriTia.Opc.Ua.Client
           {
             return ((ServiceResultException)exc).StatusCode;
           }
-          return 2147483648u;
+          return StatusCodes.Bad;
       }
 
       lstEndpointsScheme = discoveredEndpoints;
@@ -308,7 +308,7 @@ namespace SolriTia.Opc.Ua.Client
                      if(X509Cert == null)
                      {
 
-                        throw ServiceResultException.Create(2148663296u, "Could not find certificate: {0}", new object[]
+                        throw ServiceResultException.Create(StatusCodes.BadCertificateInvalid, "Could not find certificate: {0}", new object[]
                         {
 							certificateIdentifier.StoreType
                         });
@@ -413,16 +413,16 @@ namespace SolriTia.Opc.Ua.Client
 					{
 		       // Only these status codes hand the server certificate back to the caller. Every
 		       // other ServiceResultException leaves it null.
-		       case 2148663296u:
-		       case 2148794368u:
-		       case 2148859904u:
-		       case 2148925440u:
-		       case 2148990976u:
-		       case 2149056512u:
-		       case 2149122048u:
-		       case 2149187584u:
-		       case 2149253120u:
-		       case 2149318656u:
+		       case StatusCodes.BadCertificateInvalid:
+		       case 0x80140000:
+		       case 0x80150000:
+		       case 0x80160000:
+		       case 0x80170000:
+		       case 0x80180000:
+		       case 0x80190000:
+		       case 0x801A0000:
+		       case 0x801B0000:
+		       case 0x801C0000:
       
 						objServerCertificateToTrust = UntrustedCertificate;
 						break;
@@ -431,7 +431,7 @@ namespace SolriTia.Opc.Ua.Client
 					// exception as inner exception.
 					throw new ServiceResultException(((ServiceResultException)exc).StatusCode, exc.Message);
 				}
-				return 2147483648u;
+				return StatusCodes.Bad;
 			}
 			objSession = objNewSession;
 			return 0u;

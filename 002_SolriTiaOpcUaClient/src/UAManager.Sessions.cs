@@ -191,7 +191,7 @@ namespace SolriTia.Opc.Ua.Client
                         // For these status codes the server certificate read from the endpoint is
                         // returned so the caller can choose to trust it and retry; for any other
                         // code it stays null.
-                        case 0x80120000:
+                        case StatusCodes.BadCertificateInvalid:
                         case 0x80140000:
                         case 0x80150000:
                         case 0x80160000:
