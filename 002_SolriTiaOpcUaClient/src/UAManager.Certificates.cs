@@ -250,7 +250,7 @@ namespace SolriTia.Opc.Ua.Client
                     // The store Add runs only when SaveCertificate returns false.
                     if (!SaveCertificate(store, originalCertificate))
                     {
-                        Task gfh = store.Add(originalCertificate, String.Empty);
+                        store.Add(originalCertificate, String.Empty);
                     }
 
                     m_configuration.SecurityConfiguration.ApplicationCertificate.Certificate = originalCertificate;
@@ -259,7 +259,7 @@ namespace SolriTia.Opc.Ua.Client
                     {
                         if (!SaveCertificate(tempStore, originalCertificate))
                         {
-                            Task hgy = tempStore.Add(originalCertificate, String.Empty);
+                            tempStore.Add(originalCertificate, String.Empty);
                         }
                     }
 

@@ -239,7 +239,7 @@ namespace SolriTia.Opc.Ua.Client
 
                         if (dict_monitoredItems[client].Count() <= 0)
                         {
-                            var res1 = dict_monitoredItems.Remove(client);
+                            dict_monitoredItems.Remove(client);
                         }
 
                     }
@@ -268,9 +268,7 @@ namespace SolriTia.Opc.Ua.Client
             {
                 // An unknown session name throws here, so the caller gets Bad and a null list.
                 Session objSession = (Session)SessionList[strSessionName];
-                List<string> lstAggregatefunct = new List<string>();
-                lstAggregatefunct = new HDA_Aggregate().GetSupportedAggregates(objSession);
-                lstSupportedAggregates = lstAggregatefunct;
+                lstSupportedAggregates = new HDA_Aggregate().GetSupportedAggregates(objSession);
                 return StatusCodes.Good;
             }
             catch (Exception ex)

@@ -272,11 +272,10 @@ namespace SolriTia.Opc.Ua.Client
                 // An unknown session name fails here or on the next line and ends in the catch
                 // below.
                 Session objSession = (Session)SessionList[strSessionName];
-                Session objSessionTemp = objSession;
 
                 // ToList copies the subscriptions so removal does not change the collection being
                 // enumerated.
-                objSessionTemp.RemoveSubscriptions(objSessionTemp.Subscriptions.ToList<Subscription>());
+                objSession.RemoveSubscriptions(objSession.Subscriptions.ToList<Subscription>());
 
                 // The close status becomes the return value once the bookkeeping below has run.
                 StatusCode error = objSession.Close();

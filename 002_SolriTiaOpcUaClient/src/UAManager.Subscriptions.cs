@@ -132,9 +132,8 @@ namespace SolriTia.Opc.Ua.Client
                 // Items are recorded per subscription Id, one list per Id.
                 if (!dict_monitoredItems.Keys.Contains(objSubscription.Id))
                 {
-                    List<MonitoredItem> Item = new List<MonitoredItem>();
-                    Item.Add(monitoredItem);
-                    List<MonitoredItem> ItemList = Item;
+                    List<MonitoredItem> ItemList = new List<MonitoredItem>();
+                    ItemList.Add(monitoredItem);
 
                     dict_monitoredItems.Add(objSubscription.Id, ItemList);
                 }
