@@ -19,11 +19,11 @@ namespace SolriTia.Opc.Ua.Client
         /// node cache, and an empty collection when that property holds no ExtensionObject array.
         /// Callers must tell those two results apart.
         /// </summary>
-        private VariantCollection Update(Session m_session, NodeId methodId, object[] objValues)
+        private VariantCollection Update(Session session, NodeId methodId, object[] objValues)
         {
             Variant valBool = new Variant(), valByte = new Variant(), valSByte = new Variant(), valInt16 = new Variant(), valUInt16 = new Variant(), valInt32 = new Variant(), valUInt32 = new Variant(), valDouble = new Variant(), valInt64 = new Variant(), valUInt64 = new Variant(), valDateTime = new Variant(), valString = new Variant();
 
-            if (m_session == null)
+            if (session == null)
             {
                 throw new ArgumentNullException("session");
             }
@@ -34,7 +34,7 @@ namespace SolriTia.Opc.Ua.Client
             }
 
             // find the method.
-            if (m_session.NodeCache.Find((methodId)) == null)
+            if (session.NodeCache.Find((methodId)) == null)
             {
                 return null;
             }
@@ -44,13 +44,13 @@ namespace SolriTia.Opc.Ua.Client
 
             // Follows forward HasProperty references, including subtypes, from the method to the
             // child whose browse name is InputArguments.
-            VariableNode inputArgumentsNode = m_session.NodeCache.Find(methodId, ReferenceTypeIds.HasProperty, false, true, inputArgumentsProperty) as VariableNode;
+            VariableNode inputArgumentsNode = session.NodeCache.Find(methodId, ReferenceTypeIds.HasProperty, false, true, inputArgumentsProperty) as VariableNode;
 
             if (inputArgumentsNode == null)
             {
                 return null;
             }
-            ExtensionObject[] inputArguments = m_session.ReadValue(inputArgumentsNode.NodeId).Value as ExtensionObject[];
+            ExtensionObject[] inputArguments = session.ReadValue(inputArgumentsNode.NodeId).Value as ExtensionObject[];
 
             // initialize the input arguments.
             VariantCollection inputValues = new VariantCollection();
@@ -62,7 +62,7 @@ namespace SolriTia.Opc.Ua.Client
                     // get the description.
 
                     Argument argument = inputArguments[ii].Body as Argument;
-                    INode node = m_session.NodeCache.Find(argument.DataType);
+                    INode node = session.NodeCache.Find(argument.DataType);
 
                     string description = String.Empty;
 
@@ -84,11 +84,11 @@ namespace SolriTia.Opc.Ua.Client
 
                     if (argument.DefaultValue == null)
                     {
-                        argument.DefaultValue = TypeInfo.GetDefaultValue(argument.DataType, argument.ValueRank, m_session.TypeTree);
+                        argument.DefaultValue = TypeInfo.GetDefaultValue(argument.DataType, argument.ValueRank, session.TypeTree);
 
                         if (argument.DefaultValue == null)
                         {
-                            Type type = m_session.MessageContext.Factory.GetSystemType(argument.DataType);
+                            Type type = session.MessageContext.Factory.GetSystemType(argument.DataType);
 
                             if (type == typeof(Array))
                             {
@@ -113,7 +113,7 @@ namespace SolriTia.Opc.Ua.Client
                     {
 
                         // lookup the built in type.
-                        BuiltInType builtInType = TypeInfo.GetBuiltInType(argument.DataType, m_session.TypeTree);
+                        BuiltInType builtInType = TypeInfo.GetBuiltInType(argument.DataType, session.TypeTree);
 
                         // determine the value rank.
                         TypeInfo typeInfo = new TypeInfo(builtInType, argument.ValueRank);

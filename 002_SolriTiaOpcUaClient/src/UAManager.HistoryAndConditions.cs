@@ -189,13 +189,13 @@ public partial class UAManager
 
             // One status per node in request order; 0 means Good. A node can fail while the call
             // as a whole succeeds.
-            List<uint> lstResponseHeader=new List<uint>();
+            List<uint> lstStatusCode=new List<uint>();
 
             foreach (var objHistoryResult in objHistoryResults)
             {
-                lstResponseHeader.Add(objHistoryResult.StatusCode.Code);
+                lstStatusCode.Add(objHistoryResult.StatusCode.Code);
             }
-            return lstResponseHeader;
+            return lstStatusCode;
 
         }
         catch (Exception ex)
@@ -326,13 +326,13 @@ public partial class UAManager
             Session? objSession = (Session)SessionList[strSessionName];
             LocalizedText objComment = new LocalizedText(strComment);
             NodeId conditionId = objConditionId;
-            NodeId acknowledgeMethodId = MethodIds.AcknowledgeableConditionType_Confirm;
+            NodeId confirmMethodId = MethodIds.AcknowledgeableConditionType_Confirm;
 
             // Confirm takes the same event id and comment arguments as Acknowledge, in the same
             // order.
-            IList<object> acknowledgeOutputArguments = objSession.Call(
+            IList<object> confirmOutputArguments = objSession.Call(
                 conditionId,
-                acknowledgeMethodId,
+                confirmMethodId,
                 yArrEventId,
                 objComment);
 

@@ -92,14 +92,14 @@ namespace SolriTia.Opc.Ua.Client
                     {
                         // The name list is rebuilt for each item, so an item added earlier in this
                         // loop already counts as present.
-                        List<string> t = new List<string>();
+                        List<string> lstDisplayNames = new List<string>();
                         foreach (MonitoredItem item in dict_monitoredItems[objSubscription.Id])
                         {
-                            t.Add(item.DisplayName);
+                            lstDisplayNames.Add(item.DisplayName);
                         }
                         // Items are told apart by display name: an item whose name is already
                         // tracked is not added a second time.
-                        if (!t.Contains(objMItem.DisplayName))
+                        if (!lstDisplayNames.Contains(objMItem.DisplayName))
                             dict_monitoredItems[objSubscription.Id].Add(objMItem);
 
                     }
@@ -206,19 +206,19 @@ namespace SolriTia.Opc.Ua.Client
                     }
                 }
 
-                UInt32Collection statusCodesOfItempToRemove = new UInt32Collection();
+                UInt32Collection monitoredItemIdsToRemove = new UInt32Collection();
 
                 foreach (var item in items.deleteditems)
                 {
                     // Status.Id holds the server-assigned monitored item id that the delete
                     // request needs.
-                    statusCodesOfItempToRemove.Add(item.Status.Id);
+                    monitoredItemIdsToRemove.Add(item.Status.Id);
                 }
 
-                var res = subscription.Session.DeleteMonitoredItems(null, subscription.Id, statusCodesOfItempToRemove, out var results, out var diagnosticInfos);
+                var res = subscription.Session.DeleteMonitoredItems(null, subscription.Id, monitoredItemIdsToRemove, out var results, out var diagnosticInfos);
                 var statusCode = results[0];
                 // Only the items the server deleted are dropped below.
-                items.deleteditems.RemoveAll(item => StatusCode.IsBad(results[statusCodesOfItempToRemove.IndexOf(item.Status.Id)]));
+                items.deleteditems.RemoveAll(item => StatusCode.IsBad(results[monitoredItemIdsToRemove.IndexOf(item.Status.Id)]));
 
                 if (StatusCode.IsGood(statusCode))
                 {
@@ -231,15 +231,15 @@ namespace SolriTia.Opc.Ua.Client
 
                     // Deleted items are removed from every tracked subscription, and a
                     // subscription left with no items is dropped from the dictionary.
-                    foreach (var client in dict_monitoredItems.Keys.ToList())
+                    foreach (var subscriptionId in dict_monitoredItems.Keys.ToList())
                     {
                         // The items are compared against the same instances collected from the
                         // dictionary above.
-                        dict_monitoredItems[client] = dict_monitoredItems[client].Where(x => !items.deleteditems.Contains(x)).ToList();
+                        dict_monitoredItems[subscriptionId] = dict_monitoredItems[subscriptionId].Where(x => !items.deleteditems.Contains(x)).ToList();
 
-                        if (dict_monitoredItems[client].Count() <= 0)
+                        if (dict_monitoredItems[subscriptionId].Count() <= 0)
                         {
-                            dict_monitoredItems.Remove(client);
+                            dict_monitoredItems.Remove(subscriptionId);
                         }
 
                     }

@@ -51,7 +51,7 @@ namespace SolriTia.Opc.Ua.Client
 
                 // Passing true requires the application certificate to have a private key; Result
                 // blocks until the lookup finishes.
-                X509Certificate2 m_Cert = m_configuration.SecurityConfiguration.ApplicationCertificate.Find(true).Result;
+                X509Certificate2 clientCertificate = m_configuration.SecurityConfiguration.ApplicationCertificate.Find(true).Result;
 
                 // Declare UserIdentity interface variable
                 IUserIdentity userIdentity;
@@ -135,8 +135,8 @@ namespace SolriTia.Opc.Ua.Client
                 endpoint.UpdateBeforeConnect = false;
 
                 // create the session object and save for later use.
-                ITransportChannel channel = SessionChannel.Create(configuration, serverEndpointObject, endpointConfigurationObject, m_Cert, messageContext);
-                session = new Session(channel, configuration, endpoint, m_Cert);
+                ITransportChannel channel = SessionChannel.Create(configuration, serverEndpointObject, endpointConfigurationObject, clientCertificate, messageContext);
+                session = new Session(channel, configuration, endpoint, clientCertificate);
 
                 // Read before Open so the certificate is known even when Open throws.
                 byte[] bytes = endpoint.Description.ServerCertificate;
