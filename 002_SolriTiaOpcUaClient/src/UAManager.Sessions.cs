@@ -30,7 +30,7 @@ namespace SolriTia.Opc.Ua.Client
 
             // Session creation with or without security requires serverendpoint and session endpoint configurations.
             # region Server and Session endpoint configuration
-            bool bSecurity = Convert.ToBoolean(GUIINIFilesManager._attGUIGonfigFile.config.SecurityEnabled.ToString());
+            bool bSecurity = GUIINIFilesManager._attGUIGonfigFile.config.SecurityEnabled;
 
             try
             {
