@@ -285,7 +285,6 @@ namespace SolriTia.Opc.Ua.Client
                 // status is still returned.
                 try
                 {
-                    // Adding remove code
                     List<Dictionary<string, Subscription>> templistSub = new List<Dictionary<string, Subscription>>();
                     foreach (Dictionary<string, Subscription> Subdict in SubscriptionList[strSessionName])
                     {
