@@ -46,7 +46,7 @@ namespace SolriTia.Opc.Ua.Client
                 if (objReferenceDescription == null)
                 {
                     objReferenceDescriptionCollection = null;
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
 
                 BrowseDescription objBrowseDescription = new BrowseDescription();
@@ -111,13 +111,13 @@ namespace SolriTia.Opc.Ua.Client
                 if (objBrowseResultCollection == null)
                 {
                     objReferenceDescriptionCollection = null;
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
 
                 if (objBrowseResultCollection.Count != 1 || StatusCode.IsBad(objBrowseResultCollection[0].StatusCode))
                 {
                     objReferenceDescriptionCollection = null;
-                    return objBrowseResultCollection.Count != 1 ? 0x80000000 : (uint)objBrowseResultCollection[0].StatusCode;
+                    return objBrowseResultCollection.Count != 1 ? StatusCodes.Bad : (uint)objBrowseResultCollection[0].StatusCode;
                 }
 
                 // process results.
@@ -141,7 +141,7 @@ namespace SolriTia.Opc.Ua.Client
 
                 // 0x80000000 is the generic Bad status, with the severity bit set and no specific
                 // code.
-                return 0x80000000;                
+                return StatusCodes.Bad;                
             }            
         }
 
@@ -159,7 +159,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     objReferenceDescriptionCollection = null;
                     yArrContinuationPoint = null;
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
 
                 BrowseDescription objBrowseDescription = new BrowseDescription();
@@ -215,14 +215,14 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     objReferenceDescriptionCollection = null;
                     yArrContinuationPoint = null;
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
 
                 if (objBrowseResultCollection.Count != 1 || StatusCode.IsBad(objBrowseResultCollection[0].StatusCode))
                 {
                     objReferenceDescriptionCollection = null;
                     yArrContinuationPoint = null;
-                    return objBrowseResultCollection.Count != 1 ? 0x80000000 : (uint)objBrowseResultCollection[0].StatusCode;
+                    return objBrowseResultCollection.Count != 1 ? StatusCodes.Bad : (uint)objBrowseResultCollection[0].StatusCode;
                 }
 
                 // process results.
@@ -247,7 +247,7 @@ namespace SolriTia.Opc.Ua.Client
                     return ((ServiceResultException)ex).StatusCode;
                 }
 
-                return 0x80000000;
+                return StatusCodes.Bad;
             }
         }
 
@@ -293,7 +293,7 @@ namespace SolriTia.Opc.Ua.Client
                     return ((ServiceResultException)ex).StatusCode;
                 }
 
-                return 0x80000000;
+                return StatusCodes.Bad;
             }            
         }
 
@@ -331,7 +331,7 @@ namespace SolriTia.Opc.Ua.Client
                     return ((ServiceResultException)ex).StatusCode;
                 }
 
-                return 0x80000000;
+                return StatusCodes.Bad;
             }            
         }
 
@@ -426,7 +426,7 @@ namespace SolriTia.Opc.Ua.Client
                         WriteLog(MessageType.Error, "NodeId:" + strNodeId + " ,StatusCode:" + objStatusCode);
                     }                                      
 
-                    return ex is ServiceResultException ? ((ServiceResultException)ex).StatusCode : 0x80000000;
+                    return ex is ServiceResultException ? ((ServiceResultException)ex).StatusCode : StatusCodes.Bad;
                 }
 
                 // The caller's DataValue is changed in place and is the object sent to the server.
@@ -477,7 +477,7 @@ namespace SolriTia.Opc.Ua.Client
                     return ((ServiceResultException)ex).StatusCode;
                 }
 
-                return 0x80000000;                
+                return StatusCodes.Bad;                
             }             
         }
     }

@@ -312,7 +312,7 @@ public partial class UAManager
             WriteLog(MessageType.Debug, "An error occurred when trying to acknowledge the alarm. Exception: " + ex.ToString());
             // 0x80000000 is the generic Bad status for failures that carry no status code of their
             // own.
-            return 0x80000000;
+            return StatusCodes.Bad;
         }
     }
 
@@ -345,7 +345,7 @@ public partial class UAManager
                 return ((ServiceResultException)(ex)).StatusCode;
             }
             WriteLog(MessageType.Debug, "An error occurred when trying to acknowledge the alarm. Exception: " + ex.ToString());
-            return 0x80000000;
+            return StatusCodes.Bad;
         }
     }
 }

@@ -217,7 +217,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
             }
 
@@ -315,7 +315,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
             }
             return res;
@@ -340,7 +340,7 @@ namespace SolriTia.Opc.Ua.Client
                 if (objSession == null || !objSession.Connected)
                 {
                     objReferenceDescription = null;
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
                 Browser objBrowser = new Browser(objSession);
                 objBrowser.BrowseDirection = BrowseDirection.Forward;
@@ -440,7 +440,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
             }
         }

@@ -50,7 +50,7 @@ namespace SolriTia.Opc.Ua.Client
                 catch (Exception ex)
                 {
                     WriteLog(MessageType.Error, "An error occurred when trying to write a value. Exception : " + ex.Message);
-                    return ex is ServiceResultException ? ((ServiceResultException)ex).StatusCode : 0x80000000;
+                    return ex is ServiceResultException ? ((ServiceResultException)ex).StatusCode : StatusCodes.Bad;
                 }
                 // This new DataValue carries only the converted value and a status, so the
                 // caller's timestamps are not sent.
@@ -98,7 +98,7 @@ namespace SolriTia.Opc.Ua.Client
                 {
                     // Other exceptions map to 0x80000000, whose top bit makes StatusCode.IsBad
                     // true for it.
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
             }
         }
@@ -151,7 +151,7 @@ namespace SolriTia.Opc.Ua.Client
                     {
                         WriteLog(MessageType.Error, "An error occurred when trying to write a value. The item has bad quality and cannot accept write operations.");
                         // The call returns here before any write is sent.
-                        return ex is ServiceResultException ? ((ServiceResultException)ex).StatusCode : 0x80000000;
+                        return ex is ServiceResultException ? ((ServiceResultException)ex).StatusCode : StatusCodes.Bad;
                     }
                 }
                 catch (Exception ex)
@@ -203,7 +203,7 @@ namespace SolriTia.Opc.Ua.Client
                 }
                 else
                 {
-                    return 0x80000000;
+                    return StatusCodes.Bad;
                 }
             }
         }
